@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AreaOfEffect : MonoBehaviour
+{
+	public MeshRenderer attachedRenderer;
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// Shows the localized text for tooltipKey while the pointer is over this element.
+/// </summary>
+public class ButtonTooltip : MonoBehaviour, IPointerEnterHandler, IEventSystemHandler, IPointerExitHandler {
+	public string tooltipKey;
+
+	public void OnPointerEnter(PointerEventData eventData) {
+		Menu.Instance.ShowTooltip(TextDisplay.Text(tooltipKey));
+	}
+
+	public void OnPointerExit(PointerEventData eventData) {
+		Menu.Instance.HideTooltip();
+	}
+}

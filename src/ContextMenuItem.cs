@@ -1,0 +1,5 @@
+using UnityEngine.UI;
+
+public class ContextMenuItem : ListButton {
+	public Text inputKeyLabel;
+}

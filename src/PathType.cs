@@ -1,0 +1,12 @@
+// PathType
+using UnityEngine;
+
+/// <summary>
+/// Flat or ramp segment.
+/// </summary>
+public enum PathType
+{
+	None,
+	Flat,
+	Ramp
+}

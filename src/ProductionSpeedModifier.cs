@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Declares no members, so instances carry no state.
+/// </summary>
+public class ProductionSpeedModifier
+{
+}
