@@ -112,7 +112,7 @@ public class AgentData : PropertyList
             {
                 // When no current behavior was restored, the saved move state decides between idle
                 // and recalculating.
-                if (itemAgent.moveState == MoveState.NoCommands)
+                if (itemAgent.moveState == MoveState.Idle)
                 {
                     itemAgent.SetAsIdle();
                     itemAgent.SetEntityAlertState(EntityAlertType.AgentHasNoCommand);

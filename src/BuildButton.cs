@@ -219,7 +219,7 @@ public class BuildButton : ListItem, IBeginDragHandler
 		} else if (loadedItem != ItemType.None) {
 			// Agent and conveyor items are dragged as real items, other items as natural resources
 			// to place.
-			if (loadedItem.IsItemAgent () || loadedItem.IsConveyor ()) {
+			if (Item.IsItemAgent (loadedItem) || Item.IsConveyor (loadedItem)) {
 				CustomCursor.Instance.draggedItem.SetItem (loadedItem);
 			} else {
 				CustomCursor.Instance.draggedItem.SetNaturalResource (loadedItem);

@@ -245,7 +245,7 @@ public class CraftButton : ListItem {
             // Real costs are only checked while the recipe is running or waiting on inputs. When
             // output is blocked or paused, every cost shows as affordable so nothing is shown red
             // by mistake.
-            if (recipeInstance.productionState == ProductionState.Normal ||
+            if (recipeInstance.productionState == ProductionState.Producing ||
                 recipeInstance.productionState == ProductionState.ExternalInputStarved ||
                 recipeInstance.productionState == ProductionState.SharedInputStarved ||
                 recipeInstance.productionState == ProductionState.InputStarved) {

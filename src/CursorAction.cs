@@ -102,7 +102,7 @@ public class CursorAction
 			{
 				// Only path items that are new or replacing something add cost; other results add
 				// nothing.
-				if (pathPlannerItem.layerResult == StructureLayerResult.New || pathPlannerItem.layerResult == StructureLayerResult.Replace)
+				if (pathPlannerItem.layerResult == StructureLayerResult.DefaultValid || pathPlannerItem.layerResult == StructureLayerResult.Replace)
 				{
 					totalBuildCost.AddList(Crafting.GetCachedStructureCost(pathPlannerItem.type));
 				}

@@ -512,7 +512,7 @@ public class CursorActionTool : CursorAction
 				this.c.EndTargetAtCurrent();
 				return;
 			}
-			if (this.c.targetDragDirection == TargetDragDirection.Ambiguous && this.invalidReason == InvalidReason.None)
+			if (this.c.targetDragDirection == TargetDragDirection.None && this.invalidReason == InvalidReason.None)
 			{
 				this.c.BeginTargetAtHighlightedBehavior();
 				return;

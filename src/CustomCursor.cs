@@ -2283,7 +2283,7 @@ public class CustomCursor : MonoBehaviour
             return;
         }
 
-        if (isOverMenus || Menu.Instance.ModalMenuState() != MenuClassification.Modeless)
+        if (isOverMenus || Menu.Instance.ModalMenuState() != MenuClassification.None)
         {
             cursorHitObject = UIEntityAtCursor();
             if (null != cursorHitObject)
@@ -3873,7 +3873,7 @@ public class CustomCursor : MonoBehaviour
                 this.pathPlannerItems.Clear();
             }
         }
-        else if (Menu.Instance.ModalMenuState() != MenuClassification.Modeless)
+        else if (Menu.Instance.ModalMenuState() != MenuClassification.None)
         {
             Menu.Instance.TopModalPanel().Hide();
             Menu.Instance.playerMessagePanel.ShowMessage(null);

@@ -529,9 +529,9 @@ public class DebugCommands : MonoBehaviour
         {
             RecipeType r = (RecipeType)Enum.Parse(typeof(RecipeType), researchString);
             ItemType item = Research.ResearchResultFromRecipe(r);
-            // These checks only log; SetCompleted still runs for Nothing or already completed
+            // These checks only log; SetCompleted still runs for None or already completed
             // research.
-            if (r == RecipeType.Nothing)
+            if (r == RecipeType.None)
             {
                 Debug.Log("Invalid research item");
             }

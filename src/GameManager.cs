@@ -623,7 +623,7 @@ public class GameManager : MonoBehaviour {
         FileSource loadSource = Platform.Instance.GetFileSource();
 
         LoadResult result = FileManager.TryLoad(mostRecentFileName, loadSource);
-        if (result != LoadResult.Success) {
+        if (result != LoadResult.OK) {
             Menu.Instance.modalMessagePanel.ShowOKMessage(TextDisplay.LabelForLoadResult(result), MenuFunction.Welcome);
         }
     }

@@ -110,11 +110,11 @@ public class GameSaveFileXml : GameSaveFile {
         Debug.Log("---- PUSHING TO GAME STATE. Previous " + lastSavedVersion);
         
         // When an older save lacks the element, this list stays null and is skipped. Names that
-        // deserialize to unknown are dropped.
+        // deserialize to None are dropped.
         if (purchasedResearch != null) {
             foreach (string s in purchasedResearch) {
                 var t = Item.Deserialized(s);
-                if(t != ItemType.unknown) {
+                if(t != ItemType.None) {
                     gm.researchPurchased.Add(t);
                 }
             }
@@ -123,7 +123,7 @@ public class GameSaveFileXml : GameSaveFile {
         if (completedResearch != null) {
             foreach (string s in completedResearch) {
                 var t = Item.Deserialized(s);
-                if (t != ItemType.unknown) {
+                if (t != ItemType.None) {
                     gm.researchCompleted.AddItem(t, 1);
                 }
             }

@@ -16,5 +16,6 @@ public enum MoveState
 	RecalculatingBehavior,
 	PendingAssess,
 	PendingFinalize,
-	PendingPath
+	PendingPath,
+	ContinueToTarget
 }

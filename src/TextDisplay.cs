@@ -651,7 +651,7 @@ public class TextDisplay
       }
     }
 
-    if (recipe.category == RecipeCategory.None || recipe.category == RecipeCategory.Upgrade || recipe.category == RecipeCategory.Trigger || recipe.category == RecipeCategory.Agent || recipe.category == RecipeCategory.Utility) {
+    if (recipe.category == RecipeCategory.DefaultItem || recipe.category == RecipeCategory.Upgrade || recipe.category == RecipeCategory.Trigger || recipe.category == RecipeCategory.Agent || recipe.category == RecipeCategory.Utility) {
       return recipe.GenericLabel ();
     }
 

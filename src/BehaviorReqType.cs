@@ -1,0 +1,7 @@
+/// <summary>
+/// Kind of a behaviour requirement.
+/// </summary>
+public enum BehaviorReqType
+{
+	PlantableTile
+}

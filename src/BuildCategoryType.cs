@@ -1,0 +1,7 @@
+/// <summary>
+/// Build menu categories.
+/// </summary>
+public enum BuildCategoryType
+{
+	None
+}

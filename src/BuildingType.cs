@@ -1,0 +1,42 @@
+/// <summary>
+/// Kinds of building. Lodge is the house; Market, GeneralGoods, Hospital and SpecialtyGoods are the markets.
+/// </summary>
+public enum BuildingType
+{
+	None,
+	AirTemple,
+	Barn,
+	Base,
+	Construction,
+	Crate,
+	Crusher,
+	Diffuser,
+	EarthShrine,
+	EarthTemple,
+	EnchantedForge,
+	Extractor,
+	FancyFoods,
+	Farm,
+	FireShrine,
+	FireTemple,
+	Fishery,
+	Forester,
+	GeneralGoods,
+	GrainMill,
+	Hospital,
+	Lodge,
+	LumberMill,
+	Market,
+	Mine,
+	OmniTemple,
+	Packager,
+	Pasture,
+	Recharger,
+	School,
+	Silo,
+	SpecialtyGoods,
+	SteamPowerPlant,
+	WaterShrine,
+	WaterTemple,
+	Workshop
+}

@@ -1,0 +1,5 @@
+public enum FileSortMethod
+{
+	AlphabeticalAscending,
+	ModifiedDescending
+}

@@ -1,0 +1,5 @@
+public enum InputContext
+{
+	Default,
+	PlacingObject
+}

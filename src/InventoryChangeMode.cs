@@ -1,0 +1,9 @@
+/// <summary>
+/// How an inventory changed, passed to OnInventoryChanged.
+/// </summary>
+public enum InventoryChangeMode
+{
+	Add,
+	Remove,
+	AddAndRemove
+}

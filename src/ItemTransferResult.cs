@@ -1,0 +1,12 @@
+/// <summary>
+/// Outcome of moving items from one inventory to another.
+/// </summary>
+public enum ItemTransferResult
+{
+	Success,
+	Partial,
+	NotEnoughSpace,
+	InsufficientSourceItem,
+	IncompatibleType,
+	NoItemSpecified
+}

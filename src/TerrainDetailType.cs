@@ -1,0 +1,7 @@
+/// <summary>
+/// Detail meshes drawn over the terrain.
+/// </summary>
+public enum TerrainDetailType
+{
+	Grass
+}

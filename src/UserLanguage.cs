@@ -1,0 +1,12 @@
+public enum UserLanguage
+{
+	DefaultEnglish,
+	Spanish,
+	French,
+	German,
+	PortugueseEuropean,
+	Russian,
+	SimplifiedChinese,
+	Dutch,
+	Swedish
+}

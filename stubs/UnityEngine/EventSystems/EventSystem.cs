@@ -1,0 +1,43 @@
+// Stands in for UnityEngine.EventSystems: UIBehaviour, EventSystem (selection; no pointer is ever over the UI) and the raycaster base.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        static EventSystem active;
+
+        // The scene's event system; one is made when the scene has none.
+        public static EventSystem current
+        {
+            get
+            {
+                if (!active) active = new GameObject("EventSystem").AddComponent<EventSystem>();
+                return active;
+            }
+            set => active = value;
+        }
+
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        void OnEnable()
+        {
+            if (!active) active = this;
+        }
+
+        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+
+        // Nothing is drawn, so the pointer is never over a UI object.
+        public bool IsPointerOverGameObject() => false;
+        public bool IsPointerOverGameObject(int pointerId) => false;
+    }
+
+    public abstract class BaseRaycaster : UIBehaviour
+    {
+        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+    }
+}

@@ -1,0 +1,262 @@
+// Stands in for the engine (UnityEngine): what its serializer does for Instantiate (Cloner) and what
+// the scenes and prefabs would have filled in (Wiring).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    static class Fields
+    {
+        static readonly Dictionary<(Type, bool), FieldInfo[]> cache = new Dictionary<(Type, bool), FieldInfo[]>();
+        static readonly Assembly engine = typeof(Object).Assembly;
+
+        internal static bool IsEngineType(Type t) => t.Assembly == engine;
+
+        // The fields the engine's serializer keeps: public or [SerializeField], of a type it can write.
+        // For the engine's own types (all) every instance field below Object/Component/Behaviour.
+        internal static FieldInfo[] Of(Type type, bool all)
+        {
+            if (cache.TryGetValue((type, all), out FieldInfo[] found)) return found;
+            var list = new List<FieldInfo>();
+            for (Type t = type; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(Transform); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (all || Serialized(f)) list.Add(f);
+            found = list.ToArray();
+            cache[(type, all)] = found;
+            return found;
+        }
+
+        static bool Serialized(FieldInfo f) =>
+            !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && CanWrite(f.FieldType, true);
+
+        internal static bool CanWrite(Type t, bool allowCollection)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.IsArray) return allowCollection && t.GetArrayRank() == 1 && CanWrite(t.GetElementType(), false);
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return allowCollection && CanWrite(t.GetGenericArguments()[0], false);
+            if (t.Namespace != null && t.Namespace.StartsWith("System")) return false;
+            if (t.IsValueType) return true;
+            return t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t);
+        }
+
+        internal static bool IsPlainSerializable(Type t) =>
+            t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && t != typeof(string)
+            && !t.IsArray && (t.Namespace == null || !t.Namespace.StartsWith("System")) && !typeof(Delegate).IsAssignableFrom(t)
+            && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+    }
+
+    static class Cloner
+    {
+        internal static GameObject CloneGameObject(GameObject source, Transform parent, bool worldPositionStays)
+        {
+            var map = new Dictionary<Object, Object>();
+            var pairs = new List<(Component from, Component to)>();
+            GameObject copy = Build(source, map, pairs);
+            copy.name = source.name + "(Clone)";
+            copy.asset = true;
+            foreach (var (from, to) in pairs) CopyFields(from, to, map, Fields.IsEngineType(from.GetType()), 0);
+            Transform t = copy.transform, s = source.transform;
+            t.localPosition = s.position;
+            t.localRotation = s.rotation;
+            t.localScale = s.lossyScale;
+            if (parent != null)
+            {
+                if (worldPositionStays) t.SetParent(parent, true);
+                else
+                {
+                    t.parentRef = parent;
+                    parent.children.Add(t);
+                    t.localPosition = s.localPosition;
+                    t.localRotation = s.localRotation;
+                    t.localScale = s.localScale;
+                }
+            }
+            copy.asset = false;
+            if (copy.activeInHierarchy) EngineLoop.ActivationChanged(copy, true);
+            return copy;
+        }
+
+        static GameObject Build(GameObject source, Dictionary<Object, Object> map, List<(Component, Component)> pairs)
+        {
+            var g = new GameObject(source.name, true) { layer = source.layer, tag = source.tag, hideFlags = source.hideFlags, isStatic = source.isStatic };
+            g.SetActiveRaw(source.activeSelf);
+            map[source] = g;
+            foreach (Component c in source.components)
+            {
+                if (c.destroyed) continue;
+                Component n = EngineLoop.NewComponent(c.GetType());
+                n.gameObjectRef = g;
+                n.hideFlags = c.hideFlags;
+                g.components.Add(n);
+                map[c] = n;
+                pairs.Add((c, n));
+                if (n is Behaviour b) b.SetEnabledSilently(((Behaviour)c).enabled);
+                if (n is MonoBehaviour m) EngineLoop.Track(m);
+                if (c is Transform ct)
+                {
+                    var nt = (Transform)n;
+                    nt.localPosition = ct.localPosition;
+                    nt.localRotation = ct.localRotation;
+                    nt.localScale = ct.localScale;
+                }
+            }
+            foreach (Transform child in source.transform.children)
+            {
+                GameObject cg = Build(child.gameObject, map, pairs);
+                cg.transform.parentRef = g.transform;
+                g.transform.children.Add(cg.transform);
+            }
+            return g;
+        }
+
+        internal static Object CloneAsset(Object original)
+        {
+            var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+            CopyFields(original, copy, new Dictionary<Object, Object>(), Fields.IsEngineType(original.GetType()), 0);
+            copy.name = original.name + "(Clone)";
+            return copy;
+        }
+
+        internal static void CopyFields(object from, object to, Dictionary<Object, Object> map, bool all, int depth)
+        {
+            foreach (FieldInfo f in Fields.Of(from.GetType(), all))
+                f.SetValue(to, CopyValue(f.GetValue(from), map, all, depth));
+        }
+
+        static object CopyValue(object v, Dictionary<Object, Object> map, bool all, int depth)
+        {
+            switch (v)
+            {
+                case null: return null;
+                case Object o: return map.TryGetValue(o, out Object mapped) ? mapped : o;
+                case string _: return v;
+                case Array a:
+                {
+                    Array n = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
+                    for (int i = 0; i < a.Length; i++) n.SetValue(CopyValue(a.GetValue(i), map, all, depth + 1), i);
+                    return n;
+                }
+            }
+            Type t = v.GetType();
+            if (t.IsValueType) return v;
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var n = (IList)Activator.CreateInstance(t);
+                foreach (object x in (IList)v) n.Add(CopyValue(x, map, all, depth + 1));
+                return n;
+            }
+            if (depth < 10 && Fields.IsPlainSerializable(t))
+            {
+                object n = Activator.CreateInstance(t, true);
+                CopyFields(v, n, map, all && Fields.IsEngineType(t), depth + 1);
+                return n;
+            }
+            return v;
+        }
+    }
+
+    static class Wiring
+    {
+        const int MaxDepth = 3;
+
+        internal static void Wire(Component c) => Fill(c, c.gameObject, 0, new HashSet<object>());
+
+        // Fills the null serialized fields of target, whose scene objects go below owner.
+        static void Fill(object target, GameObject owner, int depth, HashSet<object> visited)
+        {
+            if (!visited.Add(target)) return;
+            foreach (FieldInfo f in Fields.Of(target.GetType(), false))
+            {
+                if (f.GetValue(target) != null) continue;
+                object value = Make(f.FieldType, f.Name, owner, depth, visited);
+                if (value != null) f.SetValue(target, value);
+            }
+        }
+
+        static object Make(Type type, string fieldName, GameObject owner, int depth, HashSet<object> visited)
+        {
+            if (type == typeof(string)) return "";
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            bool prefab = fieldName.EndsWith("prefab", StringComparison.OrdinalIgnoreCase) && fieldName.Length > 6;
+            if (type == typeof(GameObject))
+            {
+                if (depth >= MaxDepth) return null;
+                if (prefab)
+                {
+                    string typeName = char.ToUpperInvariant(fieldName[0]) + fieldName.Substring(1, fieldName.Length - 7);
+                    Type componentType = FindComponentType(typeName);
+                    GameObject p = NewObject(componentType?.Name ?? typeName, null, true);
+                    if (componentType != null) Fill(p.AddComponent(componentType), p, depth + 1, visited);
+                    return p;
+                }
+                return NewObject(fieldName, owner, false);
+            }
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (depth >= MaxDepth || type.IsAbstract) return null;
+                GameObject g = NewObject(prefab ? type.Name : fieldName, prefab ? null : owner, prefab);
+                Component c = g.GetComponent(type) ?? g.AddComponent(type);
+                Fill(c, g, depth + 1, visited);
+                return c;
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                if (depth >= MaxDepth || type.IsAbstract) return null;
+                ScriptableObject so = ScriptableObject.CreateInstance(type);
+                so.name = fieldName;
+                Fill(so, owner, depth + 1, visited);
+                return so;
+            }
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                // Missing art (sprites, materials, meshes, clips): a blank placeholder named after the field.
+                if (type.IsAbstract || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
+                var o = (Object)Activator.CreateInstance(type, true);
+                o.name = fieldName;
+                return o;
+            }
+            if (Fields.IsPlainSerializable(type) && depth < 10)
+            {
+                object o = Activator.CreateInstance(type, true);
+                Fill(o, owner, depth + 1, visited);
+                return o;
+            }
+            return null;
+        }
+
+        // A scene object below owner, or a prefab (outside the scene) when prefab is set.
+        static GameObject NewObject(string name, GameObject owner, bool prefab)
+        {
+            var g = new GameObject(name);
+            if (prefab) g.asset = true;
+            else if (owner != null)
+            {
+                g.transform.parentRef = owner.transform;
+                owner.transform.children.Add(g.transform);
+            }
+            return g;
+        }
+
+        static Dictionary<string, Type> componentTypes;
+        static Type FindComponentType(string name)
+        {
+            if (componentTypes == null)
+            {
+                componentTypes = new Dictionary<string, Type>();
+                foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    Type[] types;
+                    try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                    foreach (Type t in types)
+                        if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition && !componentTypes.ContainsKey(t.Name))
+                            componentTypes[t.Name] = t;
+                }
+            }
+            return componentTypes.TryGetValue(name, out Type found) ? found : null;
+        }
+    }
+}
