@@ -1271,9 +1271,17 @@ public class Building : BehaviorTarget
 		return maxWorkersPerBuilding;
 	}
 
+	static readonly List<RecipeType> noRecipes = new List<RecipeType>();
+
+	/// <summary>
+	/// Every recipe the game data gives this building type, researched or not.
+	/// </summary>
 	public static List<RecipeType> PotentialRecipeTypesForBuilding(BuildingType t)
 	{
-		return Crafting.RecipesForBuilding(t);
+		List<RecipeType> list;
+		if (null != Data.Instance && Data.Instance.buildingRecipes.TryGetValue(t, out list))
+			return list;
+		return noRecipes;
 	}
 
 	public static int BuildingFootprintDiameter(BuildingType t)

@@ -160,55 +160,55 @@ namespace UnityEngine
 
     static class Wiring
     {
-        const int MaxDepth = 3;
+        // How many scene objects deep the filling goes; a component type is never made again below itself.
+        const int MaxDepth = 4;
 
-        internal static void Wire(Component c) => Fill(c, c.gameObject, 0, new HashSet<object>());
+        internal static void Wire(Component c) => Fill(c, c.gameObject, new List<Type> { c.GetType() }, new HashSet<object>());
 
         // Fills the null serialized fields of target, whose scene objects go below owner.
-        static void Fill(object target, GameObject owner, int depth, HashSet<object> visited)
+        static void Fill(object target, GameObject owner, List<Type> path, HashSet<object> visited)
         {
             if (!visited.Add(target)) return;
             foreach (FieldInfo f in Fields.Of(target.GetType(), false))
             {
                 if (f.GetValue(target) != null) continue;
-                object value = Make(f.FieldType, f.Name, owner, depth, visited);
+                object value = Make(f.FieldType, f.Name, owner, path, visited);
                 if (value != null) f.SetValue(target, value);
             }
         }
 
-        static object Make(Type type, string fieldName, GameObject owner, int depth, HashSet<object> visited)
+        static object Make(Type type, string fieldName, GameObject owner, List<Type> path, HashSet<object> visited)
         {
             if (type == typeof(string)) return "";
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
             bool prefab = fieldName.EndsWith("prefab", StringComparison.OrdinalIgnoreCase) && fieldName.Length > 6;
+            bool deeper = path.Count <= MaxDepth;
             if (type == typeof(GameObject))
             {
-                if (depth >= MaxDepth) return null;
-                if (prefab)
-                {
-                    string typeName = char.ToUpperInvariant(fieldName[0]) + fieldName.Substring(1, fieldName.Length - 7);
-                    Type componentType = FindComponentType(typeName);
-                    GameObject p = NewObject(componentType?.Name ?? typeName, null, true);
-                    if (componentType != null) Fill(p.AddComponent(componentType), p, depth + 1, visited);
-                    return p;
-                }
-                return NewObject(fieldName, owner, false);
+                if (!deeper) return null;
+                if (!prefab) return NewObject(fieldName, owner, false);
+                string typeName = char.ToUpperInvariant(fieldName[0]) + fieldName.Substring(1, fieldName.Length - 7);
+                Type componentType = FindComponentType(typeName);
+                if (componentType != null && path.Contains(componentType)) return null;
+                GameObject p = NewObject(componentType?.Name ?? typeName, null, true);
+                if (componentType != null) Fill(p.AddComponent(componentType), p, With(path, componentType), visited);
+                return p;
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
-                if (depth >= MaxDepth || type.IsAbstract) return null;
+                if (!deeper || type.IsAbstract || path.Contains(type)) return null;
                 GameObject g = NewObject(prefab ? type.Name : fieldName, prefab ? null : owner, prefab);
                 Component c = g.GetComponent(type) ?? g.AddComponent(type);
-                Fill(c, g, depth + 1, visited);
+                Fill(c, g, With(path, type), visited);
                 return c;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
-                if (depth >= MaxDepth || type.IsAbstract) return null;
+                if (!deeper || type.IsAbstract || path.Contains(type)) return null;
                 ScriptableObject so = ScriptableObject.CreateInstance(type);
                 so.name = fieldName;
-                Fill(so, owner, depth + 1, visited);
+                Fill(so, owner, With(path, type), visited);
                 return so;
             }
             if (typeof(Object).IsAssignableFrom(type))
@@ -219,14 +219,16 @@ namespace UnityEngine
                 o.name = fieldName;
                 return o;
             }
-            if (Fields.IsPlainSerializable(type) && depth < 10)
+            if (Fields.IsPlainSerializable(type) && !path.Contains(type) && path.Count < 12)
             {
                 object o = Activator.CreateInstance(type, true);
-                Fill(o, owner, depth + 1, visited);
+                Fill(o, owner, With(path, type), visited);
                 return o;
             }
             return null;
         }
+
+        static List<Type> With(List<Type> path, Type t) => new List<Type>(path) { t };
 
         // A scene object below owner, or a prefab (outside the scene) when prefab is set.
         static GameObject NewObject(string name, GameObject owner, bool prefab)
