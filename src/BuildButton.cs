@@ -18,7 +18,7 @@ public class BuildButton : ListItem, IBeginDragHandler
 	{
 		loadedObject = t;
 		buildingType = t;
-		buttonText.text = t.LabelForBuilding ();
+		buttonText.text = TextDisplay.LabelForBuilding (t);
 
 		ConfigureBuildIcon (t);
 
@@ -81,7 +81,7 @@ public class BuildButton : ListItem, IBeginDragHandler
 	{
 		loadedObject = t;
 		structureType = t;
-		buttonText.text = t.LabelForStructureType ();
+		buttonText.text = TextDisplay.LabelForStructureType (t);
 
 		ConfigureBuildIcon (t);
 
@@ -111,7 +111,7 @@ public class BuildButton : ListItem, IBeginDragHandler
 
 	public void LoadFarmingAction (FarmingAction t)
 	{
-		buttonText.text = t.GetLabel ();
+		buttonText.text = TextDisplay.LabelForFarmingAction (t);
 		ConfigureBuildIcon (t);
 		// Unlike the other loaders, the label and icon are set before loadedObject.
 		loadedObject = t;
@@ -159,7 +159,7 @@ public class BuildButton : ListItem, IBeginDragHandler
 	private string HelpText ()
 	{
 		// Handles String for Generic, StructureType, BuildingType, and char (Workers / ItemType)
-		return loadedObject.GetDescription ();
+		return TextDisplay.GetDescription (loadedObject);
 	}
 
 	public override void OnHover ()

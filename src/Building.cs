@@ -95,8 +95,11 @@ public class Building : BehaviorTarget
 			def.ConfigureBuilding(this);
 		allowAutoManageRecipes = null != def && def.allowAutoManageRecipes;
 		isAutoManagingRecipes = null != def && def.forceAutoManageRecipes;
+		CreatePowerLinks();
 		LoadFixedItemSlots();
-		SelectDefaultRecipes();
+		// a loaded building gets its recipes from the save instead
+		if (!GameManager.isLoading)
+			SelectDefaultRecipes();
 		BuildingManager.Instance.AddBuilding(this);
 		CalcStaticProductionModifier();
 		BuildingManager.Instance.AddLinkableBuildingsToMetadataQueue(type);
@@ -151,8 +154,13 @@ public class Building : BehaviorTarget
 				upgradeList[rc.recipeType] = rc.count;
 		}
 
+		if (null != data.inventory && data.inventory.Count > 0)
+			inventory.InitializeFromSlots(data.inventory);
+		else if (inventory.itemSlotList.itemSlots.Count == 0)
+			LoadFixedItemSlots();
+
 		DestroyAllActiveRecipes();
-		if (null != data.currentlyAssignedRecipes)
+		if (null != data.currentlyAssignedRecipes && data.currentlyAssignedRecipes.Count > 0)
 		{
 			foreach (RecipeInstanceData rid in data.currentlyAssignedRecipes)
 			{
@@ -161,16 +169,12 @@ public class Building : BehaviorTarget
 					currentlyAssignedRecipes.Add(ri);
 			}
 		}
-		else if (!BackwardsCompatibility.TryLoadLegacyRecipes(data, this))
+		else if (null != data.recipeInstance || null != data.legacyActiveRecipe)
 		{
-			BackwardsCompatibility.TryReplaceInvalidRecipe(this);
+			if (!BackwardsCompatibility.TryLoadLegacyRecipes(data, this))
+				BackwardsCompatibility.TryReplaceInvalidRecipe(this);
 		}
 		CalcCombinedRecipeOutputs();
-
-		if (null != data.inventory && data.inventory.Count > 0)
-			inventory.InitializeFromSlots(data.inventory);
-		else if (inventory.itemSlotList.itemSlots.Count == 0)
-			LoadFixedItemSlots();
 
 		workersAssigned = data.IntProperty("workers");
 		isAutoManagingRecipes = data.HasProperty("autoManage") ? data.BoolProperty("autoManage") : isAutoManagingRecipes;
@@ -233,6 +237,8 @@ public class Building : BehaviorTarget
 		if (null != entityAlert)
 			Destroy(entityAlert.gameObject);
 		DestroyAllActiveRecipes();
+		if (null != powerProducer || null != powerConsumer)
+			PowerNetworkManager.isStale = true;
 		BuildingManager.Instance.RemoveBuilding(this);
 		if (null != block)
 		{
@@ -365,6 +371,16 @@ public class Building : BehaviorTarget
 			entityAlert = Menu.GetAlert<EntityAlert>(Menu.Instance.entityAlertPrefab);
 		if (null != entityAlert)
 			entityAlert.LoadAlert(this, next);
+	}
+
+	/// <summary>
+	/// While the data overlay is up its panels stand in for the building's alert.
+	/// </summary>
+	public void CalcOverlayState()
+	{
+		TestAlertState();
+		if (null != entityAlert)
+			entityAlert.gameObject.SetActive(!Menu.Instance.isAltMenuVisible);
 	}
 
 	#endregion
@@ -745,13 +761,18 @@ public class Building : BehaviorTarget
 		foreach (RecipeType rt in AvailableRecipeTypes())
 		{
 			Recipe r = Crafting.GetRecipe(rt);
-			if (null == r || r.category == RecipeCategory.Upgrade || r.isManuallyTriggered || r.category == RecipeCategory.Agent || r.category == RecipeCategory.Research)
+			if (null == r || !IsDefaultRecipe(r))
 				continue;
 			AddRecipe(rt);
 			if (!allowMultipleRecipes)
 				break;
 		}
 		OnRecipesChanged();
+	}
+
+	protected virtual bool IsDefaultRecipe(Recipe r)
+	{
+		return r.category != RecipeCategory.Upgrade && !r.isManuallyTriggered && r.category != RecipeCategory.Agent && r.category != RecipeCategory.Research;
 	}
 
 	public void DestroyAllActiveRecipes()
@@ -778,6 +799,7 @@ public class Building : BehaviorTarget
 				inventory.itemSlotList.AddItem(ic.itemType, Mathf.Min(ic.count, inventory.itemSlotList.RemainingItemCapacity(ic.itemType, SlotFilter.None)), SlotFilter.None);
 		}
 		ri.productionState = ProductionState.None;
+		CalcInventoryMetadata();
 	}
 
 	void CalcCombinedRecipeOutputs()
@@ -844,12 +866,12 @@ public class Building : BehaviorTarget
 		if (!gm.HasSharedResourcesForRecipe(ri))
 			return ProductionState.SharedInputStarved;
 		ItemType external = ri.recipeTemplate.externallyRequiredResource;
-		if (external != ItemType.None && external != ItemType.UtilityNearbyFishingTiles && NumNonDepletedLinkedItemSources(external) == 0 && linkedResources.Count(external) == 0)
+		if (external != ItemType.None && !Item.IsUtility(external) && null == LinkedSourceWithStock(external))
 			return ProductionState.ExternalInputStarved;
 		foreach (ItemCount ic in ri.inputs)
 		{
 			ProgressValue power = ProgressValueForElement(ic.itemType);
-			if (null != power && Item.MatchesFilterCache(ic.itemType, ItemType.FilterLinkableManaPower))
+			if (null != power)
 			{
 				if (power.currentValue < ic.count)
 				{
@@ -871,11 +893,22 @@ public class Building : BehaviorTarget
 
 	void ConsumeRecipeInputs(RecipeInstance ri)
 	{
+		// a recipe drawing on a nearby resource harvests one unit of it
+		ItemType external = ri.recipeTemplate.externallyRequiredResource;
+		if (external != ItemType.None && !Item.IsUtility(external))
+		{
+			ItemSource source = LinkedSourceWithStock(external);
+			if (null != source)
+			{
+				source.inventory.RemoveItem(source.item, 1);
+				source.OnInventoryChanged(InventoryChangeMode.Remove);
+			}
+		}
 		bool removedGoods = false;
 		foreach (ItemCount ic in ri.inputs)
 		{
 			ProgressValue power = ProgressValueForElement(ic.itemType);
-			if (null != power && Item.MatchesFilterCache(ic.itemType, ItemType.FilterLinkableManaPower))
+			if (null != power)
 				power.ModifyValue(-ic.count);
 			else if (IsInventoryInput(ic.itemType))
 			{
@@ -950,6 +983,10 @@ public class Building : BehaviorTarget
 						GameManager.Instance.OnCraftedAgent(ic.itemType);
 					}
 				}
+			}
+			else if (ic.itemType == ItemType.UtilitySteamPower && null != powerProducer)
+			{
+				powerProducer.AddOutput(ic.count);
 			}
 			else if (Item.IsCurrency(ic.itemType) || Item.IsResearch(ic.itemType) || ic.itemType == ItemType.Star)
 			{
@@ -1054,6 +1091,24 @@ public class Building : BehaviorTarget
 	#endregion
 
 	#region Progress values
+
+	/// <summary>
+	/// Buildings whose recipes make steam join the steam network as producers, those whose recipes
+	/// use it as consumers.
+	/// </summary>
+	void CreatePowerLinks()
+	{
+		foreach (RecipeType rt in PotentialRecipeTypesForBuilding(type))
+		{
+			Recipe r = Crafting.GetRecipe(rt);
+			if (null == r)
+				continue;
+			if (null == powerProducer && r.cachedOutput.Exists(ic => ic.itemType == ItemType.UtilitySteamPower))
+				powerProducer = new PowerProducer(this);
+			if (null == powerConsumer && r.cachedInput.Exists(ic => ic.itemType == ItemType.UtilitySteamPower))
+				powerConsumer = new PowerConsumer(this);
+		}
+	}
 
 	public ProgressValue CreateProgressValueForElement(ItemType element)
 	{
@@ -1172,6 +1227,19 @@ public class Building : BehaviorTarget
 		s.UnlinkBuilding(this);
 	}
 
+	/// <summary>
+	/// A linked, grown source of the resource that still holds some.
+	/// </summary>
+	public ItemSource LinkedSourceWithStock(ItemType resource)
+	{
+		foreach (ItemSource s in linkedItemSources)
+		{
+			if (null != s && !s.isBeingRemoved && s.IsGrown() && s.inventory.totalItemCount > 0 && Item.MatchesFilterCache(s.item, resource))
+				return s;
+		}
+		return null;
+	}
+
 	public int NumNonDepletedLinkedItemSources(ItemType resource)
 	{
 		int n = 0;
@@ -1249,8 +1317,7 @@ public class Building : BehaviorTarget
 
 	public static bool IsMarket(BuildingType t)
 	{
-		return t == BuildingType.Market || t == BuildingType.GeneralGoods || t == BuildingType.Hospital
-			|| t == BuildingType.SpecialtyGoods || t == BuildingType.FancyFoods;
+		return null != Data.Instance && Data.Instance.marketTypes.Contains(t);
 	}
 
 	/// <summary>

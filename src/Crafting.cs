@@ -74,6 +74,22 @@ public class Crafting
 	}
 
 	/// <summary>
+	/// Every recipe a building type can run, whether unlocked or not.
+	/// </summary>
+	public static List<RecipeType> RecipesForBuilding(BuildingType t)
+	{
+		if (t == BuildingType.School) {
+			return Data.Instance.researchRecipes;
+		}
+		List<RecipeType> list;
+		if (!Data.Instance.buildingRecipes.TryGetValue(t, out list)) {
+			list = new List<RecipeType>();
+			Data.Instance.buildingRecipes[t] = list;
+		}
+		return list;
+	}
+
+	/// <summary>
 	/// Building types with a recipe that makes the item.
 	/// </summary>
 	public static List<BuildingType> BuildingsProviding(ItemType item)

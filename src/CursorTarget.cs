@@ -560,7 +560,7 @@ public class CursorTarget
                 topHitUsesHitStructure = true;
             }
             // Hit top + structure path has top connection vertically
-            else if(cursorHitDir == 8 && Structure.PathTypeForStructureTop(structure.type) != PathType.None) 
+            else if(cursorHitDir == 8 && Structure.PathTypeForStructureTop(structure.type) != NavPathType.None) 
             {
                 topHitUsesHitStructure = true;
             }

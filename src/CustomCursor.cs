@@ -2978,7 +2978,7 @@ public class CustomCursor : MonoBehaviour
                             pathCondition.harvestItemType = harvestedItem;
                             pathCondition.agentWalkabilityFilter = selectedAgent.type;
 
-                            List<NavData> pathFound = NavManager.Instance.NavPathWithCondition(fromNode, pathCondition);
+                            List<NavData> pathFound = NavManager.Instance.NavPathWithCondition(fromNode, pathCondition, firstAgent);
 
                             // always include the last node so we should have a min size set.
                             if (null != pathFound && pathFound.Count > 1)

@@ -1335,7 +1335,7 @@ public class GameManager : MonoBehaviour {
 			message = TextDisplay.DescriptionForItem(type);
 		}
 		
-		Notification notification = new Notification(header, IconManager.SpriteForItem(type));
+		Notification notification = new Notification(header, IconManager.SpriteForItem(type), null);
 		notification.tutorialText = message;
         List<Notification> followUpNotifications = tutorialManager.NewUnlockNotifications();
         if (null != followUpNotifications) {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FullSerializer;
+using CityBoard.Serialization;
 using UnityEngine;
 
 #pragma warning disable 0618

@@ -139,7 +139,7 @@ public class GridData
             canSupportBlocksAbove = true;
         }
         else if (structureFillData.fillState == GroundFillState.Full 
-            && structureHere != null && Structure.PathTypeForStructureTop(parentBlock.structure.type) != PathType.None)
+            && structureHere != null && Structure.PathTypeForStructureTop(parentBlock.structure.type) != NavPathType.None)
         {
             canSupportBlocksAbove = true;
         }

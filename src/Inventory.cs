@@ -310,7 +310,7 @@ public class Inventory
 	}
 
 	/// <summary>
-	/// True when some slot could ever hold the type, however full it is now.
+	/// True when some slot could ever hold the type, whatever it holds now.
 	/// </summary>
 	public bool IsCompatibleType(ItemType type)
 	{
@@ -318,10 +318,7 @@ public class Inventory
 			return Item.IsSellableAtHouse(type);
 		}
 		foreach (ItemSlot slot in itemSlotList.itemSlots) {
-			if (!slot.active) {
-				continue;
-			}
-			if (slot.filledItemType != ItemType.None && slot.itemCount > 0 && slot.filledItemType != type) {
+			if (!slot.active || slot.baseSlotType == SlotType.Output) {
 				continue;
 			}
 			if (Item.IsPackage(type) && !slot.acceptsPackages) {

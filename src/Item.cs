@@ -300,12 +300,16 @@ public class Item
 		return NavModifier.None;
 	}
 
+	/// <summary>
+	/// How far agents look for a source of the item: natural resources nearby only, goods in
+	/// buildings anywhere on the map.
+	/// </summary>
 	public static int MaxResourceSearchDistance(ItemType t)
 	{
 		if (Data.Instance.naturalResources.Contains(t) || Data.Instance.naturalResourceFilters.Contains(t)) {
 			return Data.MaxSuggestionDistance;
 		}
-		return 0;
+		return 1000;
 	}
 
 	#endregion

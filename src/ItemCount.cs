@@ -5,6 +5,7 @@ using UnityEngine;
 
 [Serializable]
 public struct ItemCount : IComparable {
+    [XmlIgnore]
     public ItemType itemType;
     public int count;
     /// <summary>

@@ -1,4 +1,8 @@
-public enum NaturalResourceType
+/// <summary>
+/// Natural resources are item types (Data.naturalResources); None is the item None, which a recipe
+/// needing no resource from its surroundings names.
+/// </summary>
+public static class NaturalResourceType
 {
-	None
+	public const ItemType None = ItemType.None;
 }

@@ -42,6 +42,10 @@ public class Structure : WorldEntity
 	protected virtual void OnCreatedFromCursor(StructureType createdType)
 	{
 		type = createdType;
+		if (null == powerConduit && (type == StructureType.SteamConnector || type == StructureType.DriveShaft))
+			powerConduit = PowerConduit.Create(this);
+		if (null == powerProducer && type == StructureType.WaterWheel)
+			powerProducer = new PowerProducer(this);
 		transform.rotation = GridData.RotationForDir(IsDirectionAgnostic(type) ? GridData.dirN : facingDir);
 		BuildingManager.Instance.AddStructure(this);
 		CreateRender();
@@ -70,6 +74,8 @@ public class Structure : WorldEntity
 	{
 		if (null != powerConduit)
 			powerConduit.Remove();
+		if (null != powerProducer)
+			PowerNetworkManager.isStale = true;
 		if (null != BuildingManager.Instance)
 			BuildingManager.Instance.RemoveStructure(this);
 		if (null != block)
@@ -445,9 +451,69 @@ public class Structure : WorldEntity
 		return Item.RequiredPlantStructure(seed);
 	}
 
+	/// <summary>
+	/// The type's prefab, carrying the component that gives the type its behaviour.
+	/// </summary>
 	public static GameObject PreviewPrefab(StructureType t)
 	{
-		return Def(t).prefab;
+		ScriptableStructureDef def = Def(t);
+		if (null == def.prefab)
+		{
+			def.prefab = new GameObject(t + " Prefab");
+			def.prefab.SetActive(false);
+		}
+		if (null == def.prefab.GetComponent<Structure>())
+			def.prefab.AddComponent(ComponentTypeForStructure(t));
+		return def.prefab;
+	}
+
+	static System.Type ComponentTypeForStructure(StructureType t)
+	{
+		switch (t)
+		{
+			case StructureType.FootPath:
+			case StructureType.Road:
+			case StructureType.WoodBridge:
+			case StructureType.StoneBridge:
+				return typeof(FootPath);
+			case StructureType.ConveyorBelt:
+			case StructureType.ConveyorBeltCloth:
+			case StructureType.ConveyorBeltMagic:
+				return typeof(ConveyorBelt);
+			case StructureType.Chute: return typeof(Chute);
+			case StructureType.Rail:
+			case StructureType.RailMagic:
+			case StructureType.PoweredRail:
+				return typeof(Rail);
+			case StructureType.RailStop: return typeof(RailStop);
+			case StructureType.SteamPipe: return typeof(SteamPipe);
+			case StructureType.ManaPipe:
+			case StructureType.OmniPipe:
+				return typeof(ManaPipe);
+			case StructureType.ManaConsumer: return typeof(ManaConnector);
+			case StructureType.OmniConnector: return typeof(OmniConnector);
+			case StructureType.LogicGate: return typeof(LogicGate);
+			case StructureType.LogicFunctionCounter: return typeof(LogicFunctionCounter);
+			case StructureType.LogicFunctionMath: return typeof(LogicFunctionMath);
+			case StructureType.LogicFunctionTimer: return typeof(LogicFunctionTimer);
+			case StructureType.InventorySensor: return typeof(InventorySensor);
+			case StructureType.WaterSensor: return typeof(WaterSensor);
+			case StructureType.AgentTrigger: return typeof(AgentTrigger);
+			case StructureType.PlayerToggleSensor: return typeof(LogicStructure);
+			case StructureType.PathGate: return typeof(PathGate);
+			case StructureType.Splitter: return typeof(Splitter);
+			case StructureType.Sorter:
+			case StructureType.Pusher:
+			case StructureType.Blocker:
+			case StructureType.Filter:
+				return typeof(PathLogicStructure);
+			case StructureType.Grabber: return typeof(Grabber);
+			case StructureType.OneWay: return typeof(OneWayModifier);
+			case StructureType.TreePlanter: return typeof(TreePlanter);
+			case StructureType.FarmTile: return typeof(FarmTile);
+			case StructureType.WaterWheel: return typeof(WaterWheel);
+		}
+		return typeof(Structure);
 	}
 
 	/// <summary>

@@ -108,7 +108,7 @@ public class TargetInventoryPanel : MonoBehaviour
         else
         {
             // Add Supplies rows
-            List<ItemType> accepted = displayedTarget.ItemsAccepted();
+            List<ItemType> accepted = new List<ItemType>(displayedTarget.ItemsAccepted());
             // The supply row is created on the first accepted item, so a building accepting
             // nothing gets no empty row.
             if (accepted.Count > 0)

@@ -73,6 +73,10 @@ public class TerrainContainer : MonoBehaviour
 
     public Vector3 WorldVectorAtCenter()
     {
+        if (null == columns)
+        {
+            return transform.position;
+        }
         int n = TerrainManager.terrainSize;
         TerrainColumn center = columns[n / 2, n / 2];
         return new Vector3(minGridPosCoord.x + (n - 1) * 0.5f, center.entityHeight, minGridPosCoord.z + (n - 1) * 0.5f);

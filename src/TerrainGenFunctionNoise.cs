@@ -50,7 +50,7 @@ public class TerrainGenFunctionNoise : TerrainGenFunction
             cachedSeed = seed;
         }
         float h = Mathf.Max(scaleH, 0.01f);
-        float n = Mathf.Clamp01(0.5f + 0.5f * Gradient((x + originX) / h, (z + originZ) / h));
+        float n = Noise01((x + originX) / h, (z + originZ) / h);
 
         n = Mathf.Lerp(n, 1f - Mathf.Abs(2f * n - 1f), ridge);
         n = Mathf.Clamp(n, cutoffLow, cutoffHigh);
@@ -69,6 +69,14 @@ public class TerrainGenFunctionNoise : TerrainGenFunction
         s += (s - kneePos) * kneeAngle * past;
 
         return Mathf.Clamp((s - localOffset) * scaleV + globalOffset, globalCutoffLow, globalCutoffHigh);
+    }
+
+    /// <summary>
+    /// The same noise remapped to 0..1.
+    /// </summary>
+    public static float Noise01(float x, float z)
+    {
+        return Mathf.Clamp01(0.5f + 0.5f * Gradient(x, z));
     }
 
     /// <summary>

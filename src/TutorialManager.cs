@@ -22,9 +22,11 @@ public class TutorialManager
 	// Build objects unlocked since the player last looked at them, as "Type:Value".
 	public List<string> alerts = new List<string>();
 
-	// Build objects available when last checked; rebuilt on load, not saved.
+	// Build objects available when last checked, and the step the panel last showed; not saved.
 	[NonSerialized]
 	private HashSet<string> availableObjects;
+	[NonSerialized]
+	private TutorialState displayedState;
 
 	public static TutorialManager Instance {
 		get { return GameManager.Instance.tutorialManager; }
@@ -66,6 +68,7 @@ public class TutorialManager
 		hasConnectedMarket = false;
 		alerts.Clear();
 		availableObjects = null;
+		displayedState = TutorialState.None;
 	}
 
 	#region State
@@ -79,13 +82,15 @@ public class TutorialManager
 			return;
 		}
 		if (!ShouldDisplay()) {
+			displayedState = TutorialState.None;
 			Menu.Instance.tutorialPanel.DisableFromPreferences();
 			return;
 		}
 		if (currentState == TutorialState.None && hasCreatedBase && hasCreatedHouse && hasSpawnedAgent) {
 			currentState = TutorialState.FinishTutorial;
 		}
-		if (currentState != TutorialState.None) {
+		if (currentState != TutorialState.None && currentState != displayedState) {
+			displayedState = currentState;
 			Menu.Instance.tutorialPanel.TryDisplay(currentState);
 		}
 	}
@@ -95,13 +100,14 @@ public class TutorialManager
 		BuildingManager bm = BuildingManager.Instance;
 		hasCreatedBase |= bm.NumBuildingsOfType(BuildingType.Base) > 0;
 		hasCreatedHouse |= bm.NumBuildingsOfType(BuildingType.Lodge) > 0;
-		hasSpawnedAgent |= AgentManager.Instance.agents.Count > 0;
+		hasSpawnedAgent |= AgentManager.Instance.agents != null && AgentManager.Instance.agents.Count > 0;
 		hasCompletedResearch |= GameManager.Instance.researchCompleted.Count() > 0;
 	}
 
 	public void OnStateAnimatedIn(TutorialState state)
 	{
 		currentState = state;
+		displayedState = state;
 		hasConfirmedCompletionOfCurrentStep = false;
 	}
 

@@ -70,7 +70,8 @@ public class WorldEntity : MonoBehaviour
 
 	public virtual void DeleteFromCursor()
 	{
-		Menu.Instance.TestForStateDisplayChange(this);
+		if (null != Menu.Instance)
+			Menu.Instance.TestForStateDisplayChange(this);
 	}
 
 	/// <summary>
@@ -81,11 +82,12 @@ public class WorldEntity : MonoBehaviour
 		CustomCursor c = CustomCursor.Instance;
 		if (null != c)
 		{
-			if (c.selectedWorldEntities.worldEntities.Contains(this))
+			if (null != c.selectedWorldEntities && c.selectedWorldEntities.worldEntities.Contains(this))
 				c.selectedWorldEntities.RemoveEntity(this);
-			if (c.highlightedWorldEntities.worldEntities.Contains(this))
+			if (null != c.highlightedWorldEntities && c.highlightedWorldEntities.worldEntities.Contains(this))
 				c.highlightedWorldEntities.RemoveEntity(this);
-			c.ancillaryHighlightedEntities.Remove(this);
+			if (null != c.ancillaryHighlightedEntities)
+				c.ancillaryHighlightedEntities.Remove(this);
 		}
 		if (null != TileHighlightManager.Instance)
 			TileHighlightManager.Instance.secondaryHighlights.Remove(this);

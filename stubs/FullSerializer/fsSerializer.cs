@@ -444,6 +444,9 @@ namespace FullSerializer
                 instance = Convert.ChangeType(data.AsDouble, type, CultureInfo.InvariantCulture);
             else if (data.IsInt64)
                 instance = type == typeof(ulong) ? unchecked((ulong)data.AsInt64) : Convert.ChangeType(data.AsInt64, type, CultureInfo.InvariantCulture);
+            // NaN and the infinities are printed as the strings "NaN", "Infinity" and "-Infinity".
+            else if (data.IsString && (type == typeof(float) || type == typeof(double)))
+                instance = Convert.ChangeType(double.Parse(data.AsString, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
             else
                 return Expected(data, type, fsDataType.Double, fsDataType.Int64);
             return fsResult.Success;

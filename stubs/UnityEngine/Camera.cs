@@ -4,69 +4,59 @@ using System;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
-        static Camera mainCamera;
-
+        // The first live camera tagged MainCamera, else (no scene tags it here) the first live camera.
         public static Camera main
         {
             get
             {
-                if (mainCamera && mainCamera.isActiveAndEnabled && mainCamera.CompareTag("MainCamera")) return mainCamera;
-                mainCamera = null;
-                foreach (Camera c in FindObjectsOfType<Camera>())
-                    if (c.CompareTag("MainCamera")) return mainCamera = c;
+                Camera[] all = FindObjectsOfType<Camera>();
+                foreach (Camera c in all)
+                    if (c.enabled && c.CompareTag("MainCamera")) return c;
+                foreach (Camera c in all)
+                    if (c.enabled) return c;
                 return null;
             }
         }
-        public static Camera current => main;
-        public static Camera[] allCameras => FindObjectsOfType<Camera>();
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
-        public float aspect { get => (float)pixelWidth / Math.Max(1, pixelHeight); set { } }
-        public void Render() { }
+        public float aspect => (float)Screen.width / Math.Max(1, Screen.height);
 
-        // Camera space: x right, y up, z forward along the view.
+        // View space: x right, y up, z forward along the view.
         Vector3 ToView(Vector3 world) => transform.InverseTransformDirection(world - transform.position);
         Vector3 FromView(Vector3 view) => transform.position + transform.TransformDirection(view);
+        float HalfHeight(float depth) => orthographic ? orthographicSize : depth * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 v = ToView(position);
-            float halfH = orthographic ? orthographicSize : v.z * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            float halfW = halfH * aspect;
+            float halfH = HalfHeight(v.z);
             if (halfH == 0f) return new Vector3(0.5f, 0.5f, v.z);
-            return new Vector3(0.5f + v.x / halfW * 0.5f, 0.5f + v.y / halfH * 0.5f, v.z);
+            return new Vector3(0.5f + v.x / (halfH * aspect) * 0.5f, 0.5f + v.y / halfH * 0.5f, v.z);
         }
         public Vector3 ViewportToWorldPoint(Vector3 position)
         {
-            float halfH = orthographic ? orthographicSize : position.z * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            float halfW = halfH * aspect;
-            return FromView(new Vector3((position.x - 0.5f) * 2f * halfW, (position.y - 0.5f) * 2f * halfH, position.z));
+            float halfH = HalfHeight(position.z);
+            return FromView(new Vector3((position.x - 0.5f) * 2f * halfH * aspect, (position.y - 0.5f) * 2f * halfH, position.z));
         }
-        public Vector3 ViewportToScreenPoint(Vector3 p) => new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z);
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
-        public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-        public Ray ViewportPointToRay(Vector3 position)
+        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
+        public Vector3 WorldToScreenPoint(Vector3 position)
         {
-            Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            Vector3 far = ViewportToWorldPoint(new Vector3(position.x, position.y, orthographic ? nearClipPlane + 1f : nearClipPlane * 2f));
-            return new Ray(near, orthographic ? transform.forward : far - near);
+            Vector3 v = WorldToViewportPoint(position);
+            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
         }
-        public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
+        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            Vector3 v = ScreenToViewportPoint(position);
+            Vector3 near = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane));
+            if (orthographic) return new Ray(near, transform.forward);
+            return new Ray(near, ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane * 2f)) - near);
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace UnityEngine
         {
             public MonoBehaviour owner;
             public string method;
-            public float time, repeat;
+            public float time;
         }
 
         // Creates an active scene object carrying T, its fields filled as the scene would have them.
@@ -99,7 +99,7 @@ namespace UnityEngine
                 if (!invokes.Contains(e)) continue;
                 if (!e.owner) { invokes.Remove(e); continue; }
                 if (e.time > Time.time) continue;
-                if (e.repeat > 0f) e.time += e.repeat; else invokes.Remove(e);
+                invokes.Remove(e);
                 Send(e.owner, e.method);
             }
         }
@@ -203,12 +203,8 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float delay, float repeat) =>
-            invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + delay, repeat = repeat });
-        internal static void CancelInvoke(MonoBehaviour owner, string method) =>
-            invokes.RemoveAll(e => e.owner == owner && (method == null || e.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            invokes.Any(e => e.owner == owner && (method == null || e.method == method));
+        internal static void AddInvoke(MonoBehaviour owner, string method, float delay) =>
+            invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + delay });
 
         internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator routine)
         {

@@ -12,27 +12,19 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta => scroll;
-        public static bool anyKey => down.Count > 0;
-        public static bool anyKeyDown { get { foreach (KeyCode k in down) if (!previous.Contains(k)) return true; return false; } }
-        public static string inputString { get; private set; } = "";
-        public static bool mousePresent => true;
-        public static bool touchSupported => false;
-        public static int touchCount => 0;
 
         // Feeding, used by the start between frames.
         public static void SetKey(KeyCode key, bool pressed) { if (pressed) down.Add(key); else down.Remove(key); }
         public static void SetMouseButton(int button, bool pressed) => SetKey(KeyCode.Mouse0 + button, pressed);
         public static void SetMousePosition(Vector3 position) => mousePosition = position;
         public static void SetScroll(float delta) => scroll = new Vector2(0, delta);
-        public static void SetInputString(string text) => inputString = text ?? "";
 
-        // The frame is over: this frame's state becomes the previous one, scroll and typed text are used up.
+        // The frame is over: this frame's state becomes the previous one, the scroll is used up.
         internal static void EndFrame()
         {
             previous.Clear();
             previous.UnionWith(down);
             scroll = Vector2.zero;
-            inputString = "";
         }
 
         public static bool GetKey(KeyCode key) => down.Contains(key);
@@ -41,8 +33,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? scroll.y : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
     }
 
     // The engine's key codes (values as the engine numbers them).

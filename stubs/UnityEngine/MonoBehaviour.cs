@@ -10,23 +10,7 @@ namespace UnityEngine
     {
         internal bool awoken, started;
 
-        public bool useGUILayout { get; set; }
-
-        internal void CallMessage(string methodName, object value = null)
-        {
-            MethodInfo m = EngineLoop.FindMessage(GetType(), methodName);
-            if (m == null) return;
-            object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
-            object result = EngineLoop.Call(this, m, args);
-            if (result is IEnumerator routine) StartCoroutine(routine);
-        }
-
-        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
-        public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
+        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time);
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -38,19 +22,9 @@ namespace UnityEngine
             }
             return EngineLoop.StartRoutine(this, routine);
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            MethodInfo m = EngineLoop.FindMessage(GetType(), methodName);
-            object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
-            return StartCoroutine((IEnumerator)m.Invoke(this, args));
-        }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopRoutines(this, c => c.Holds(routine));
-        public void StopCoroutine(string methodName) => EngineLoop.StopRoutines(this, c => c.methodName == methodName);
         public void StopAllCoroutines() => EngineLoop.StopRoutines(this, c => true);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
@@ -63,41 +37,11 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
     // A running coroutine: a stack of enumerators (nested ones on top), stepped by the frame loop.
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal readonly string methodName;
         internal bool stopped, done, atEndOfFrame;
         internal int stepFrame = -1;
         internal float resumeTime = float.NegativeInfinity;
@@ -107,7 +51,6 @@ namespace UnityEngine
         {
             this.owner = owner;
             stack.Push(routine);
-            methodName = routine.GetType().Name is string n && n.StartsWith("<") ? n.Substring(1, Math.Max(0, n.IndexOf('>') - 1)) : null;
         }
 
         internal bool Holds(IEnumerator routine) => stack.Contains(routine);

@@ -82,7 +82,7 @@ namespace UnityEngine
                 if (!g.activeInHierarchy) continue;
                 if (type == typeof(GameObject)) { result.Add(g); continue; }
                 foreach (Component c in g.components)
-                    if (type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)) result.Add(c);
+                    if (type.IsInstanceOfType(c)) result.Add(c);
             }
             return result.ToArray();
         }

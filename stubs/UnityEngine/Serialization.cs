@@ -16,21 +16,21 @@ namespace UnityEngine
         internal static bool IsEngineType(Type t) => t.Assembly == engine;
 
         // The fields the engine's serializer keeps: public or [SerializeField], of a type it can write.
-        // For the engine's own types (all) every instance field below Object/Component/Behaviour.
-        internal static FieldInfo[] Of(Type type, bool all)
+        // For a copy, also every field the engine stand-in itself declares (its state), but [NonSerialized] ones.
+        internal static FieldInfo[] Of(Type type, bool forCopy)
         {
-            if (cache.TryGetValue((type, all), out FieldInfo[] found)) return found;
+            if (cache.TryGetValue((type, forCopy), out FieldInfo[] found)) return found;
             var list = new List<FieldInfo>();
             for (Type t = type; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(Transform); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (all || Serialized(f)) list.Add(f);
+                    if (forCopy && IsEngineType(t) ? !f.IsDefined(typeof(NonSerializedAttribute), false) : Serialized(f)) list.Add(f);
             found = list.ToArray();
-            cache[(type, all)] = found;
+            cache[(type, forCopy)] = found;
             return found;
         }
 
         static bool Serialized(FieldInfo f) =>
-            !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && CanWrite(f.FieldType, true);
+            !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && CanWrite(f.FieldType, true);
 
         internal static bool CanWrite(Type t, bool allowCollection)
         {
@@ -39,11 +39,11 @@ namespace UnityEngine
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return allowCollection && CanWrite(t.GetGenericArguments()[0], false);
             if (t.Namespace != null && t.Namespace.StartsWith("System")) return false;
             if (t.IsValueType) return true;
-            return t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t);
+            return t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t);
         }
 
         internal static bool IsPlainSerializable(Type t) =>
-            t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && t != typeof(string)
+            t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(t) && t != typeof(string)
             && !t.IsArray && (t.Namespace == null || !t.Namespace.StartsWith("System")) && !typeof(Delegate).IsAssignableFrom(t)
             && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
     }
@@ -57,7 +57,7 @@ namespace UnityEngine
             GameObject copy = Build(source, map, pairs);
             copy.name = source.name + "(Clone)";
             copy.asset = true;
-            foreach (var (from, to) in pairs) CopyFields(from, to, map, Fields.IsEngineType(from.GetType()), 0);
+            foreach (var (from, to) in pairs) CopyFields(from, to, map, 0);
             Transform t = copy.transform, s = source.transform;
             t.localPosition = s.position;
             t.localRotation = s.rotation;
@@ -81,7 +81,7 @@ namespace UnityEngine
 
         static GameObject Build(GameObject source, Dictionary<Object, Object> map, List<(Component, Component)> pairs)
         {
-            var g = new GameObject(source.name, true) { layer = source.layer, tag = source.tag, hideFlags = source.hideFlags, isStatic = source.isStatic };
+            var g = new GameObject(source.name, true) { layer = source.layer, tag = source.tag, hideFlags = source.hideFlags };
             g.SetActiveRaw(source.activeSelf);
             map[source] = g;
             foreach (Component c in source.components)
@@ -115,15 +115,15 @@ namespace UnityEngine
         internal static Object CloneAsset(Object original)
         {
             var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-            CopyFields(original, copy, new Dictionary<Object, Object>(), Fields.IsEngineType(original.GetType()), 0);
+            CopyFields(original, copy, new Dictionary<Object, Object>(), 0);
             copy.name = original.name + "(Clone)";
             return copy;
         }
 
-        internal static void CopyFields(object from, object to, Dictionary<Object, Object> map, bool all, int depth)
+        internal static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth)
         {
-            foreach (FieldInfo f in Fields.Of(from.GetType(), all))
-                f.SetValue(to, CopyValue(f.GetValue(from), map, all, depth));
+            foreach (FieldInfo f in Fields.Of(from.GetType(), true))
+                f.SetValue(to, CopyValue(f.GetValue(from), map, Fields.IsEngineType(f.DeclaringType), depth));
         }
 
         static object CopyValue(object v, Dictionary<Object, Object> map, bool all, int depth)
@@ -148,10 +148,11 @@ namespace UnityEngine
                 foreach (object x in (IList)v) n.Add(CopyValue(x, map, all, depth + 1));
                 return n;
             }
+            if (all && t.Namespace == "System.Collections.Generic") return Activator.CreateInstance(t, v);
             if (depth < 10 && Fields.IsPlainSerializable(t))
             {
                 object n = Activator.CreateInstance(t, true);
-                CopyFields(v, n, map, all && Fields.IsEngineType(t), depth + 1);
+                CopyFields(v, n, map, depth + 1);
                 return n;
             }
             return v;

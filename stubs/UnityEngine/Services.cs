@@ -17,17 +17,13 @@ namespace UnityEngine
         public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-
     public static class Screen
     {
         static Resolution current = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
 
         public static int width => current.width;
         public static int height => current.height;
-        public static float dpi => 96f;
         public static bool fullScreen { get; set; } = true;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
         public static Resolution currentResolution => current;
         public static Resolution[] resolutions { get; } =
         {
@@ -40,11 +36,6 @@ namespace UnityEngine
         {
             current = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate == 0 ? 60 : preferredRefreshRate };
             fullScreen = fullscreen;
-        }
-        public static void SetResolution(int width, int height, FullScreenMode mode, int preferredRefreshRate = 0)
-        {
-            SetResolution(width, height, mode != FullScreenMode.Windowed, preferredRefreshRate);
-            fullScreenMode = mode;
         }
     }
 
@@ -63,33 +54,24 @@ namespace UnityEngine
                 {
                     string env = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
                     dataDir = !string.IsNullOrEmpty(env) ? env
-                        : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "blockgame");
+                        : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".game-data");
                     Directory.CreateDirectory(dataDir);
                 }
                 return dataDir;
             }
         }
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
         public static string version => "1.0";
-        public static string unityVersion => "stand-in";
-        public static string productName => "Game";
-        public static string companyName => "";
         public static bool isEditor => false;
-        public static bool isPlaying => true;
         public static bool isFocused => true;
-        public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform =>
             OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
 
-        public static event Action quitting;
         public static bool quitRequested { get; private set; }
 
-        public static void Quit() { quitRequested = true; quitting?.Invoke(); }
-        public static void Quit(int exitCode) => Quit();
+        public static void Quit() => quitRequested = true;
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
     }
 
@@ -103,10 +85,8 @@ namespace UnityEngine
         public static string graphicsDeviceName => "none";
         public static string graphicsDeviceVendor => "none";
         public static string graphicsDeviceVersion => "none";
-        public static int graphicsMemorySize => 0;
         public static bool supportsComputeShaders => false;
         public static bool supportsInstancing => false;
-        public static string deviceUniqueIdentifier => Environment.MachineName;
     }
 
     public enum ShadowQuality { Disable, HardOnly, All }
@@ -120,7 +100,6 @@ namespace UnityEngine
         public static ShadowResolution shadowResolution { get; set; } = ShadowResolution.Medium;
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
         public static int vSyncCount { get; set; } = 1;
-        public static int antiAliasing { get; set; }
     }
 
     public enum CursorMode { Auto, ForceSoftware }
@@ -160,7 +139,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
         public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
         public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
         public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);

@@ -19,7 +19,6 @@ namespace UnityEngine.EventSystems
                 if (!active) active = new GameObject("EventSystem").AddComponent<EventSystem>();
                 return active;
             }
-            set => active = value;
         }
 
         public GameObject currentSelectedGameObject { get; private set; }

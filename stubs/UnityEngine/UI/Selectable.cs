@@ -86,8 +86,6 @@ namespace UnityEngine.UI
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
 
-        public bool isFocused { get; private set; }
-
         public string text
         {
             get => value;
@@ -116,12 +114,10 @@ namespace UnityEngine.UI
             set => m_TextComponent = value;
         }
 
-        // A click selects the field and starts editing.
+        // A click selects the field for editing.
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left || !isActiveAndEnabled || !interactable) return;
-            Select();
-            isFocused = true;
+            if (eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled && interactable) Select();
         }
     }
 }

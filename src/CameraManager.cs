@@ -1,0 +1,202 @@
+using UnityEngine;
+
+/// <summary>
+/// The player's camera rig: a pivot on the ground turned by playerRotation, a vertical rotator
+/// tilted by elevation and the camera pulled back by zoom. Its state is written to and read from
+/// save files, and kept aside on request.
+/// </summary>
+public class CameraManager : MonoBehaviour
+{
+    /// <summary>
+    /// A screen effect on the camera that the video preferences switch on or off.
+    /// </summary>
+    public class ImageEffect : MonoBehaviour
+    {
+    }
+
+    private static CameraManager instance;
+
+    /// <summary>
+    /// The rig is part of the main scene; it is made on first use.
+    /// </summary>
+    public static CameraManager Instance
+    {
+        get
+        {
+            if (null == instance)
+            {
+                new GameObject("Camera Manager").AddComponent<CameraManager>();
+            }
+            return instance;
+        }
+    }
+
+    public const float DefaultElevation = 50f;
+    public const float DefaultZoom = 24f;
+    public const float DefaultRotation = 45f;
+
+    public Camera gameCamera;
+    public Transform verticalRotator;
+    public ImageEffect tiltShift;
+    public ImageEffect antialiasing;
+    public ImageEffect ambientOcclusion;
+    public ProgressAnimator welcomeAnimation;
+
+    public float playerRotation = DefaultRotation;
+    public float elevation = DefaultElevation;
+    public float zoom = DefaultZoom;
+    public Bounds cameraBounds;
+
+    private bool hasTempState;
+    private Vector3 tempPosition;
+    private float tempRotation;
+    private float tempElevation;
+    private float tempZoom;
+
+    void Awake()
+    {
+        instance = this;
+        if (null == verticalRotator)
+        {
+            verticalRotator = new GameObject("Vertical Rotator").transform;
+        }
+        verticalRotator.SetParent(transform, false);
+        if (null == gameCamera)
+        {
+            gameCamera = new GameObject("Game Camera").AddComponent<Camera>();
+        }
+        gameCamera.transform.SetParent(verticalRotator, false);
+        gameCamera.gameObject.tag = "MainCamera";
+        if (null == tiltShift)
+        {
+            tiltShift = gameCamera.gameObject.AddComponent<ImageEffect>();
+        }
+        if (null == antialiasing)
+        {
+            antialiasing = gameCamera.gameObject.AddComponent<ImageEffect>();
+        }
+        if (null == ambientOcclusion)
+        {
+            ambientOcclusion = gameCamera.gameObject.AddComponent<ImageEffect>();
+        }
+        if (null == welcomeAnimation)
+        {
+            welcomeAnimation = new ProgressAnimator(1f);
+        }
+        ApplyState();
+    }
+
+    void Update()
+    {
+        welcomeAnimation.UpdateWithTime(TimeManager.deltaMenuTime);
+    }
+
+    private void ApplyState()
+    {
+        transform.rotation = Quaternion.Euler(0f, playerRotation, 0f);
+        verticalRotator.localRotation = Quaternion.Euler(elevation, 0f, 0f);
+        gameCamera.transform.localPosition = new Vector3(0f, 0f, -zoom);
+        gameCamera.transform.localRotation = Quaternion.identity;
+    }
+
+    public void SaveCameraState(GameSaveFile file)
+    {
+        file.cameraTransform = new TransformData(transform);
+        file.cameraElevation = elevation;
+        file.cameraZoom = zoom;
+        file.cameraRotation = playerRotation;
+    }
+
+    /// <summary>
+    /// Files without a camera keep the current view; a zoom of zero is taken as not saved.
+    /// </summary>
+    public void RestoreCameraState(GameSaveFile file)
+    {
+        if (null != file.cameraTransform)
+        {
+            transform.position = file.cameraTransform.GetPosition();
+        }
+        playerRotation = file.cameraRotation;
+        elevation = file.cameraElevation;
+        if (file.cameraZoom > 0f)
+        {
+            zoom = file.cameraZoom;
+        }
+        ApplyState();
+    }
+
+    public void SaveTempCameraState()
+    {
+        hasTempState = true;
+        tempPosition = transform.position;
+        tempRotation = playerRotation;
+        tempElevation = elevation;
+        tempZoom = zoom;
+    }
+
+    public void RestoreTempCameraState()
+    {
+        if (!hasTempState)
+        {
+            return;
+        }
+        transform.position = tempPosition;
+        playerRotation = tempRotation;
+        elevation = tempElevation;
+        zoom = tempZoom;
+        ApplyState();
+    }
+
+    public void ResetView()
+    {
+        transform.position = cameraBounds.size == Vector3.zero ? Vector3.zero : cameraBounds.center;
+        playerRotation = DefaultRotation;
+        elevation = DefaultElevation;
+        zoom = DefaultZoom;
+        ApplyState();
+    }
+
+    public void CenterOn(GameObject target)
+    {
+        if (null == target)
+        {
+            return;
+        }
+        transform.position = ClampedToBounds(target.transform.position);
+    }
+
+    /// <summary>
+    /// The pivot may travel over every terrain chunk that exists.
+    /// </summary>
+    public void CalculateCameraBounds()
+    {
+        bool hasAny = false;
+        Bounds b = new Bounds();
+        foreach (TerrainContainer container in TerrainManager.Instance.terrainDictionary.Values)
+        {
+            Vector3 min = new GridPos(container.minGridPosCoord.x, 0, container.minGridPosCoord.z).WorldVector;
+            Vector3 max = new GridPos(container.maxGridPosCoord.x, 0, container.maxGridPosCoord.z).WorldVector;
+            if (!hasAny)
+            {
+                b.SetMinMax(Vector3.Min(min, max), Vector3.Max(min, max));
+                hasAny = true;
+            }
+            else
+            {
+                b.Encapsulate(min);
+                b.Encapsulate(max);
+            }
+        }
+        cameraBounds = b;
+        transform.position = ClampedToBounds(transform.position);
+    }
+
+    private Vector3 ClampedToBounds(Vector3 p)
+    {
+        if (cameraBounds.size == Vector3.zero)
+        {
+            return p;
+        }
+        return new Vector3(Mathf.Clamp(p.x, cameraBounds.min.x, cameraBounds.max.x), p.y, Mathf.Clamp(p.z, cameraBounds.min.z, cameraBounds.max.z));
+    }
+}
