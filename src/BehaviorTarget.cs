@@ -31,6 +31,10 @@ public class BehaviorTarget : WorldEntity
         if (null == dataLog)
         {
             dataLog = GetComponent<DataLog>();
+            if (null == dataLog)
+            {
+                dataLog = gameObject.AddComponent<DataLog>();
+            }
         }
     }
 

@@ -741,11 +741,6 @@ public class BlockManager : MonoBehaviour
         }
         primaryBiomeIndex = randomlyAvailableBiomes.IndexOf(primaryBiome);
         optionalPrimaryBiome = primaryBiomeIndex < 0 ? primaryBiome : null;
-        primaryBiome.genFunction.CacheCalculations();
-        foreach (Biome b in randomlyAvailableBiomes)
-        {
-            b.genFunction.CacheCalculations();
-        }
         startChunkRadius = mapSize == MapSizeType.ExtremeSmall ? 0 : 1;
         InitializeRandomSeed(GameManager.Instance.rng.Next());
         InitializeDefaultItemGenData();
@@ -753,11 +748,20 @@ public class BlockManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Rebuilds the start region from the current biomes, seed and flags, replacing the map.
+    /// Rebuilds the start region from the current biomes, seed and flags, replacing the map. The
+    /// biomes are recached first, as the generator menu may have changed them.
     /// </summary>
     public void BuildMapWithCurrentParameters()
     {
         ClearGridData();
+        if (null != PrimaryBiome())
+        {
+            PrimaryBiome().genFunction.CacheCalculations();
+        }
+        foreach (Biome b in randomlyAvailableBiomes)
+        {
+            b.genFunction.CacheCalculations();
+        }
         originFlatHeight = Mathf.Max(TerrainColumn.Snap(BlendedBiomeHeight(0f, 0f)), seaLevel + GridPos.blockHeight);
         for (int cx = -startChunkRadius; cx <= startChunkRadius; cx++)
         {

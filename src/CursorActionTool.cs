@@ -931,7 +931,7 @@ public class CursorActionTool : CursorAction
 				BuildingType buildingType = this.MovedBuildingType();
 				if (BuildingType.None != buildingType)
 				{
-					PreviewTool cursorPreview = this.c.cursorPreview;
+					CursorPreview cursorPreview = this.c.cursorPreview;
 					OffsetType offset = Building.RenderOffset(buildingType);
 					cursorPreview.PositionBuildPreview(offset);
 				}
@@ -944,7 +944,7 @@ public class CursorActionTool : CursorAction
 		}
 		else
 		{
-			PreviewTool cursorPreview2 = this.c.cursorPreview;
+			CursorPreview cursorPreview2 = this.c.cursorPreview;
 			cursorPreview2.PositionBuildPreview(OffsetType.None);
 		}
 	}

@@ -100,7 +100,7 @@ public class CursorDisplay : MonoBehaviour
             return;
         }
 
-        if (c.targetDragDirection != AgentDirection.None)
+        if (c.targetDragDirection != TargetDragDirection.None)
         {
             if (c.transferItemTypes.Count == 1)
             {

@@ -560,7 +560,7 @@ public class CursorPreview : MonoBehaviour
             ShowPreviewPath(previewLine, Color.red);
         }
 
-        if (Menu.Instance.OverlayState() != OverlayState.None)
+        if (Menu.Instance.OverlayState() != StructureOverlayLayer.None)
         {
             previewLine.sharedMaterial = previewLineOverlay;
         }

@@ -190,7 +190,7 @@ public class DropOffItem : MoveItem {
     /// </summary>
     public override void OnCompleted() {
         bool completeItem = true;
-        if (BehaviorInvalidReason.None == invalidReason && null != moveItemTarget.structure) { //if we were able to drop off but there's still items to drop off, try again but do not do more lifecycle
+        if (InvalidBehaviorReason.None == invalidReason && null != moveItemTarget.structure) { //if we were able to drop off but there's still items to drop off, try again but do not do more lifecycle
             if (itemAgent.inventory.totalItemCount > 0) {
                 completeItem = false;
             }

@@ -26,6 +26,8 @@ public class ItemAgent : ItemConveyor
     public EntityAlertType entityAlertState;
 
     private float obstructionWaitTime;
+    private int pathFailures;
+    private const int MaxPathFailures = 3;
 
     protected override void Awake()
     {
@@ -34,6 +36,11 @@ public class ItemAgent : ItemConveyor
         defaultBehaviors = new List<Behavior>();
         encounteredObstructions = new HashSet<NavData>();
         targetPositions = new List<Vector3>();
+        // the debug display only runs once LoadDebug hands it an agent
+        if (null != agentDebug && null == agentDebug.conveyor)
+        {
+            agentDebug.enabled = false;
+        }
     }
 
     public static GameObject AgentPrefab(ItemType agentType)
@@ -234,6 +241,7 @@ public class ItemAgent : ItemConveyor
         }
         commandBehaviorIndex = 0;
         encounteredObstructions.Clear();
+        pathFailures = 0;
         recalcCooldown = 0;
         SelectCurrentBehavior();
     }
@@ -375,14 +383,16 @@ public class ItemAgent : ItemConveyor
         if (null == next)
         {
             SetAsIdle();
-            if (commandBehaviors.Count > 0)
-            {
-                QueueBehaviorRecalc(1f);
-                SetEntityAlertState(EntityAlertType.AgentIsIdle);
-            }
-            else
+            if (commandBehaviors.Count == 0)
             {
                 SetEntityAlertState(EntityAlertType.AgentHasNoCommand);
+                return;
+            }
+            SetEntityAlertState(EntityAlertType.AgentIsIdle);
+            // commands that may still become possible are tried again now and then
+            if (commandBehaviors.Exists(b => !b.IsPermanentlyInvalid()))
+            {
+                QueueBehaviorRecalc(1f);
             }
             return;
         }
@@ -587,6 +597,7 @@ public class ItemAgent : ItemConveyor
         path = newPath;
         pathIndex = 0;
         pathState = PathfindState.Valid;
+        pathFailures = 0;
         if (midStep)
         {
             moveState = MoveState.Moving;
@@ -599,7 +610,9 @@ public class ItemAgent : ItemConveyor
     }
 
     /// <summary>
-    /// The target is dropped: a picked one for good, a searched one to be searched again later.
+    /// A blocked way may clear, so the behaviour is tried again a little later; after several
+    /// failures in a row its target is dropped: a picked one for good, a searched one to be searched
+    /// again.
     /// </summary>
     private void OnPathNotFound()
     {
@@ -610,16 +623,18 @@ public class ItemAgent : ItemConveyor
         lastPathNode = occupiedNode;
         nextPathNode = occupiedNode;
         Behavior failed = currentBehavior;
-        failed.ClearInvalidTarget();
+        pathFailures++;
+        if (pathFailures >= MaxPathFailures)
+        {
+            pathFailures = 0;
+            failed.ClearInvalidTarget();
+        }
         if (!failed.isInvalid)
         {
+            failed.invalidReason = InvalidBehaviorReason.MissingTarget;
             commandBehaviorIndex++;
-            QueueBehaviorRecalc(1f);
         }
-        else
-        {
-            recalcCooldown = Mathf.Max(recalcCooldown, 1f);
-        }
+        QueueBehaviorRecalc(1f);
     }
 
     protected override void OnFullyArrivedAtOccupiedNode()

@@ -28,7 +28,6 @@ public class TerrainGenFunctionStack : TerrainGenFunction
     {
         TerrainGenFunction function = Create(functionType);
         functions.Add(function);
-        CacheCalculations();
         return function;
     }
 

@@ -808,7 +808,7 @@ public class TileHighlightManager : MonoBehaviour {
                         // static layer underneath stays visible.
                         if (highlightFlaggedTiles || !staticFlaggedPositions.Contains(previewActionBlock))
                         {
-                            if (CustomCursor.Instance.primaryAction.PreviewTileActionResult(previewActionBlock) == CursorPreviewResult.Valid)
+                            if (CustomCursor.Instance.primaryAction.PreviewTileActionResult(previewActionBlock) == InvalidReason.None)
                             {
                                 PreviewTile pt = tilePool.PooledObject();
                                 HighlightType highlightType;

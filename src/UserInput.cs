@@ -304,7 +304,7 @@ public class UserInput : MonoBehaviour {
     private void TestHotbar(int hotbarNum) {
         if (isShiftButtonDown) {
             SoundManager.PlayInterfaceSoundEffect(SoundEffectType.BuildBlock);
-            CursorActionParameters primaryAction = CustomCursor.Instance.primaryAction;
+            CursorAction primaryAction = CustomCursor.Instance.primaryAction;
             Menu.Instance.hotbarPanel.SetHotbarNum(hotbarNum, primaryAction.Value());
             Menu.Instance.hotbarPanel.StoreHotbarNum(hotbarNum);
         } else {

@@ -10,6 +10,15 @@ public static class Program
     // The objects the scene holds; the game creates the rest through StartupManager's prefabs.
     public static readonly Type[] SceneTypes =
     {
+        typeof(GameManager),
+        typeof(BlockManager),
+        typeof(NavManager),
+        typeof(AgentManager),
+        typeof(TargetManager),
+        typeof(WaterManager),
+        typeof(RenderManager),
+        typeof(CameraManager),
+        typeof(CustomCursor),
         typeof(StartupManager),
     };
 
