@@ -32,6 +32,7 @@ public class AgentData : PropertyList
     /// Filled by CreateAgent from occupiedNodeString.
     /// </summary>
     [System.NonSerialized]
+    [XmlIgnore]
     public NavData restoredOccupiedNode;
 
     public AgentData() { }

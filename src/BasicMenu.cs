@@ -138,6 +138,12 @@ public class BasicMenu : MenuPanel
     public void OnSavePressed() { ShowMenu(MenuFunction.Save); }
     public void OnLoadPressed() { ShowMenu(MenuFunction.Load); }
     public void OnOptionsPressed() { ShowMenu(MenuFunction.Options); }
+    public void OnHelpPressed() { ShowMenu(MenuFunction.Help); }
+    public void OnAudioPressed() { ShowMenu(MenuFunction.Audio); }
+    public void OnVideoPressed() { ShowMenu(MenuFunction.Video); }
+    public void OnInterfacePressed() { ShowMenu(MenuFunction.Interface); }
+    public void OnGameplayPressed() { ShowMenu(MenuFunction.Gameplay); }
+    public void OnControlsPressed() { ShowMenu(MenuFunction.Controls); }
     public void OnQuitToMainPressed() { ShowMenu(MenuFunction.QuitToMain); }
     public void OnQuitWithoutSavingPressed() { ShowMenu(queuedMenuFunction == MenuFunction.Exit ? MenuFunction.ExitWithoutSaving : MenuFunction.QuitWithoutSaving); }
     public void OnExitPressed() { ShowMenu(MenuFunction.Exit); }

@@ -1416,7 +1416,18 @@ public class Building : BehaviorTarget
 		prefab.SetActive(false);
 		switch (t)
 		{
-			case BuildingType.Base: prefab.AddComponent<Base>(); break;
+			case BuildingType.Base:
+				Base b = prefab.AddComponent<Base>();
+				// the parts its level turns on are children of the prefab
+				foreach (System.Reflection.FieldInfo f in typeof(Base).GetFields())
+				{
+					if (f.FieldType != typeof(GameObject))
+						continue;
+					GameObject part = new GameObject(f.Name);
+					part.transform.SetParent(prefab.transform, false);
+					f.SetValue(b, part);
+				}
+				break;
 			case BuildingType.Lodge: prefab.AddComponent<House>(); break;
 			case BuildingType.Farm: prefab.AddComponent<Farm>(); break;
 			case BuildingType.OmniTemple: prefab.AddComponent<OmniTemple>(); break;

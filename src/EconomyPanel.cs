@@ -24,7 +24,10 @@ public class EconomyPanel : InspectionPanel
 
     void Update()
     {
-        UpdateProductionDisplay();
+        if (GameManager.Instance.gameState == GameState.InGame)
+        {
+            UpdateProductionDisplay();
+        }
     }
 
     public override void CheckModalHotkeys()

@@ -85,6 +85,14 @@ public class MenuListPanel : MenuPanel
     }
 
     /// <summary>
+    /// A list menu takes the screen until dismissed, unless the panel says otherwise.
+    /// </summary>
+    public override MenuClassification IsModal()
+    {
+        return MenuClassification.ModalExclusiveDismissable;
+    }
+
+    /// <summary>
     /// After a list is refilled; the scroll extent is the layout engine's, so nothing is kept here.
     /// </summary>
     public void ResetBounds()

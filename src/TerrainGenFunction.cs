@@ -1,3 +1,4 @@
+using System.Xml.Serialization;
 using UnityEngine;
 
 /// <summary>
@@ -5,11 +6,15 @@ using UnityEngine;
 /// value that starts at 0; the result is the world height at (x, z). Evaluate gives the function's
 /// own value (also when it serves as a mask or an operand), Apply joins it to the running value.
 /// </summary>
+[XmlInclude(typeof(TerrainGenFunctionStack)), XmlInclude(typeof(TerrainGenFunctionNoise)), XmlInclude(typeof(TerrainGenFunctionComparator))]
+[XmlInclude(typeof(TerrainGenFunctionScale)), XmlInclude(typeof(TerrainGenFunctionConstant))]
 public abstract class TerrainGenFunction
 {
     public string displayName;
     public bool bypass;
     public TerrainGenFunction inputMask;
+    // no mode is named, so XML saves leave it out
+    [XmlIgnore]
     public TerrainGenBlend blend;
 
     public abstract float Evaluate(float x, float z, float input, int seed);

@@ -143,7 +143,7 @@ namespace UnityEngine
         // root turned active or inactive in the hierarchy: Awake/OnEnable or OnDisable below it.
         internal static void ActivationChanged(GameObject root, bool nowActive)
         {
-            foreach (GameObject g in root.Walk(true).Where(x => x.activeSelf || x == root).ToArray())
+            foreach (GameObject g in ActiveBranch(root).ToArray())
             {
                 if (g.activeInHierarchy != nowActive) continue;
                 foreach (Component c in g.components.ToArray())
@@ -157,6 +157,15 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        // root and the objects below it reached through children that are active themselves.
+        static IEnumerable<GameObject> ActiveBranch(GameObject root)
+        {
+            yield return root;
+            foreach (Transform child in root.transform.children.ToArray())
+                if (child.gameObject.activeSelf)
+                    foreach (GameObject g in ActiveBranch(child.gameObject)) yield return g;
         }
 
         internal static void EnabledChanged(MonoBehaviour m, bool enabled)
@@ -230,7 +239,9 @@ namespace UnityEngine
             switch (obj)
             {
                 case GameObject g:
-                    if (g.activeInHierarchy) ActivationChanged(g, false);
+                    bool wasActive = g.activeInHierarchy;
+                    g.destroyed = true; // inactive from here on
+                    if (wasActive) ActivationChanged(g, false);
                     g.transform.parentRef?.children.Remove(g.transform);
                     g.transform.parentRef = null;
                     foreach (GameObject x in g.Walk(true).ToArray())

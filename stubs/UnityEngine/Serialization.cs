@@ -161,57 +161,60 @@ namespace UnityEngine
 
     static class Wiring
     {
-        // How many scene objects deep the filling goes; a component type is never made again below itself.
-        const int MaxDepth = 4;
+        // How many objects deep a scene object or prefab is filled below itself. Past that, and for a
+        // component type already on the way down, a field takes an object of its type already made
+        // below the same root, or stays null.
+        const int MaxDepth = 5;
 
-        internal static void Wire(Component c) => Fill(c, c.gameObject, new List<Type> { c.GetType() }, new HashSet<object>());
+        // Prefabs are shared, as assets are: one per name.
+        static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+
+        sealed class Pass
+        {
+            public readonly HashSet<object> visited = new HashSet<object>();
+            public readonly Dictionary<Type, Component> made = new Dictionary<Type, Component>();
+        }
+
+        internal static void Wire(Component c) => Fill(c, c.gameObject, new List<Type> { c.GetType() }, new Pass());
 
         // Fills the null serialized fields of target, whose scene objects go below owner.
-        static void Fill(object target, GameObject owner, List<Type> path, HashSet<object> visited)
+        static void Fill(object target, GameObject owner, List<Type> path, Pass pass)
         {
-            if (!visited.Add(target)) return;
+            if (!pass.visited.Add(target)) return;
+            if (target is Component self) pass.made.TryAdd(self.GetType(), self);
             foreach (FieldInfo f in Fields.Of(target.GetType(), false))
             {
                 if (f.GetValue(target) != null) continue;
-                object value = Make(f.FieldType, f.Name, owner, path, visited);
+                object value = Make(f.FieldType, f.Name, owner, path, pass);
                 if (value != null) f.SetValue(target, value);
             }
         }
 
-        static object Make(Type type, string fieldName, GameObject owner, List<Type> path, HashSet<object> visited)
+        static object Make(Type type, string fieldName, GameObject owner, List<Type> path, Pass pass)
         {
             if (type == typeof(string)) return "";
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
             bool prefab = fieldName.EndsWith("prefab", StringComparison.OrdinalIgnoreCase) && fieldName.Length > 6;
-            bool deeper = path.Count <= MaxDepth;
             if (type == typeof(GameObject))
             {
-                if (!deeper) return null;
-                if (!prefab) return NewObject(fieldName, owner, false);
+                if (!prefab) return path.Count <= MaxDepth ? NewObject(fieldName, owner, false) : null;
                 string typeName = char.ToUpperInvariant(fieldName[0]) + fieldName.Substring(1, fieldName.Length - 7);
                 Type componentType = FindComponentType(typeName);
-                if (componentType != null && path.Contains(componentType)) return null;
-                GameObject p = NewObject(componentType?.Name ?? typeName, null, true);
-                if (componentType != null) Fill(p.AddComponent(componentType), p, With(path, componentType), visited);
-                return p;
+                return Prefab(componentType?.Name ?? typeName, componentType);
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
-                if (!deeper || type.IsAbstract || path.Contains(type)) return null;
-                GameObject g = NewObject(prefab ? type.Name : fieldName, prefab ? null : owner, prefab);
+                type = Concrete(type);
+                if (type == null) return null;
+                if (prefab) return Prefab(type.Name, type).GetComponent(type);
+                if (path.Count > MaxDepth || path.Contains(type)) return pass.made.TryGetValue(type, out Component existing) ? existing : null;
+                GameObject g = NewObject(fieldName, owner, false);
                 Component c = g.GetComponent(type) ?? g.AddComponent(type);
-                Fill(c, g, With(path, type), visited);
+                Fill(c, g, With(path, type), pass);
                 return c;
             }
-            if (typeof(ScriptableObject).IsAssignableFrom(type))
-            {
-                if (!deeper || type.IsAbstract || path.Contains(type)) return null;
-                ScriptableObject so = ScriptableObject.CreateInstance(type);
-                so.name = fieldName;
-                Fill(so, owner, With(path, type), visited);
-                return so;
-            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type)) return null; // data assets are not made up
             if (typeof(Object).IsAssignableFrom(type))
             {
                 // Missing art (sprites, materials, meshes, clips): a blank placeholder named after the field.
@@ -223,10 +226,28 @@ namespace UnityEngine
             if (Fields.IsPlainSerializable(type) && !path.Contains(type) && path.Count < 12)
             {
                 object o = Activator.CreateInstance(type, true);
-                Fill(o, owner, With(path, type), visited);
+                Fill(o, owner, With(path, type), pass);
                 return o;
             }
             return null;
+        }
+
+        // An inactive prefab (outside the scene) carrying the component, made once per name.
+        static GameObject Prefab(string name, Type componentType)
+        {
+            if (prefabs.TryGetValue(name, out GameObject p)) return p;
+            prefabs[name] = p = NewObject(name, null, true);
+            if (componentType != null) Fill(p.AddComponent(componentType), p, new List<Type> { componentType }, new Pass());
+            return p;
+        }
+
+        // An engine type that is abstract (a LayoutGroup, a Graphic) stands for its first concrete kind.
+        static Type Concrete(Type type)
+        {
+            if (!type.IsAbstract) return type;
+            if (!Fields.IsEngineType(type)) return null;
+            return type.Assembly.GetTypes().Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && t.IsPublic)
+                .OrderBy(t => t.Name, StringComparer.Ordinal).FirstOrDefault();
         }
 
         static List<Type> With(List<Type> path, Type t) => new List<Type>(path) { t };
