@@ -1005,6 +1005,9 @@ public class Building : BehaviorTarget
 		}
 		if (addedGoods)
 			OnInventoryChanged(InventoryChangeMode.Add);
+		// research this run finished leaves the schools running it
+		if (GameManager.IsObsoleteResearchFlagged)
+			GameManager.Instance.RemoveObsoleteResearch();
 		GameManager.Instance.isSaveFileStale = true;
 	}
 

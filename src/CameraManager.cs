@@ -17,19 +17,9 @@ public class CameraManager : MonoBehaviour
     private static CameraManager instance;
 
     /// <summary>
-    /// The rig is part of the main scene; it is made on first use.
+    /// The rig is part of the main scene.
     /// </summary>
-    public static CameraManager Instance
-    {
-        get
-        {
-            if (null == instance)
-            {
-                new GameObject("Camera Manager").AddComponent<CameraManager>();
-            }
-            return instance;
-        }
-    }
+    public static CameraManager Instance => instance;
 
     public const float DefaultElevation = 50f;
     public const float DefaultZoom = 24f;
@@ -56,33 +46,11 @@ public class CameraManager : MonoBehaviour
     void Awake()
     {
         instance = this;
-        if (null == verticalRotator)
-        {
-            verticalRotator = new GameObject("Vertical Rotator").transform;
-        }
+        // the camera hangs below the vertical rotator, which turns below the rig
         verticalRotator.SetParent(transform, false);
-        if (null == gameCamera)
-        {
-            gameCamera = new GameObject("Game Camera").AddComponent<Camera>();
-        }
         gameCamera.transform.SetParent(verticalRotator, false);
         gameCamera.gameObject.tag = "MainCamera";
-        if (null == tiltShift)
-        {
-            tiltShift = gameCamera.gameObject.AddComponent<ImageEffect>();
-        }
-        if (null == antialiasing)
-        {
-            antialiasing = gameCamera.gameObject.AddComponent<ImageEffect>();
-        }
-        if (null == ambientOcclusion)
-        {
-            ambientOcclusion = gameCamera.gameObject.AddComponent<ImageEffect>();
-        }
-        if (null == welcomeAnimation)
-        {
-            welcomeAnimation = new ProgressAnimator(1f);
-        }
+        welcomeAnimation = new ProgressAnimator(1f);
         ApplyState();
     }
 

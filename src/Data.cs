@@ -596,8 +596,8 @@ public class Data
 		"RegenerateResources 20: PurifiedEarth 1 > UtilityRegenerateResources 1",
 		"GenerateWater 5: PurifiedWater 1 > Water 4",
 		"GenerateMagma 5: PurifiedFire 1 > Magma 2",
-		"Package 4: FilterPackable 4 > FilterPackage 1",
-		"Unpackage 4: FilterPackage 1 > FilterPackable 4",
+		"Package 4: FilterPackable 4 UtilitySteamPower 1 > FilterPackage 1",
+		"Unpackage 4: FilterPackage 1 UtilitySteamPower 1 > FilterPackable 4",
 		"PlantGrain 6: GrainSeeds 1 > Grain 2",
 		"GrowGrain 20: GrainSeeds 1 Water 1 > Grain 4",
 		"UpgradeBase 2: > BaseUpgrade 1",
@@ -766,6 +766,7 @@ public class Data
 				AddResearchRecipe(type, 5).isInfiniteResearch = true;
 			}
 		}
+		buildingRecipes[BuildingType.School] = researchRecipes;
 	}
 
 	#endregion

@@ -36,11 +36,6 @@ public class ItemAgent : ItemConveyor
         defaultBehaviors = new List<Behavior>();
         encounteredObstructions = new HashSet<NavData>();
         targetPositions = new List<Vector3>();
-        // the debug display only runs once LoadDebug hands it an agent
-        if (null != agentDebug && null == agentDebug.conveyor)
-        {
-            agentDebug.enabled = false;
-        }
     }
 
     public static GameObject AgentPrefab(ItemType agentType)

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The Steam platform (sign-in, cloud saves, stats). Steam is not part of this build, so Init fails
+/// Stands in for the Steam platform (sign-in, cloud saves, stats), which is not rebuilt: Init fails
 /// and StartupManager falls back to the standalone platform.
 /// </summary>
 public class PlatformSteam : Platform

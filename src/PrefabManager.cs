@@ -67,36 +67,11 @@ public class PrefabManager : MonoBehaviour
     public List<GameObject> gemPurpleRenders;
     public List<GameObject> gemPinkRenders;
 
-    // prefabs carrying the component the fields above are used for, where the prefab set there does
-    // not carry it
-    public GameObject railCartPrefab;
-    public GameObject physicalItemMoverPrefab;
-    public GameObject manaPipeItemPrefab;
-    public GameObject agentDebugPrefab;
-    public GameObject previewTilePrefab;
-    public GameObject logicPlanePrefab;
-
     private DynamicPool<PhysicalItemRender> itemRenderPool;
 
     void Awake()
     {
         instance = this;
-        railCart = WithComponent<RailCart>(railCart, railCartPrefab);
-        physicalItemMover = WithComponent<PhysicalItemMover>(physicalItemMover, physicalItemMoverPrefab);
-        manaPipeItem = WithComponent<ManaPipeItem>(manaPipeItem, manaPipeItemPrefab);
-        agentDebug = WithComponent<AgentDebug>(agentDebug, agentDebugPrefab);
-        buildTerrainPreview = WithComponent<PreviewTile>(buildTerrainPreview, previewTilePrefab);
-        pipePlanePrefab = WithComponent<LogicPlane>(pipePlanePrefab, logicPlanePrefab);
-        areaOfEffectCubePrefab = WithComponent<AreaOfEffect>(areaOfEffectCubePrefab, areaOfEffectPrefab);
-    }
-
-    private static GameObject WithComponent<T>(GameObject prefab, GameObject fallback) where T : Component
-    {
-        if (null != prefab && null != prefab.GetComponent<T>())
-        {
-            return prefab;
-        }
-        return fallback;
     }
 
     public void LoadItemPrefabs()

@@ -3,13 +3,20 @@
 using System;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Program
 {
-    // The objects the scene holds; the game creates the rest through StartupManager's prefabs.
+    // The objects the scene holds, in the order they wake: the menu that StartupManager makes uses the
+    // cursor, and the objects after StartupManager use the managers it makes. The game creates the
+    // rest through StartupManager's prefabs.
     public static readonly Type[] SceneTypes =
     {
+        typeof(EventSystem),
+        typeof(CameraManager),
+        typeof(CustomCursor),
+        typeof(StartupManager),
         typeof(GameManager),
         typeof(BlockManager),
         typeof(NavManager),
@@ -17,9 +24,60 @@ public static class Program
         typeof(TargetManager),
         typeof(WaterManager),
         typeof(RenderManager),
-        typeof(CameraManager),
-        typeof(CustomCursor),
-        typeof(StartupManager),
+    };
+
+    // What the scene and its prefabs hold where a field's name does not tell (see EngineLoop).
+    static readonly (Type, string, Type)[] FieldComponents =
+    {
+        (typeof(Menu), "entitySelectionPanelPrefab", typeof(EntityHighlightPanel)),
+        (typeof(BuildActionPanel), "playerActionButtonPrefab", typeof(ActionCategoryButton)),
+        (typeof(ControlsMenu), "listItemPrefab", typeof(ControlsListItem)),
+        (typeof(ContextTipMenu), "listItemPrefab", typeof(ContextMenuItem)),
+        (typeof(RecipeSelectPanel), "listItemPrefab", typeof(RecipeSelectItem)),
+        (typeof(RecipeSelectPanel), "checkboxItemPrefab", typeof(CheckboxListItem)),
+        (typeof(RecipeSelectPanel), "dividerPrefab", typeof(SpacerLabel)),
+        (typeof(TerrainGenMenu), "listItemPrefab", typeof(TerrainGenUIParameter)),
+        (typeof(TerrainGenMenu), "categoryItemPrefab", typeof(TerrainGenUIFunction)),
+        (typeof(CreateGameMenu), "categoryItemPrefab", typeof(CreateGameCategoryItem)),
+        (typeof(VideoPreferencesMenu), "categoryItemPrefab", typeof(PreferenceCategoryItem)),
+        (typeof(WorkerOverviewPanel), "listItemPrefab", typeof(WorkerOverviewItem)),
+        (typeof(SelectionPanel), "labelGridItemPrefab", typeof(GridItem)),
+        (typeof(SelectionPanel), "statusGroupGridPrefab", typeof(StatusGroup)),
+        (typeof(ResearchPanel), "completedResearchIconPrefab", typeof(ResearchItemIcon)),
+        (typeof(WorkerOverviewItem), "taskIconPrefab", typeof(DynamicItemIcon)),
+        (typeof(CursorDisplay), "iconPrefab", typeof(CursorIcon)),
+        (typeof(CursorPreview), "lineRendererPrefab", typeof(CustomLineRenderer)),
+        (typeof(ItemTooltipPanel), "headerPrefab", typeof(ItemTooltipListItem)),
+        (typeof(ItemTooltipPanel), "listItemPrefab", typeof(ItemTooltipListItem)),
+        (typeof(ItemSlotDetailPanel), "listItemPrefab", typeof(ItemSlotDetailItem)),
+        (typeof(PrefabManager), "railCart", typeof(RailCart)),
+        (typeof(PrefabManager), "physicalItemMover", typeof(PhysicalItemMover)),
+        (typeof(PrefabManager), "manaPipeItem", typeof(ManaPipeItem)),
+        (typeof(PrefabManager), "agentDebug", typeof(AgentDebug)),
+        (typeof(PrefabManager), "buildTerrainPreview", typeof(PreviewTile)),
+        (typeof(PrefabManager), "pipePlanePrefab", typeof(LogicPlane)),
+        (typeof(PrefabManager), "areaOfEffectCubePrefab", typeof(AreaOfEffect)),
+    };
+
+    // Scene fields that are empty: the code sets them as it runs.
+    static readonly (Type, string[])[] EmptyFields =
+    {
+        (typeof(CustomCursor), new[] { "cursorHitObject", "cursorHitMenuObject", "highlightedMenuObject", "cursorHitMenuElement",
+            "highlightedMenuElement", "highlightedMenuPanel", "draggedMenuElement", "pipePlane", "_selectedEntity" }),
+        (typeof(Menu), new[] { "entityHighlightPanel", "entitySelectionPanel", "entityTargetingPanel", "buildingInventoryTargetPanel",
+            "terrainPurchasePanel", "currentDropTarget" }),
+        (typeof(CursorPreview), new[] { "movePreview", "buildPreview" }),
+        (typeof(InteractiveMenuElement), new[] { "clickResponder" }),
+        (typeof(CostGrid), new[] { "clickResponder" }),
+        (typeof(WorldspaceAlert), new[] { "followTransform" }),
+    };
+
+    // Scene fields of these types are empty: world objects, their parts and the cursor's targets, which
+    // the game makes as it runs.
+    static readonly Type[] RuntimeTypes =
+    {
+        typeof(WorldEntity), typeof(NavData), typeof(TerrainContainer), typeof(PhysicalItemRender), typeof(AgentDebug),
+        typeof(CursorTarget), typeof(CursorTargetGroup),
     };
 
     public static void Main()
@@ -32,8 +90,20 @@ public static class Program
         }
     }
 
+    // Loads the scene: the engine's part of starting the game. StartupManager goes on from there.
     public static void Boot()
     {
+        foreach ((Type owner, string field, Type component) in FieldComponents)
+        {
+            EngineLoop.FieldComponents[(owner, field)] = component;
+        }
+        foreach ((Type owner, string[] fields) in EmptyFields)
+        {
+            foreach (string field in fields) EngineLoop.FieldComponents[(owner, field)] = null;
+        }
+        EngineLoop.RuntimeTypes.UnionWith(RuntimeTypes);
+        // Menu panels start hidden; code shows them.
+        EngineLoop.InactiveTypes.Add(typeof(MenuPanel));
         foreach (Type type in SceneTypes)
         {
             EngineLoop.CreateSceneObject(type, type.Name);
@@ -62,11 +132,13 @@ public static class Program
                 break;
             case "call":
                 (Component target, string method) = Find(words[1]);
+                if (target == null) break;
                 target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes).Invoke(target, null);
                 Frames(1);
                 break;
             case "set":
                 (Component owner, string field) = Find(words[1]);
+                if (owner == null) break;
                 object ui = owner.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
                 string text = words.Length > 2 ? words[2] : "";
                 if (ui is InputField input) { input.text = text; input.onEndEdit.Invoke(text); }
@@ -84,8 +156,10 @@ public static class Program
     static (Component, string) Find(string path)
     {
         int dot = path.LastIndexOf('.');
-        Type type = typeof(StartupManager).Assembly.GetType(path.Substring(0, dot));
-        return ((Component)UnityEngine.Object.FindObjectOfType(type), path.Substring(dot + 1));
+        var target = (Component)UnityEngine.Object.FindObjectOfType(typeof(StartupManager).Assembly.GetType(path.Substring(0, dot)));
+        // A hidden panel's buttons can't be clicked.
+        if (target == null) Debug.LogWarning("No live " + path.Substring(0, dot));
+        return (target, path.Substring(dot + 1));
     }
 
     static void Frames(int n)

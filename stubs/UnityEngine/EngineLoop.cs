@@ -30,6 +30,16 @@ namespace UnityEngine
             public float time;
         }
 
+        // What the scene and its prefabs hold that the wiring's name rule can't tell; the start fills
+        // these before it creates the scene. A field's object carries this component (null: the field
+        // stays empty; a GameObject field given a component holds a prefab), keyed by the type that
+        // holds the field (or a base of it) and the field's name.
+        public static readonly Dictionary<(Type, string), Type> FieldComponents = new Dictionary<(Type, string), Type>();
+        // Scene fields of these types (or types derived from them) stay empty: things made at run time.
+        public static readonly HashSet<Type> RuntimeTypes = new HashSet<Type>();
+        // A blank scene object carrying one of these (or a type derived from it) starts inactive.
+        public static readonly HashSet<Type> InactiveTypes = new HashSet<Type>();
+
         // Creates an active scene object carrying T, its fields filled as the scene would have them.
         public static T CreateSceneObject<T>(string name) where T : Component => (T)CreateSceneObject(typeof(T), name);
         public static Component CreateSceneObject(Type type, string name)
@@ -40,6 +50,19 @@ namespace UnityEngine
             go.asset = false;
             ActivationChanged(go, true);
             return c;
+        }
+
+        // Unloads the scene, as loading another one does: its objects are destroyed, static state stays.
+        public static void ClearScene()
+        {
+            foreach (GameObject g in AllGameObjects().Where(g => g.transform.parent == null)) DestroyNow(g);
+            gameObjects.Clear();
+            behaviours.Clear();
+            pendingStart.Clear();
+            coroutines.Clear();
+            invokes.Clear();
+            toDestroy.Clear();
+            Wiring.ClearPrefabs();
         }
 
         // Fills the serialized fields of a component as the scene would (see Wiring).

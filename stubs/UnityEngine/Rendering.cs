@@ -9,7 +9,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        Material shared;
+        [SerializeField] Material shared; // a blank placeholder where the scene or prefab sets one
         [System.NonSerialized] bool own;
 
         public bool enabled { get; set; } = true;

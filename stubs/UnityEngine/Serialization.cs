@@ -168,6 +168,7 @@ namespace UnityEngine
 
         // Prefabs are shared, as assets are: one per name.
         static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+        internal static void ClearPrefabs() => prefabs.Clear();
 
         sealed class Pass
         {
@@ -185,31 +186,45 @@ namespace UnityEngine
             foreach (FieldInfo f in Fields.Of(target.GetType(), false))
             {
                 if (f.GetValue(target) != null) continue;
-                object value = Make(f.FieldType, f.Name, owner, path, pass);
+                object value = Make(f, target.GetType(), owner, path, pass);
                 if (value != null) f.SetValue(target, value);
             }
         }
 
-        static object Make(Type type, string fieldName, GameObject owner, List<Type> path, Pass pass)
+        static object Make(FieldInfo f, Type targetType, GameObject owner, List<Type> path, Pass pass)
         {
+            Type type = f.FieldType;
+            string fieldName = f.Name;
             if (type == typeof(string)) return "";
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
             bool prefab = fieldName.EndsWith("prefab", StringComparison.OrdinalIgnoreCase) && fieldName.Length > 6;
+            bool named = false;
+            Type given = null;
+            for (Type t = targetType; t != null && !named; t = t.BaseType)
+                named = EngineLoop.FieldComponents.TryGetValue((t, fieldName), out given);
+            if (named && given == null) return null;
+            if (!prefab && EngineLoop.RuntimeTypes.Any(t => t.IsAssignableFrom(type))) return null;
             if (type == typeof(GameObject))
             {
-                if (!prefab) return path.Count <= MaxDepth ? NewObject(fieldName, owner, false) : null;
-                string typeName = char.ToUpperInvariant(fieldName[0]) + fieldName.Substring(1, fieldName.Length - 7);
-                Type componentType = FindComponentType(typeName);
-                return Prefab(componentType?.Name ?? typeName, componentType);
+                // A GameObject field given a component, or named xyzPrefab, holds a prefab.
+                if (!prefab && !named) return path.Count <= MaxDepth ? NewObject(fieldName, owner, false) : null;
+                if (!named)
+                {
+                    string typeName = char.ToUpperInvariant(fieldName[0]) + fieldName.Substring(1, fieldName.Length - 7);
+                    given = FindComponentType(typeName);
+                    if (given == null) return Prefab(typeName, null);
+                }
+                return Prefab(given.Name, given);
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
-                type = Concrete(type);
+                type = Concrete(given ?? type);
                 if (type == null) return null;
                 if (prefab) return Prefab(type.Name, type).GetComponent(type);
                 if (path.Count > MaxDepth || path.Contains(type)) return pass.made.TryGetValue(type, out Component existing) ? existing : null;
                 GameObject g = NewObject(fieldName, owner, false);
+                if (EngineLoop.InactiveTypes.Any(t => t.IsAssignableFrom(type))) g.SetActiveRaw(false);
                 Component c = g.GetComponent(type) ?? g.AddComponent(type);
                 Fill(c, g, With(path, type), pass);
                 return c;
