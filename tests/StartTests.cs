@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The start's own setup: the scene loads, StartupManager goes through its phases to the home panel,
+// and a new game from there runs.
+[Collection("Game")]
+public class StartTests : IDisposable
+{
+    // Other tests boot their own scene.
+    public void Dispose() => EngineLoop.ClearScene();
+
+    // Boots a fresh scene and runs the commands; what the game logged to standard error.
+    static string Run(params string[] commands)
+    {
+        TextWriter stderr = Console.Error;
+        var log = new StringWriter();
+        Console.SetError(log);
+        try
+        {
+            EngineLoop.ClearScene();
+            Program.Boot();
+            foreach (string line in commands)
+                Program.Run(line);
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
+        return log.ToString();
+    }
+
+    [Fact]
+    public void BootsToTheHomePanel()
+    {
+        string errors = Run("wait 10");
+        Assert.DoesNotContain("Exception", errors);
+        Assert.False(UnityEngine.Object.FindObjectOfType<StartupManager>().enabled);
+        Assert.Equal(GameState.LaunchMenus, GameManager.Instance.gameState);
+        Assert.Same(Menu.Instance.homePanel, Menu.Instance.TopModalPanel());
+        Assert.True(Menu.Instance.homePanel.IsVisible());
+    }
+
+    [Fact]
+    public void NewGameFromTheHomePanelRuns()
+    {
+        string errors = Run("call HomePanel.OnNewGamePressed", "wait 5", "call CreateGameMenu.OnCreatePressed",
+            "call NotificationPanel.OnClosePressed", "wait 300");
+        Assert.DoesNotContain("Exception", errors);
+        Assert.Equal(GameState.InGame, GameManager.Instance.gameState);
+        Assert.False(TimeManager.isPaused);
+        Assert.Single(BuildingManager.Instance.buildings.GetList(BuildingType.Base));
+        Assert.NotEmpty(AgentManager.Instance.agents);
+    }
+}
