@@ -1306,7 +1306,7 @@ public class BlockManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Whether the ground in foundationPos (a cell right below a building) carries the building.
+    /// Whether the ground carries a building whose bottom cell is foundationPos.
     /// </summary>
     public static InvalidReason BuildResultTerrainTest(BuildingType buildingType, GridPos foundationPos)
     {
@@ -1315,7 +1315,7 @@ public class BlockManager : MonoBehaviour
         {
             return InvalidReason.RequiresTerrain;
         }
-        GridPos cell = foundationPos.Up;
+        GridPos cell = foundationPos;
         if (bm.IsSea(cell))
         {
             return Building.CanFloatOnWater(buildingType) ? InvalidReason.None : InvalidReason.TargetBlockedByWater;
@@ -1365,10 +1365,7 @@ public class BlockManager : MonoBehaviour
         origin.building = b;
         foreach (GridPos q in Building.OccupyingPositions(b.type, p, b.facingDir))
         {
-            if (!q.Equals(p))
-            {
-                GetOrCreateBlock(q).obstructingBuilding = b;
-            }
+            GetOrCreateBlock(q).obstructingBuilding = b;
             QueueNear(q);
         }
     }

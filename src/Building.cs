@@ -502,6 +502,9 @@ public class Building : BehaviorTarget
 
 	public bool PotentiallyAcceptsAnyItemFromInventory(Inventory other)
 	{
+		// a carrier that holds nothing (one come to pick up) has nothing refused
+		if (other.totalItemCount == 0)
+			return true;
 		HashSet<ItemType> accepted = ItemsAccepted();
 		foreach (ItemSlot s in other.itemSlotList.itemSlots)
 		{
@@ -1395,7 +1398,7 @@ public class Building : BehaviorTarget
 	}
 
 	/// <summary>
-	/// The cells right below the footprint, which must carry the building.
+	/// The bottom cells of the footprint, which rest on the ground (at terrain level on flat ground).
 	/// </summary>
 	public static List<GridPos> FoundationPositions(BuildingType t, GridPos center, int facingDir)
 	{
@@ -1403,7 +1406,7 @@ public class Building : BehaviorTarget
 		foreach (GridPos p in OccupyingPositions(t, center, facingDir))
 		{
 			if (p.y == center.y)
-				list.Add(p.Down);
+				list.Add(p);
 		}
 		return list;
 	}

@@ -40,6 +40,14 @@ public class ConveyorBelt : AgentPath
 		return moveDir != facingMoveDir;
 	}
 
+	/// <summary>
+	/// A belt hands on only forward, into whatever lies ahead: a belt, a chute or a building.
+	/// </summary>
+	public override bool IsLocalPathOutletForMoveDir(MoveDir moveDir, MoveDir outletDir)
+	{
+		return outletDir == facingMoveDir;
+	}
+
 	public override MoveDir DefaultMoveDir(NavData originNode)
 	{
 		return facingMoveDir;

@@ -78,6 +78,11 @@ public class CursorActionPlaceWorker : CursorAction
 			return;
 		}
 		placed.transform.rotation = GridData.RotationForDir(c.derivedPlacementDir);
+		// a cart set on the rails starts rolling
+		if (placed is RailCart)
+		{
+			((RailCart)placed).OnRepositionedFromCursor();
+		}
 		if (!GameManager.Instance.creativeMode)
 		{
 			GameManager.Instance.SubtractFromShared(totalBuildCost);

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Tilled ground for crops. Water and fertiliser on it speed up what grows there and drain away
-/// over time.
+/// Tilled ground for crops. Water and fertiliser on it speed up what grows there; the growing crop
+/// drains them (ItemSource.UpdateGrowth).
 /// </summary>
 public class FarmTile : Structure
 {
@@ -18,16 +18,6 @@ public class FarmTile : Structure
 		fertilizerAmount = new ProgressValueCounter();
 		fertilizerAmount.progressType = ItemType.UtilityApplyFertilizer;
 		fertilizerAmount.maxValue = 1;
-	}
-
-	void Update()
-	{
-		if (TimeManager.isPaused)
-			return;
-		if (waterAmount.currentValue > 0f)
-			waterAmount.ModifyValue(-Data.FarmWaterDepletionRate * TimeManager.deltaGameTime);
-		if (fertilizerAmount.currentValue > 0f)
-			fertilizerAmount.ModifyValue(-Data.FarmFertilizerDepletionRate * TimeManager.deltaGameTime);
 	}
 
 	public override void GetData(StructureData data)

@@ -46,7 +46,7 @@ public class FileMenu : MenuPanel
     public void RefreshList()
     {
         Menu.ClearGrid(fileListGrid);
-        files = FileManager.FileNames(FileSortMethod.ModifiedDescending);
+        files = FileManager.FileNames(SortMethod());
         foreach (FileMetadata file in files)
         {
             GameObject go = Instantiate(listButtonPrefab, fileListGrid.transform);
@@ -57,6 +57,19 @@ public class FileMenu : MenuPanel
             button.buttonText.text = file.name;
             button.onSelectedDelegate += OnSelectedFile;
         }
+    }
+
+    // The player's choice of order, kept in the preferences; newest first until chosen.
+    static FileSortMethod SortMethod()
+    {
+        return (FileSortMethod)PlayerPrefs.GetInt(Preferences.PrefMiscFileSortMethod, (int)FileSortMethod.ModifiedDescending);
+    }
+
+    public void OnSortPressed()
+    {
+        FileSortMethod next = SortMethod() == FileSortMethod.ModifiedDescending ? FileSortMethod.AlphabeticalAscending : FileSortMethod.ModifiedDescending;
+        PlayerPrefs.SetInt(Preferences.PrefMiscFileSortMethod, (int)next);
+        RefreshList();
     }
 
     void OnSelectedFile(InteractiveMenuElement element)

@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -9,8 +10,9 @@ public class HomePanel : MenuPanel
 
     public override void Show()
     {
-        // Continue needs a save to go back to.
-        continueButton.SetActive(PlayerPrefs.HasKey("LastSavedGame"));
+        // Continue needs a save to go back to: the last one saved or loaded, where LoadDefault looks.
+        continueButton.SetActive(PlayerPrefs.HasKey(Preferences.LastSavedGame) && File.Exists(FileManager.FullPathForSaveFile(
+            PlayerPrefs.GetString(Preferences.LastSavedGame), Platform.Instance.GetFileSource())));
         base.Show();
     }
 

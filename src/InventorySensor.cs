@@ -31,7 +31,21 @@ public class InventorySensor : SensorStructure
 	public void EvalInventory(Inventory inventory)
 	{
 		int count = itemFilter.value == ItemType.None ? inventory.totalItemCount : inventory.CountFilter(itemFilter.value);
-		bool next = count >= floatValue.value;
+		SetValue(count >= floatValue.value);
+	}
+
+	/// <summary>
+	/// Nothing on the watched cell: the sensor is off again.
+	/// </summary>
+	public override void UpdateLogicSimulation()
+	{
+		NavData node = NavManager.Instance.GetData(SensedPosition());
+		if (null == node || !node.isOccupied)
+			SetValue(false);
+	}
+
+	void SetValue(bool next)
+	{
 		if (next == currentBoolValue)
 			return;
 		currentBoolValue = next;

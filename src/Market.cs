@@ -10,7 +10,13 @@ public class Market : Building
 {
 	public HashSet<House> linkedHouses;
 	public HashSet<GridPos> cachedInfluenceNetwork;
-	public bool isCachedNetworkStale = true;
+	// a change of the road network anywhere may change what the market reaches
+	public bool isCachedNetworkStale
+	{
+		get { return isNetworkStale || BlockManager.Instance.isHouseMarketRoadNetworkStale; }
+		set { isNetworkStale = value; }
+	}
+	bool isNetworkStale = true;
 	public int derivedLinkedHouseUpgrades;
 	public ProgressValueCounter tierProgress;
 
@@ -92,7 +98,7 @@ public class Market : Building
 	}
 
 	/// <summary>
-	/// The cells round the market, then along worker paths up to the maximum path length and
+	/// The nodes near the market, then along worker paths up to the maximum path length and
 	/// radius. Houses whose footprint touches this set are in reach.
 	/// </summary>
 	public override void CalcAllLinkedPositions()
@@ -102,48 +108,10 @@ public class Market : Building
 		isCachedNetworkStale = false;
 		if (null == block)
 			return;
-		GridPos center = block.Position;
-		Queue<GridPos> open = new Queue<GridPos>();
-		Dictionary<GridPos, int> steps = new Dictionary<GridPos, int>();
-		int r = BuildingFootprintDiameter(type) / 2 + Data.MarketIncludeRadius;
-		for (int dx = -r; dx <= r; dx++)
-		{
-			for (int dz = -r; dz <= r; dz++)
-			{
-				int x = center.x + dx;
-				int z = center.z + dz;
-				GridPos p = new GridPos(x, BlockManager.Instance.GetTerrainGlobalMinY(x, z), z);
-				cachedInfluenceNetwork.Add(p);
-				if (!steps.ContainsKey(p))
-				{
-					steps[p] = 0;
-					open.Enqueue(p);
-				}
-			}
-		}
-		while (open.Count > 0)
-		{
-			GridPos p = open.Dequeue();
-			int n = steps[p];
-			if (n >= Data.MarketMaxPathLength)
-				continue;
-			for (int dir = 0; dir < GridData.cardinalMax; dir++)
-			{
-				GridPos next = p.Offset(dir);
-				if (steps.ContainsKey(next))
-					continue;
-				int dx = next.x - center.x;
-				int dz = next.z - center.z;
-				if (dx * dx + dz * dz > Data.MarketMaxBlockRadiusSqr)
-					continue;
-				Block b = BlockManager.Instance.GetBlock(next);
-				if (null == b || null == b.pathStructure || !Structure.IsHouseMarketConnector(b.pathStructure.type))
-					continue;
-				steps[next] = n + 1;
-				cachedInfluenceNetwork.Add(next);
-				open.Enqueue(next);
-			}
-		}
+		NavSearchConditionMarketPath condition = NavManager.Instance.searchConditionMarketPath;
+		condition.origin = block.Position;
+		foreach (NavData n in NavManager.Instance.NavListWithCondition(NavManager.Instance.GetData(block.Position), condition))
+			cachedInfluenceNetwork.Add(n.position);
 	}
 
 	public override void UpdateBuildingSimulation()

@@ -4,15 +4,38 @@
 /// </summary>
 public class RailCart : AutoMover
 {
+	protected override void UpdateMove()
+	{
+		if (moveState == MoveState.Moving)
+			UpdateSpeedFromSlope();
+		base.UpdateMove();
+	}
+
+	/// <summary>
+	/// On level rails a cart rolls at its coasting speed.
+	/// </summary>
+	protected override void ApplyCoastFriction()
+	{
+		currentMoveSpeed = coastMax;
+	}
+
+	/// <summary>
+	/// A cart serves each stop it comes to, then runs on.
+	/// </summary>
+	protected override void OnFullyArrivedAtOccupiedNode()
+	{
+		RailStop stop = occupiedNode.GetPathStructure() as RailStop;
+		if (null != stop)
+			ServeStop(stop);
+		base.OnFullyArrivedAtOccupiedNode();
+	}
+
 	protected override void UpdateWhileAtTarget()
 	{
 		base.UpdateWhileAtTarget();
-		if (null == occupiedNode || null == occupiedNode.parentBlock)
+		if (null == occupiedNode)
 			return;
-		Block b = occupiedNode.parentBlock;
-		RailStop stop = b.overlayStructure as RailStop;
-		if (null == stop)
-			stop = b.structure as RailStop;
+		RailStop stop = occupiedNode.GetPathStructure() as RailStop;
 		if (null != stop)
 			ServeStop(stop);
 		RunAutomatically();

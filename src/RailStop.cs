@@ -1,7 +1,7 @@
 /// <summary>
-/// A stop on a rail where carts load from (In) or unload into (Out) the building beside it.
+/// A rail piece where carts load from (In) or unload into (Out) the building beside it.
 /// </summary>
-public class RailStop : Structure
+public class RailStop : Rail
 {
 	public PropertyItem<AccessType> accessType;
 
@@ -13,12 +13,17 @@ public class RailStop : Structure
 	}
 
 	/// <summary>
-	/// The building the stop serves, on the side it faces.
+	/// The building the stop serves, beside it on a side the rail does not run to.
 	/// </summary>
 	public Building ServedBuilding()
 	{
-		Block b = block.NeighborBlock(facingDir);
-		return null != b ? b.GetBuilding() : null;
+		for (int d = 0; d < GridData.cardinalMax; d++)
+		{
+			Block b = HasPathOutletFacing((MoveDir)d) ? null : block.NeighborBlock(d);
+			if (null != b && null != b.GetBuilding())
+				return b.GetBuilding();
+		}
+		return null;
 	}
 
 	public override void GetData(StructureData data)

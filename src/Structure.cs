@@ -281,11 +281,11 @@ public class Structure : WorldEntity
 	}
 
 	/// <summary>
-	/// Farm tiles come from the farming tool, not the build menu.
+	/// Every structure is placed from the build menu, farm tiles next to a farm included.
 	/// </summary>
 	public static bool IsBuildable(StructureType t)
 	{
-		return t != StructureType.None && t != StructureType.FarmTile;
+		return t != StructureType.None;
 	}
 
 	public static bool IsPath(StructureType t)
@@ -463,7 +463,19 @@ public class Structure : WorldEntity
 			def.prefab.SetActive(false);
 		}
 		if (null == def.prefab.GetComponent<Structure>())
-			def.prefab.AddComponent(ComponentTypeForStructure(t));
+		{
+			Component s = def.prefab.AddComponent(ComponentTypeForStructure(t));
+			// the model's renderers are parts of the prefab
+			foreach (System.Reflection.FieldInfo f in s.GetType().GetFields())
+			{
+				if (typeof(Renderer).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && null == f.GetValue(s))
+				{
+					GameObject part = new GameObject(f.Name);
+					part.transform.SetParent(def.prefab.transform, false);
+					f.SetValue(s, part.AddComponent(f.FieldType));
+				}
+			}
+		}
 		return def.prefab;
 	}
 

@@ -30,6 +30,8 @@ public class TerrainManager : MonoBehaviour
         instance = this;
         terrainDictionary = new Dictionary<Coord, TerrainContainer>();
         modifiedColumns = new HashSet<TerrainColumn>();
+        // the sea plane the cursor hits carries the water tag
+        waterPlane.tag = CursorTarget.waterTag;
     }
 
     public static Coord ChunkCoordForPos(int x, int z)
@@ -67,6 +69,8 @@ public class TerrainManager : MonoBehaviour
             return container;
         }
         GameObject go = new GameObject("Terrain " + chunkCoord);
+        // the terrain the cursor hits carries the terrain tag
+        go.tag = CursorTarget.terrainTag;
         go.transform.SetParent(GameManager.Instance.terrainParent);
         container = go.AddComponent<TerrainContainer>();
         container.Initialize(chunkCoord, isTemporary);

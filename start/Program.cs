@@ -70,6 +70,7 @@ public static class Program
         (typeof(InteractiveMenuElement), new[] { "clickResponder" }),
         (typeof(CostGrid), new[] { "clickResponder" }),
         (typeof(WorldspaceAlert), new[] { "followTransform" }),
+        (typeof(GameManager), new[] { "powerNetworkManager" }),
     };
 
     // Scene fields of these types are empty: world objects, their parts and the cursor's targets, which

@@ -4,8 +4,8 @@ using Xunit;
 [Collection("Game")]
 public class PowerTests
 {
-    // A straight north-south steam line at pipe height from one building's column to another's,
-    // with a connector over each, as the pipe cursor lays it.
+    // A straight north-south steam line at pipe height from one building's column to another's, with
+    // a connector over each and the pipes open along the run (the pipe cursor sets no pipe dirs yet).
     static void Pipe(GridPos from, int dz)
     {
         BlockManager bm = BlockManager.Instance;
@@ -33,6 +33,7 @@ public class PowerTests
         plant.inventory.AddItem(ItemType.Coal, 1);
         plant.OnInventoryChanged(InventoryChangeMode.Add);
         TestWorld.Simulate(5.5f);
+        // the next frame shares what the plant made over its network
         EngineLoop.RunFrame();
 
         Assert.Equal(1f - 1f / 3f, north.progressValueSteam.currentValue, 3);

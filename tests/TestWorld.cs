@@ -47,7 +47,7 @@ static class TestWorld
 
     // A new game on the smallest map (the same one each time), with its base, as the create-game
     // menu starts one.
-    public static GameManager NewGame(bool creative = false)
+    public static GameManager NewGame()
     {
         Start();
         if (hasMap)
@@ -58,11 +58,12 @@ static class TestWorld
         bm.flattenOrigin = true;
         GameManager.Instance.rng = new System.Random(7);
         bm.GenerateRandomMap(new Biome(bm.GetStackPlainsAndRivers()), null, MapSizeType.ExtremeSmall);
-        GameManager.Instance.creativeMode = creative;
         bm.maxChunkRadius = BlockManager.MaxChunkRadiusForMapSizeType(MapSizeType.ExtremeSmall);
         GameManager.Instance.FinalizeCreatedMapAndBeginGame();
-        TimeManager.isManuallyPaused = false;
-        TimeManager.isMenuPaused = false;
+        // the player reads and closes the welcome messages
+        while (Menu.Instance.notificationPanel.IsVisible())
+            Menu.Instance.notificationPanel.OnClosePressed();
+        EngineLoop.RunFrame();
         return GameManager.Instance;
     }
 

@@ -1,0 +1,221 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Building through the cursor: a pick from the build menu or the hotbar arms it, a click on the
+// world places, a selected building is upgraded or deleted. The engine's raycast hits nothing, so a
+// hover sets what the hit would have set, and the cursor goes on from there.
+[Collection("Game")]
+public class BuildTests : IDisposable
+{
+    readonly TextWriter stderr = Console.Error;
+    readonly StringWriter log = new StringWriter();
+
+    public BuildTests() => Console.SetError(log);
+
+    public void Dispose()
+    {
+        Console.SetError(stderr);
+        Assert.DoesNotContain("Exception", log.ToString());
+    }
+
+    static CustomCursor Cursor => CustomCursor.Instance;
+
+    static void NewGame()
+    {
+        TestWorld.NewGame();
+        Cursor.RevertToSelect();
+        Program.Run("wait 1");
+    }
+
+    // The cursor over a world object: the hit fields LoadCursorHitInfo fills, then the rest of the
+    // cursor's frame (highlight, preview).
+    static void Hover(GameObject hit, Vector3 point)
+    {
+        CustomCursor c = Cursor;
+        c.isOverMenus = false;
+        c.cursorHitObject = hit;
+        c.cursorHitVector = point;
+        c.cursorHitNormal = Vector3.up;
+        c.cursorHitGridHeight = Mathf.CeilToInt(point.y / GridPos.blockHeight) - 1;
+        c.cursorHitOffset = new GridPos(Vector3.up);
+        c.cursorHitDir = c.cursorHitOffset.CalcDir();
+        c.SetHighlightFromCursorHit();
+        c.cursorPreview.UpdatePreview();
+    }
+
+    // The cursor over the ground at (dx, dz) from the base.
+    static void HoverGround(int dx, int dz)
+    {
+        GridPos o = BlockManager.Instance.baseOrigin;
+        int x = o.x + dx, z = o.z + dz;
+        Hover(TerrainManager.GetContainerForGlobalCoord(x, z).gameObject, new Vector3(x, BlockManager.Instance.GetTerrain(x, z).globalMax, z));
+    }
+
+    static void Click(CursorAction action)
+    {
+        Cursor.OnActionDown(action);
+        Cursor.OnActionRelease(action);
+    }
+
+    static void Drag(int dx, int dz0, int dx1, int dz1)
+    {
+        HoverGround(dx, dz0);
+        Cursor.OnActionDown(Cursor.primaryAction);
+        HoverGround(dx1, dz1);
+        Cursor.OnActionRelease(Cursor.primaryAction);
+    }
+
+    static void Select(Building b)
+    {
+        HoverGround(1, 1);
+        Hover(b.gameObject, b.transform.position);
+        Click(Cursor.primaryAction);
+    }
+
+    static BuildButton MenuButton(object buildObject)
+    {
+        return Menu.Instance.buildMenu.buttonGrid.GetComponentsInChildren<BuildButton>().Single(b => Equals(b.loadedObject, buildObject));
+    }
+
+    static int Shared(ItemType t) => GameManager.Instance.sharedInventory.Count(t);
+
+    static int Count(StructureType t) => BuildingManager.Instance.structures.GetList(t)?.Count ?? 0;
+
+    static string Message => Menu.Instance.playerMessagePanel.messageText.text;
+
+    [Fact]
+    public void BuildingPickedFromTheBuildMenuIsPlacedTurnedAndPaidFor()
+    {
+        NewGame();
+        Program.Run("key B");
+        BuildButton button = MenuButton(BuildingType.LumberMill);
+        button.OnCursorPress();
+        button.OnCursorRelease();
+        Assert.False(Menu.Instance.buildMenu.IsVisible());
+        Program.Run("key R");
+        int dir = Cursor.derivedPlacementDir;
+        Assert.NotEqual(0, dir);
+
+        HoverGround(4, 0);
+        GridPos spot = Cursor.primaryAction.actionPos;
+        Assert.Equal(SelectionResult.Valid, Cursor.primaryAction.selectionResult);
+        Assert.Equal(10, Cursor.primaryAction.totalBuildCost.Count(ItemType.Wood));
+        Click(Cursor.primaryAction);
+        Program.Run("wait 1");
+
+        Building mill = Assert.Single(BuildingManager.Instance.buildings.GetList(BuildingType.LumberMill));
+        Assert.Equal(spot, mill.block.Position);
+        Assert.Equal(dir, mill.facingDir);
+        Assert.Equal(0, Shared(ItemType.Wood));
+        // the cursor stays armed; the next one can't be paid for, and the player is told why
+        HoverGround(4, 4);
+        Assert.Equal(InvalidReason.CanNotAfford, Cursor.primaryAction.invalidReason);
+        Click(Cursor.primaryAction);
+        Assert.Single(BuildingManager.Instance.buildings.GetList(BuildingType.LumberMill));
+        Assert.Contains(TextDisplay.LabelForItem(ItemType.Wood), Message);
+    }
+
+    [Fact]
+    public void FootPathDraggedFromTheHotbarLaysEveryTileOnTheLine()
+    {
+        NewGame();
+        Program.Run("key Alpha2");
+        Assert.Equal(StructureType.FootPath, Cursor.cursorStructureType);
+        HoverGround(2, 4);
+        Cursor.OnActionDown(Cursor.primaryAction);
+        HoverGround(2, 8);
+        GridPos[] line = Cursor.pathPlannerItems.Select(i => i.position).ToArray();
+        Assert.Equal(new[] { 4, 5, 6, 7, 8 }, line.Select(p => p.z - BlockManager.Instance.baseOrigin.z));
+        Assert.Equal(SelectionResult.Valid, Cursor.primaryAction.selectionResult);
+        Cursor.OnActionRelease(Cursor.primaryAction);
+
+        Assert.All(line, p => Assert.Equal(StructureType.FootPath, BlockManager.Instance.GetBlock(p).pathStructure.type));
+        Assert.Equal(5, Count(StructureType.FootPath));
+    }
+
+    [Fact]
+    public void SelectedBuildingShowsInThePanelAndDeletingItRefundsItsCost()
+    {
+        NewGame();
+        Building mill = TestWorld.Place(BuildingType.LumberMill, 4, 0);
+        Select(mill);
+        Assert.True(Menu.Instance.selectionPanel.IsShowing(mill));
+        Assert.Equal(mill.Title(), Menu.Instance.selectionPanel.headerText.text);
+
+        Program.Run("key Delete");
+        Assert.Empty(BuildingManager.Instance.buildings.GetList(BuildingType.LumberMill));
+        Assert.False(Menu.Instance.selectionPanel.IsVisible());
+        Program.Run("wait 1");
+        Assert.Equal(20, Shared(ItemType.Wood));
+    }
+
+    [Fact]
+    public void BuildingGoesOnlyOnBoughtEvenFreeGround()
+    {
+        NewGame();
+        Cursor.AssignPrimaryActionFromObject(BuildingType.LumberMill);
+        HoverGround(4, 0);
+        Assert.Equal(SelectionResult.Valid, Cursor.primaryAction.selectionResult);
+        // the ground under the cursor is marked as buildable
+        Vector3 spot = Cursor.primaryAction.actionPos.WorldVector;
+        Assert.Contains(TileHighlightManager.Instance.tilePool.inUseObjects.Values, t => t.transform.position == spot);
+        HoverGround(0, 0);
+        Assert.Equal(InvalidReason.BuildingBlocked, Cursor.primaryAction.invalidReason);
+        HoverGround(-1, 2);
+        Assert.Equal(InvalidReason.TerrainNotPurchasedYet, Cursor.primaryAction.invalidReason);
+        HoverGround(6, 0);
+        Assert.Equal(SelectionResult.Invalid, Cursor.primaryAction.selectionResult);
+    }
+
+    [Fact]
+    public void PathDragOverABuildingIsRefusedWholeAndRightClickRemovesAPiece()
+    {
+        NewGame();
+        TestWorld.Place(BuildingType.LumberMill, 4, 0);
+        Cursor.AssignPrimaryActionFromObject(StructureType.FootPath);
+        Drag(4, 3, 4, 0);
+        Assert.Equal(0, Count(StructureType.FootPath));
+
+        Drag(2, 5, 5, 5);
+        Assert.Equal(4, Count(StructureType.FootPath));
+        HoverGround(3, 5);
+        Assert.Equal(1, Cursor.secondaryAction.totalBuildCost.Count(ItemType.Gold));
+        Click(Cursor.secondaryAction);
+        Program.Run("wait 1");
+        Assert.Equal(3, Count(StructureType.FootPath));
+        Assert.Null(Cursor.highlightedTarget.GetActionBlock()?.pathStructure);
+        Assert.Equal(9, Shared(ItemType.Gold));
+    }
+
+    [Fact]
+    public void UpgradesAreRefundedWithTheBuildingButTheBaseStays()
+    {
+        NewGame();
+        Building lodge = TestWorld.Place(BuildingType.Lodge, 2, 3);
+        var plank = new ItemList();
+        plank.AddItem(ItemType.Plank, 5);
+        GameManager.Instance.AddToShared(plank);
+        Program.Run("wait 1");
+        Select(lodge);
+        Program.Run("key U");
+        Assert.Equal(1, lodge.LevelOfUpgrade(RecipeType.UpgradeHouse));
+        Program.Run("wait 1");
+        Assert.Equal(0, Shared(ItemType.Plank));
+        Assert.Equal(0, Shared(ItemType.Gold));
+
+        Program.Run("key Delete");
+        Program.Run("wait 1");
+        Assert.Equal(5, Shared(ItemType.Plank));
+        Assert.Equal(15, Shared(ItemType.Gold));
+        Assert.Equal(18, Shared(ItemType.Wood));
+
+        Building hq = BuildingManager.Instance.buildings.GetList(BuildingType.Base).Single();
+        Select(hq);
+        Program.Run("key Delete");
+        Assert.Single(BuildingManager.Instance.buildings.GetList(BuildingType.Base));
+        Assert.Equal(TextDisplay.Text("MessageCantDeleteBase"), Message);
+    }
+}
