@@ -6,11 +6,9 @@ using System.Collections.Generic;
 /// </summary>
 public class HouseNetwork : HashSet<House>
 {
-	public const int neighborDistance = 3;
-
 	/// <summary>
-	/// Gathers every house reachable from h through neighbours within neighborDistance and gives
-	/// them all one shared network.
+	/// Gathers every house reachable from h through neighbours the house neighbour search finds
+	/// (over paths and grass) and gives them all one shared network.
 	/// </summary>
 	public static void LoadNeighborHouses(House h)
 	{
@@ -18,20 +16,18 @@ public class HouseNetwork : HashSet<House>
 		Queue<House> open = new Queue<House>();
 		network.Add(h);
 		open.Enqueue(h);
-		HashSet<Building> houses = BuildingManager.Houses();
+		NavSearchConditionHouseNeighbors condition = NavManager.Instance.searchConditionHouseNeighbors;
 		while (open.Count > 0)
 		{
 			House current = open.Dequeue();
-			foreach (Building b in houses)
+			condition.origin = current.block.Position;
+			// the search reuses its result set, so it is copied before the next one
+			List<NavData> found = new List<NavData>(NavManager.Instance.NavListWithCondition(NavManager.Instance.GetData(current.block.Position), condition));
+			foreach (NavData n in found)
 			{
-				House other = (House)b;
-				if (network.Contains(other))
-					continue;
-				if (current.block.Position.BlockDistance(other.block.Position) <= neighborDistance)
-				{
-					network.Add(other);
+				House other = n.parentBlock.obstructingBuilding as House;
+				if (null != other && network.Add(other))
 					open.Enqueue(other);
-				}
 			}
 		}
 		foreach (House member in network)

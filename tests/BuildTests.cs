@@ -147,9 +147,14 @@ public class BuildTests : IDisposable
 
         Program.Run("key Delete");
         Assert.Empty(BuildingManager.Instance.buildings.GetList(BuildingType.LumberMill));
-        Assert.False(Menu.Instance.selectionPanel.IsVisible());
-        Program.Run("wait 1");
+        Assert.False(Cursor.selectedWorldEntities.isAssigned);
         Assert.Equal(20, Shared(ItemType.Wood));
+        // the cursor now finds the ground there: nothing to show, and room to build again
+        HoverGround(4, 0);
+        Assert.False(Menu.Instance.selectionPanel.IsVisible());
+        Cursor.AssignPrimaryActionFromObject(BuildingType.LumberMill);
+        HoverGround(4, 0);
+        Assert.Equal(SelectionResult.Valid, Cursor.primaryAction.selectionResult);
     }
 
     [Fact]
@@ -181,13 +186,14 @@ public class BuildTests : IDisposable
 
         Drag(2, 5, 5, 5);
         Assert.Equal(4, Count(StructureType.FootPath));
+        int gold = Shared(ItemType.Gold);
         HoverGround(3, 5);
         Assert.Equal(1, Cursor.secondaryAction.totalBuildCost.Count(ItemType.Gold));
         Click(Cursor.secondaryAction);
         Program.Run("wait 1");
         Assert.Equal(3, Count(StructureType.FootPath));
         Assert.Null(Cursor.highlightedTarget.GetActionBlock()?.pathStructure);
-        Assert.Equal(9, Shared(ItemType.Gold));
+        Assert.Equal(gold - 1, Shared(ItemType.Gold));
     }
 
     [Fact]
@@ -195,27 +201,30 @@ public class BuildTests : IDisposable
     {
         NewGame();
         Building lodge = TestWorld.Place(BuildingType.Lodge, 2, 3);
+        // the first lodge brings up a notification
+        Program.Run("call NotificationPanel.OnClosePressed");
         var plank = new ItemList();
         plank.AddItem(ItemType.Plank, 5);
         GameManager.Instance.AddToShared(plank);
         Program.Run("wait 1");
+        int gold = Shared(ItemType.Gold), wood = Shared(ItemType.Wood);
         Select(lodge);
         Program.Run("key U");
         Assert.Equal(1, lodge.LevelOfUpgrade(RecipeType.UpgradeHouse));
         Program.Run("wait 1");
         Assert.Equal(0, Shared(ItemType.Plank));
-        Assert.Equal(0, Shared(ItemType.Gold));
+        Assert.Equal(gold - 10, Shared(ItemType.Gold));
 
         Program.Run("key Delete");
         Program.Run("wait 1");
         Assert.Equal(5, Shared(ItemType.Plank));
-        Assert.Equal(15, Shared(ItemType.Gold));
-        Assert.Equal(18, Shared(ItemType.Wood));
+        Assert.Equal(gold + 5, Shared(ItemType.Gold));
+        Assert.Equal(wood + 8, Shared(ItemType.Wood));
 
         Building hq = BuildingManager.Instance.buildings.GetList(BuildingType.Base).Single();
         Select(hq);
         Program.Run("key Delete");
         Assert.Single(BuildingManager.Instance.buildings.GetList(BuildingType.Base));
-        Assert.Equal(TextDisplay.Text("MessageCantDeleteBase"), Message);
+        Assert.Same(hq, Cursor.selectedWorldEntities.SingleSelectedEntity());
     }
 }

@@ -1,0 +1,200 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Belts, logic, steam, rails and omni pipes in a running new game: the pieces are laid with the
+// BlockManager calls the build cursor makes, and frames run as the start runs them.
+[Collection("Game")]
+public class NetworkTests
+{
+    static BlockManager bm => BlockManager.Instance;
+
+    static GridPos Ground(Building b, int dx, int dz) => bm.GetTerrainPos(b.block.Position.x + dx, b.block.Position.z + dz);
+
+    static void Frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+            EngineLoop.RunFrame();
+    }
+
+    // A forester with wood to give, a mill five cells north, and a belt between them with a
+    // grabber taking from the forester at its start.
+    static (Building, Building) BeltLine()
+    {
+        Building forester = TestWorld.Place(BuildingType.Forester, 3, 0);
+        Building mill = TestWorld.Place(BuildingType.LumberMill, 3, 5);
+        for (int dz = 1; dz < 5; dz++)
+            bm.CreateStructure(StructureType.ConveyorBelt, Ground(forester, 0, dz), 0);
+        bm.CreateStructure(StructureType.Grabber, Ground(forester, 0, 1), 2);
+        bm.ProcessMetadataQueue();
+        return (forester, mill);
+    }
+
+    static void Give(Building b, ItemType t, int n)
+    {
+        b.inventory.AddItem(t, n);
+        b.OnInventoryChanged(InventoryChangeMode.Add);
+    }
+
+    [Fact]
+    public void BeltCarriesWhatTheGrabberTakesIntoTheNextBuilding()
+    {
+        TestWorld.NewGame();
+        (Building forester, Building mill) = BeltLine();
+        Give(forester, ItemType.Wood, 2);
+
+        Frames(240);
+        Assert.Empty(AgentManager.Instance.physicalMoverPool.inUseObjects);
+        Assert.Equal(ProductionState.Producing, mill.currentlyAssignedRecipes[0].productionState);
+    }
+
+    [Fact]
+    public void SensorThroughAGateOpensThePathGateWhileAnItemStandsOnIt()
+    {
+        TestWorld.NewGame();
+        (Building forester, Building mill) = BeltLine();
+        var sensor = (InventorySensor)bm.CreateStructure(StructureType.InventorySensor, Ground(forester, 0, 3));
+        var gate = (LogicGate)bm.CreateStructure(StructureType.LogicGate, Ground(forester, -1, 3));
+        var pathGate = (PathGate)bm.CreateStructure(StructureType.PathGate, Ground(forester, 0, 4));
+        bm.ProcessMetadataQueue();
+        sensor.LinkStructure(gate);
+        gate.LinkStructure(pathGate);
+        NavData gateNode = NavManager.Instance.GetData(pathGate.block.Position);
+        Assert.Equal(NavModifier.GateBlocked, gateNode.navModifier);
+
+        Give(forester, ItemType.Wood, 1);
+        bool opened = false;
+        for (int i = 0; i < 300; i++)
+        {
+            EngineLoop.RunFrame();
+            opened |= pathGate.currentBoolValue && gateNode.navModifier == NavModifier.None;
+        }
+        Assert.True(opened);
+        Assert.Equal(1, mill.inventory.Count(ItemType.Wood));
+        Assert.False(sensor.currentBoolValue);
+        Assert.Equal(NavModifier.GateBlocked, gateNode.navModifier);
+    }
+
+    [Fact]
+    public void SteamReachesTheConsumerUntilAPipeBetweenIsRemoved()
+    {
+        TestWorld.NewGame();
+        Building plant = TestWorld.Place(BuildingType.SteamPowerPlant, 3, 0);
+        Building user = TestWorld.Place(BuildingType.Packager, 3, 4);
+        GridPos p = plant.block.Position;
+        int y = p.y + 1;
+        bm.CreateStructure(StructureType.SteamConnector, new GridPos(p.x, y, p.z));
+        bm.CreateStructure(StructureType.SteamConnector, new GridPos(p.x, y, p.z + 4));
+        Structure[] pipes = Enumerable.Range(1, 3).Select(dz => bm.CreateStructure(StructureType.SteamPipe, new GridPos(p.x, y, p.z + dz))).ToArray();
+        foreach (Structure pipe in pipes)
+            pipe.AddPipeDir(MoveDir.N, MoveDir.S);
+        bm.ProcessMetadataQueue();
+        Give(plant, ItemType.Coal, 2);
+
+        float scale = Time.timeScale;
+        Time.timeScale = 5f;
+        try
+        {
+            Frames(80);
+            Assert.Equal(1f, user.progressValueSteam.currentValue);
+            Assert.Same(plant.powerProducer.parentPowerNetwork, user.powerConsumer.parentPowerNetwork);
+
+            pipes[1].DeleteFromCursor();
+            Frames(80);
+        }
+        finally
+        {
+            Time.timeScale = scale;
+        }
+        Assert.Equal(0, plant.inventory.Count(ItemType.Coal));
+        Assert.Equal(1f, user.progressValueSteam.currentValue);
+        Assert.NotSame(plant.powerProducer.parentPowerNetwork, user.powerConsumer.parentPowerNetwork);
+    }
+
+    [Fact]
+    public void RailCartLoadsAtOneStopAndUnloadsAtTheNext()
+    {
+        TestWorld.NewGame();
+        Building forester = TestWorld.Place(BuildingType.Forester, 3, 2);
+        Building mill = TestWorld.Place(BuildingType.LumberMill, 3, 4);
+        // a loop two wide east of them, with a stop beside each building
+        RailStop load = null, unload = null;
+        for (int dx = 1; dx <= 2; dx++)
+        {
+            for (int dz = -1; dz <= 3; dz++)
+            {
+                bool stop = dx == 1 && (dz == 0 || dz == 2);
+                int corner = dz == -1 ? (dx == 1 ? 0 : 3) : dz == 3 ? (dx == 1 ? 1 : 2) : -1;
+                var rail = (Rail)bm.CreateStructure(stop ? StructureType.RailStop : StructureType.Rail, Ground(forester, dx, dz), corner < 0 ? 0 : corner);
+                if (corner >= 0)
+                    rail.pathType = AutoPathType.Corner;
+                if (stop && dz == 0)
+                    load = (RailStop)rail;
+                else if (stop)
+                    unload = (RailStop)rail;
+            }
+        }
+        bm.ProcessMetadataQueue();
+        Assert.Same(forester, load.ServedBuilding());
+        Assert.Same(mill, unload.ServedBuilding());
+        load.accessType.ChangeValue(AccessType.In);
+        unload.accessType.ChangeValue(AccessType.Out);
+        Give(forester, ItemType.Wood, 2);
+        new CursorActionPlaceWorker(ItemType.RailCart) { actionPos = load.block.Position }.Perform();
+        RailCart cart = AgentManager.Instance.railCarts.Single();
+
+        bool loaded = false;
+        for (int i = 0; i < 300 && !(loaded && cart.inventory.totalItemCount == 0); i++)
+        {
+            EngineLoop.RunFrame();
+            loaded |= cart.inventory.Count(ItemType.Wood) > 0;
+        }
+        Assert.True(loaded);
+        Assert.Equal(0, cart.inventory.totalItemCount);
+        Assert.True(mill.inventory.Count(ItemType.Wood) > 0 || mill.currentlyAssignedRecipes[0].productionState == ProductionState.Producing);
+    }
+
+    [Fact]
+    public void OmniPipesCarryGoodsFromAnOutConnectorToAnInConnector()
+    {
+        TestWorld.NewGame();
+        Building forester = TestWorld.Place(BuildingType.Forester, 3, 0);
+        Building mill = TestWorld.Place(BuildingType.LumberMill, 3, 4);
+        GridPos p = forester.block.Position;
+        for (int dz = 0; dz <= 4; dz++)
+            bm.CreateStructure(StructureType.OmniPipe, new GridPos(p.x, GridPos.omniLayer, p.z + dz)).AddPipeDir(dz > 0 ? MoveDir.S : MoveDir.None, dz < 4 ? MoveDir.N : MoveDir.None);
+        var send = (OmniConnector)bm.CreateStructure(StructureType.OmniConnector, new GridPos(p.x, GridPos.omniLayer, p.z));
+        var receive = (OmniConnector)bm.CreateStructure(StructureType.OmniConnector, new GridPos(p.x, GridPos.omniLayer, p.z + 4));
+        bm.ProcessMetadataQueue();
+        send.accessType.ChangeValue(AccessType.Out);
+        Assert.Same(mill, receive.destinationBuilding);
+        Give(forester, ItemType.Wood, 2);
+
+        Frames(200);
+        Assert.Empty(AgentManager.Instance.manaPipeItemPool.inUseObjects);
+        Assert.Equal(ProductionState.Producing, mill.currentlyAssignedRecipes[0].productionState);
+    }
+
+    // The sensor answers only to its filter item, and is off again once the cell it watches is
+    // left empty.
+    [Fact]
+    public void InventorySensorAnswersToItsFilterAndClearsWhenItsCellEmpties()
+    {
+        TestWorld.NewGame();
+        GridPos cell = bm.GetTerrainPos(bm.baseOrigin.x + 3, bm.baseOrigin.z);
+        var sensor = (InventorySensor)bm.CreateStructure(StructureType.InventorySensor, cell);
+        bm.ProcessMetadataQueue();
+        sensor.itemFilter.ChangeValue(ItemType.Wood);
+        foreach (ItemType carried in new[] { ItemType.Stone, ItemType.Wood })
+        {
+            ItemConveyor mover = AgentManager.Instance.CreateConveyor(ItemType.PhysicalItemMover, cell);
+            mover.inventory.AddItem(carried, 1, SlotFilter.None);
+            mover.OnInventoryChanged(InventoryChangeMode.Add);
+            sensor.UpdateLogicSimulation();
+            Assert.Equal(carried == ItemType.Wood, sensor.currentBoolValue);
+            mover.RemoveFromGame(true);
+            sensor.UpdateLogicSimulation();
+            Assert.False(sensor.currentBoolValue);
+        }
+    }
+}

@@ -1,0 +1,190 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Workers given orders the way the cursor gives them: a world hit (or an icon of the building's
+// target panel) under the pointer, the targeting button pressed there and released on the end
+// target; then game time passes frame by frame.
+[Collection("Game")]
+public class WorkerTests
+{
+    static CustomCursor c => CustomCursor.Instance;
+
+    // What a world hit sets on the cursor (LoadCursorHitInfo), then the highlight it leads to.
+    static void Hover(GameObject hit, Vector3 point)
+    {
+        c.isOverMenus = false;
+        c.cursorHitObject = hit;
+        c.cursorHitVector = point;
+        c.cursorHitNormal = Vector3.up;
+        c.cursorHitGridHeight = Mathf.CeilToInt(point.y / GridPos.blockHeight) - 1;
+        c.cursorHitOffset = new GridPos(Vector3.up);
+        c.cursorHitDir = c.cursorHitOffset.CalcDir();
+        c.SetHighlightFromCursorHit();
+    }
+
+    static void Hover(Component target) => Hover(target.gameObject, target.transform.position + Vector3.up);
+
+    static void HoverGround(int x, int z) =>
+        Hover(TerrainManager.GetContainerForGlobalCoord(x, z).gameObject, new Vector3(x, BlockManager.Instance.GetTerrain(x, z).globalMax, z));
+
+    // The pointer on an item icon of the panel a building shows while a worker is selected.
+    static void HoverIcon(TargetAction action, ItemType item)
+    {
+        TargetItemIcon icon = Menu.Instance.buildingInventoryTargetPanel.GetComponentsInChildren<TargetItemIcon>()
+            .First(i => i.targetAction == action && i.itemType == item);
+        c.isOverMenus = true;
+        c.cursorHitObject = icon.gameObject;
+        c.cursorHitMenuObject = icon.gameObject;
+        c.cursorHitMenuElement = icon;
+        c.SetHighlightFromCursorHit();
+    }
+
+    static void Click(CursorAction action)
+    {
+        c.OnActionDown(action);
+        c.OnActionRelease(action);
+    }
+
+    static void Select(ItemAgent worker)
+    {
+        c.RevertToSelect();
+        Hover(worker);
+        Click(c.primaryAction);
+    }
+
+    // Pressed where the pointer is, released on the target.
+    static void DragTo(Component target)
+    {
+        c.OnActionDown(c.TargetingAction());
+        Hover(target);
+        c.OnActionRelease(c.TargetingAction());
+    }
+
+    static bool RunUntil(Func<bool> done, int maxFrames)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++)
+            EngineLoop.RunFrame();
+        return done();
+    }
+
+    static Building Home => BuildingManager.Instance.buildings.GetList(BuildingType.Base).First();
+
+    static ItemSource TreeNearest(GridPos p) => UnityEngine.Object.FindObjectsOfType<ItemSource>().Where(s => s.item == ItemType.Wood)
+        .OrderBy(s => Mathf.Abs(s.block.Position.x - p.x) + Mathf.Abs(s.block.Position.z - p.z)).First();
+
+    static string Errors(Action run)
+    {
+        TextWriter stderr = Console.Error;
+        var log = new StringWriter();
+        Console.SetError(log);
+        try { run(); }
+        finally { Console.SetError(stderr); }
+        return log.ToString();
+    }
+
+    // The tree holds one wood: once it is cut down the worker goes on to the nearest other tree.
+    [Fact]
+    public void WorkerHarvestsTreesAndDeliversTheWoodToTheBase()
+    {
+        string errors = Errors(() =>
+        {
+            TestWorld.NewGame();
+            ItemAgent worker = AgentManager.Instance.agents.First();
+            ItemSource tree = TreeNearest(worker.occupiedNode.position);
+            tree.inventory.RemoveItem(ItemType.Wood, tree.inventory.totalItemCount - 1);
+            tree.OnInventoryChanged(InventoryChangeMode.Remove);
+            int stored = Home.inventory.Count(ItemType.Wood);
+
+            Select(worker);
+            Hover(tree);
+            Assert.Equal(PreviewType.Harvest, c.displayedPreviewType);
+            DragTo(Home);
+            Assert.IsType<HarvestItem>(worker.commandBehaviors[0]);
+            Assert.IsType<DropOffItem>(worker.commandBehaviors[1]);
+
+            Assert.True(RunUntil(() => Home.inventory.Count(ItemType.Wood) == stored + 2, 2000));
+            Assert.True(tree == null);
+        });
+        Assert.DoesNotContain("Exception", errors);
+    }
+
+    // One worker keeps the mill supplied with wood from the base; another waits at the mill for
+    // its planks and carries them home.
+    [Fact]
+    public void MillSawsTheSuppliedWoodAndItsPlanksAreCarriedHome()
+    {
+        string errors = Errors(() =>
+        {
+            TestWorld.NewGame();
+            Building mill = TestWorld.Place(BuildingType.LumberMill, 3, 3);
+            ItemAgent[] workers = AgentManager.Instance.agents.ToArray();
+            int wood = Home.inventory.Count(ItemType.Wood);
+
+            Select(workers[0]);
+            Hover(mill);
+            HoverIcon(TargetAction.Supply, ItemType.Wood);
+            Click(c.TargetingAction());
+            Assert.IsType<SupplyItem>(workers[0].commandBehaviors[0]);
+
+            Select(workers[1]);
+            Hover(mill);
+            HoverIcon(TargetAction.PickUpOutputs, ItemType.Plank);
+            DragTo(Home);
+            Assert.IsType<PickUpItem>(workers[1].commandBehaviors[0]);
+
+            Assert.True(RunUntil(() => Home.inventory.Count(ItemType.Plank) == 1, 2000));
+            Assert.True(Home.inventory.Count(ItemType.Wood) <= wood - 2);
+            Assert.Equal(RecipeType.SawPlank, mill.currentlyAssignedRecipes[0].type);
+        });
+        Assert.DoesNotContain("Exception", errors);
+    }
+
+    // A worker is bought from the hotbar with the base's gold and a place in the population; it
+    // then takes orders like the others.
+    [Fact]
+    public void WorkerPlacedFromTheHotbarIsPaidForAndTakesOrders()
+    {
+        string errors = Errors(() =>
+        {
+            GameManager gm = TestWorld.NewGame();
+            int gold = gm._playerInventory.Count(ItemType.Gold);
+            int workers = AgentManager.Instance.agents.Count;
+            Program.Run("key Alpha1");
+            Assert.Equal(ItemType.Worker, c.cursorPlaceWorkerType);
+
+            HoverGround(2, 2);
+            Assert.Equal(SelectionResult.Valid, c.primaryAction.selectionResult);
+            Click(c.primaryAction);
+            ItemAgent placed = AgentManager.Instance.agents.Single(a => a.occupiedNode.position.x == 2 && a.occupiedNode.position.z == 2);
+            Assert.Equal(workers + 1, AgentManager.Instance.agents.Count);
+            Assert.Equal(gold - 10, gm._playerInventory.Count(ItemType.Gold));
+            Assert.Equal(workers + 1, gm.populationCurrent);
+
+            // too little gold, then no room in the population: nothing is placed or paid
+            gm.ModifyPlayerResource(0u, ItemType.Gold, 5 - gm._playerInventory.Count(ItemType.Gold));
+            HoverGround(2, 4);
+            Assert.Equal(InvalidReason.CanNotAfford, c.primaryAction.invalidReason);
+            gm.ModifyPlayerResource(0u, ItemType.Gold, 100);
+            for (int z = 4; gm.populationCurrent < gm.populationMax; z++)
+            {
+                HoverGround(2, z);
+                Click(c.primaryAction);
+            }
+            HoverGround(4, 2);
+            Assert.Equal(InvalidReason.NotEnoughPopulation, c.primaryAction.invalidReason);
+            int count = AgentManager.Instance.agents.Count;
+            Click(c.primaryAction);
+            Assert.Equal(count, AgentManager.Instance.agents.Count);
+
+            Select(placed);
+            HoverGround(6, 6);
+            Assert.Equal(PreviewType.Move, c.displayedPreviewType);
+            Click(c.TargetingAction());
+            Assert.True(RunUntil(() => placed.occupiedNode.position.x == 6 && placed.occupiedNode.position.z == 6, 600));
+        });
+        Assert.DoesNotContain("Exception", errors);
+    }
+}
