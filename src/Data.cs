@@ -387,7 +387,7 @@ public class Data
 		foreach (ItemType category in ItemsInFilter(ItemType.FilterHouseCategories)) {
 			SatisfactionCategory satisfaction = new SatisfactionCategory();
 			satisfaction.requestedGoodsCategory = category;
-			satisfaction.componentItems.AddRange(ItemsInFilter(category));
+			satisfaction.componentItems.AddRange(PhysicalItemsInRecursiveFilter(category));
 			// Food and shelter from the start, then one more category per house upgrade.
 			satisfaction.minHouseUpgrades = Math.Max(0, minUpgrades - 1);
 			houseSatisfactionData.Add(satisfaction);

@@ -37,11 +37,12 @@ public class HappinessSummaryItem : GridItem
     }
 
     /// <summary>
-    /// A goods category belongs to a display category when it is that category or listed in it.
+    /// A goods category belongs to a display category when they share goods: a market's
+    /// sub-category listed in it, or a house category that draws on it.
     /// </summary>
     public static bool IsInCategory(ItemType goodsCategory, ItemType displayCategory)
     {
-        return goodsCategory == displayCategory || Data.ItemsInFilter(displayCategory).Contains(goodsCategory);
+        return Data.PhysicalItemsInRecursiveFilter(goodsCategory).Overlaps(Data.PhysicalItemsInRecursiveFilter(displayCategory));
     }
 
     public override void OnClick()

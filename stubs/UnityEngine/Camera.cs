@@ -6,16 +6,22 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        // The first live camera tagged MainCamera, else (no scene tags it here) the first live camera.
+        // The first live camera tagged MainCamera, else (no scene tags it here) the first live camera;
+        // looked up once a frame.
+        static Camera mainOfFrame;
+        static int mainFrame = -1;
         public static Camera main
         {
             get
             {
+                if (mainFrame == Time.frameCount && mainOfFrame) return mainOfFrame;
+                mainFrame = Time.frameCount;
+                mainOfFrame = null;
                 Camera[] all = FindObjectsOfType<Camera>();
                 foreach (Camera c in all)
-                    if (c.enabled && c.CompareTag("MainCamera")) return c;
+                    if (c.enabled && c.CompareTag("MainCamera")) return mainOfFrame = c;
                 foreach (Camera c in all)
-                    if (c.enabled) return c;
+                    if (c.enabled) return mainOfFrame = c;
                 return null;
             }
         }
