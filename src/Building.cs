@@ -542,12 +542,12 @@ public class Building : BehaviorTarget
 		return inventory.itemSlotList.Count(t);
 	}
 
-	void RemoveInput(ItemType t, int count)
+	ItemType RemoveInput(ItemType t, int count)
 	{
 		if (!Item.IsFilter(t) || Item.IsConversionFilter(t))
 		{
 			inventory.itemSlotList.RemoveItem(t, count, SlotFilter.None);
-			return;
+			return t;
 		}
 		foreach (ItemSlot s in inventory.itemSlotList.itemSlots)
 		{
@@ -556,10 +556,12 @@ public class Building : BehaviorTarget
 			if (s.itemCount > 0 && s.baseSlotType != SlotType.Output && Item.MatchesFilterCache(s.filledItemType, t))
 			{
 				int n = Mathf.Min(count, s.itemCount);
+				t = s.filledItemType;
 				s.RemoveItems(n);
 				count -= n;
 			}
 		}
+		return t;
 	}
 
 	#endregion
@@ -882,8 +884,9 @@ public class Building : BehaviorTarget
 					return ProductionState.PowerStarved;
 				}
 			}
-			else if (IsInventoryInput(ic.itemType) && CountInput(ic.itemType) < ic.count)
-				return ProductionState.InputStarved;
+			else if (IsInventoryInput(ic.itemType) && CountInput(ic.itemType) < ic.count && null == ReceivedPipeItem(ic.itemType))
+				// depleted crystals only come back through the pipes
+				return Item.MatchesFilterCache(ic.itemType, ItemType.FilterDepletedElement) ? ProductionState.ExternalInputStarved : ProductionState.InputStarved;
 		}
 		foreach (ItemCount ic in ri.outputs)
 		{
@@ -908,14 +911,24 @@ public class Building : BehaviorTarget
 			}
 		}
 		bool removedGoods = false;
-		foreach (ItemCount ic in ri.inputs)
+		for (int i = 0; i < ri.inputs.Count; i++)
 		{
+			ItemCount ic = ri.inputs[i];
 			ProgressValue power = ProgressValueForElement(ic.itemType);
+			ManaPipeItem piped = null;
 			if (null != power)
 				power.ModifyValue(-ic.count);
+			else if (IsInventoryInput(ic.itemType) && CountInput(ic.itemType) < ic.count && null != (piped = ReceivedPipeItem(ic.itemType)))
+			{
+				// a crystal waiting at a receiving connector is taken out of the pipes
+				ri.inputs[i] = new ItemCount(piped.carriedItem, ic.count);
+				piped.inventory.RemoveItem(piped.carriedItem, ic.count);
+				piped.OnInventoryChanged(InventoryChangeMode.Remove);
+			}
 			else if (IsInventoryInput(ic.itemType))
 			{
-				RemoveInput(ic.itemType, ic.count);
+				// the instance keeps what a filter input took, for the outputs and refunds
+				ri.inputs[i] = new ItemCount(RemoveInput(ic.itemType, ic.count), ic.count);
 				removedGoods = true;
 			}
 		}
@@ -990,6 +1003,27 @@ public class Building : BehaviorTarget
 			else if (ic.itemType == ItemType.UtilitySteamPower && null != powerProducer)
 			{
 				powerProducer.AddOutput(ic.count);
+			}
+			else if (ic.itemType == ItemType.UtilityManaPipeItem)
+			{
+				// the crystal (the first input) goes into the pipes; with no free sending connector it waits
+				ItemType crystal = ri.inputs[0].itemType;
+				if (!TrySendPipeItem(crystal))
+				{
+					inventory.itemSlotList.AddItem(crystal, 1, SlotFilter.None);
+					addedGoods = true;
+				}
+			}
+			else if (ic.itemType == ItemType.FilterChargedElement)
+			{
+				// a recharged crystal: the charged one of the depleted kind taken in
+				List<ItemType> depleted = Data.ItemsInFilter(ItemType.FilterDepletedElement);
+				ItemType charged = Data.ItemsInFilter(ItemType.FilterChargedElement)[depleted.IndexOf(ri.inputs[0].itemType)];
+				if (inventory.itemSlotList.RemainingItemCapacity(charged, SlotFilter.ExcludeInput) >= ic.count)
+				{
+					inventory.itemSlotList.AddItem(charged, ic.count, SlotFilter.ExcludeInput);
+					addedGoods = true;
+				}
 			}
 			else if (Item.IsCurrency(ic.itemType) || Item.IsResearch(ic.itemType) || ic.itemType == ItemType.Star)
 			{
@@ -1272,6 +1306,43 @@ public class Building : BehaviorTarget
 	public bool CanLinkToMana()
 	{
 		return elementProgressValues.Count > 0;
+	}
+
+	/// <summary>
+	/// A pipe item carrying t that waits at a connector this building receives through.
+	/// </summary>
+	ManaPipeItem ReceivedPipeItem(ItemType t)
+	{
+		foreach (ManaConnector c in ManaConnectors())
+		{
+			ManaPipeItem item = null == c.cachedNavNode ? null : c.cachedNavNode.occupyingAgent as ManaPipeItem;
+			if (c.parentRecevier == this && null != item && !item.isBeingRemoved && Item.MatchesFilterCache(item.carriedItem, t))
+				return item;
+		}
+		return null;
+	}
+
+	bool TrySendPipeItem(ItemType carried)
+	{
+		foreach (ManaConnector c in ManaConnectors())
+		{
+			if (c.columnBuilding == this && c.CanTransmit() && c.CanProduce())
+			{
+				c.Produce(carried);
+				return true;
+			}
+		}
+		return false;
+	}
+
+	static IEnumerable<ManaConnector> ManaConnectors()
+	{
+		HashSet<Structure> set = BuildingManager.Instance.structures.GetList(StructureType.ManaConsumer);
+		if (null != set)
+		{
+			foreach (Structure s in set)
+				yield return (ManaConnector)s;
+		}
 	}
 
 	/// <summary>

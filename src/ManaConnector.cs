@@ -91,8 +91,15 @@ public class ManaConnector : PipeItemTransmitter
 		float amount = Mathf.Min(item.chargeRemaining, delta * disperseRate, power.RemainingCapacity());
 		if (amount <= 0f)
 			return false;
-		power.ModifyValue(amount);
 		item.chargeRemaining -= amount;
+		// float steps can leave an emptied crystal's power a hair short of a whole unit
+		float whole = Mathf.Round(power.currentValue + amount);
+		if (item.chargeRemaining < 0.001f && Mathf.Abs(whole - power.currentValue - amount) < 0.001f)
+		{
+			item.chargeRemaining = 0f;
+			amount = whole - power.currentValue;
+		}
+		power.ModifyValue(amount);
 		return true;
 	}
 

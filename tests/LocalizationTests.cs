@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -27,5 +28,29 @@ public class LocalizationTests
         TestWorld.Start();
         Assert.Equal("Any item can be used for this ingredient", TextDisplay.Text("ItemDescriptionFilterAnything"));
         Assert.Equal("NoSuchKey", TextDisplay.Text("NoSuchKey"));
+    }
+
+    // Menu labels come from keys the code forms (a biome's name without spaces, a menu function) and
+    // from rows whose placeholders the callers fill in; a row without the language falls back to English.
+    [Fact]
+    public void MenuTextsAreFormedFromTheirRows()
+    {
+        TestWorld.Start();
+        Biome plains = BlockManager.Instance.biomeTemplateCache.Single(b => b.genFunction.displayName == "Plains And Rivers");
+        PlayerPrefs.SetString(Preferences.PrefInterfaceKeyLanguage, Preferences.PrefInterfaceOptionLanguageGerman);
+        Platform.Instance.localizationManager.LoadCurrentLanguage();
+        try
+        {
+            Assert.Equal("[X]Plains And Rivers", TextDisplay.LabelForBiome(plains));
+            Assert.Equal("Zurück", TextDisplay.LabelForMenuFunction(MenuFunction.Root));
+            Assert.Equal("5 Min.", TextDisplay.LabelForPreferenceOption(Preferences.PrefInterfaceKeyAutosave, "5"));
+            Assert.Equal("60 FPS", TextDisplay.LabelForPreferenceOption(Preferences.PrefVideoKeyFramerate, Preferences.PrefVideoOptionFramerate60));
+        }
+        finally
+        {
+            PlayerPrefs.DeleteKey(Preferences.PrefInterfaceKeyLanguage);
+            Platform.Instance.localizationManager.LoadCurrentLanguage();
+        }
+        Assert.Equal("Lv. 2 Global Speed", TextDisplay.LabelForLeveledKnowledge(ItemType.KnowledgeGlobalSpeed, 2));
     }
 }
