@@ -57,6 +57,8 @@ public class Building : BehaviorTarget
 	protected EntityAlertType currentAlertState;
 
 	public const int defaultSlotCapacity = 10;
+	// the School's knowledge slot, as BackwardsCompatibility.UpdateFixedItemSlots sets it on every load
+	public const int schoolKnowledgeCapacity = 200;
 	public const int storageSlotCapacity = 50;
 	public const int maxWorkersPerBuilding = 3;
 	public const float workerBonusPerWorker = 0.25f;
@@ -659,7 +661,7 @@ public class Building : BehaviorTarget
 			}
 		}
 		foreach (ItemType t in inputs)
-			inventory.AddSlot(new ItemSlot(SlotType.Input, t, defaultSlotCapacity));
+			inventory.AddSlot(new ItemSlot(SlotType.Input, t, t == ItemType.FilterSchoolKnowledge ? schoolKnowledgeCapacity : defaultSlotCapacity));
 		foreach (ItemType t in outputs)
 			inventory.AddSlot(new ItemSlot(SlotType.Output, t, defaultSlotCapacity));
 		areInventorySlotsFixed = true;

@@ -126,7 +126,8 @@ public class CursorActionCreateStructure : CursorAction
 			AutoPathType cursorPathType = c.pathType;
 			foreach (PathPlannerItem item in c.pathPlannerItems)
 			{
-				if (item.invalidReason != InvalidReason.None || (item.layerResult != StructureLayerResult.DefaultValid && item.layerResult != StructureLayerResult.Replace))
+				bool append = item.layerResult == StructureLayerResult.Append;
+				if (item.invalidReason != InvalidReason.None || (item.layerResult != StructureLayerResult.DefaultValid && item.layerResult != StructureLayerResult.Replace && !append))
 				{
 					continue;
 				}
@@ -138,7 +139,12 @@ public class CursorActionCreateStructure : CursorAction
 					c.pathType = eval.pathType;
 					facingDir = eval.placeDir;
 				}
-				bm.CreateStructure(item.type, item.position, facingDir);
+				// pipes open the sides the plan runs through; an appended piece joins the pipe already there
+				Structure placed = append ? bm.GetBlock(item.position).pathStructure : bm.CreateStructure(item.type, item.position, facingDir);
+				if (null != placed)
+				{
+					placed.AddPipeDir(item.inletDir, item.outletDir);
+				}
 			}
 			c.pathType = cursorPathType;
 		}

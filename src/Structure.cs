@@ -465,14 +465,15 @@ public class Structure : WorldEntity
 		if (null == def.prefab.GetComponent<Structure>())
 		{
 			Component s = def.prefab.AddComponent(ComponentTypeForStructure(t));
-			// the model's renderers are parts of the prefab
+			// the model's renderers and moving parts (a water wheel's rotation origin) are parts of the prefab
 			foreach (System.Reflection.FieldInfo f in s.GetType().GetFields())
 			{
-				if (typeof(Renderer).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && null == f.GetValue(s))
+				bool isPart = typeof(Renderer).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract || f.FieldType == typeof(Transform);
+				if (isPart && null == f.GetValue(s))
 				{
 					GameObject part = new GameObject(f.Name);
 					part.transform.SetParent(def.prefab.transform, false);
-					f.SetValue(s, part.AddComponent(f.FieldType));
+					f.SetValue(s, f.FieldType == typeof(Transform) ? part.transform : part.AddComponent(f.FieldType));
 				}
 			}
 		}
