@@ -144,6 +144,11 @@ public class CursorActionCreateStructure : CursorAction
 				if (null != placed)
 				{
 					placed.AddPipeDir(item.inletDir, item.outletDir);
+					if (append)
+					{
+						// nothing new beside it may queue it: its opened sides are drawn and joined now
+						bm.UpdateMetadataNear(placed.block);
+					}
 				}
 			}
 			c.pathType = cursorPathType;

@@ -101,7 +101,8 @@ public class PowerNetworkManager : MonoBehaviour
 					continue;
 				foreach (Structure next in new Structure[] { b.pathStructure, b.overlayStructure, b.structure })
 				{
-					if (null != next && null != next.powerConduit && !visited.Contains(next))
+					if (null != next && null != next.powerConduit && !visited.Contains(next)
+						&& !(next is AgentPath && !((AgentPath)next).HasPathOutletFacing(GridData.InverseMove((MoveDir)dir))))
 					{
 						visited.Add(next);
 						open.Enqueue(next);

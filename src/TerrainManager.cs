@@ -32,6 +32,8 @@ public class TerrainManager : MonoBehaviour
         modifiedColumns = new HashSet<TerrainColumn>();
         // the sea plane the cursor hits carries the water tag
         waterPlane.tag = CursorTarget.waterTag;
+        // and the pipe/logic layer's plane the grid overlay tag
+        logicPlane.tag = CursorTarget.gridOverlayTag;
     }
 
     public static Coord ChunkCoordForPos(int x, int z)

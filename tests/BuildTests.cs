@@ -227,4 +227,40 @@ public class BuildTests : IDisposable
         Assert.Single(BuildingManager.Instance.buildings.GetList(BuildingType.Base));
         Assert.Same(hq, Cursor.selectedWorldEntities.SingleSelectedEntity());
     }
+
+    [Fact]
+    public void SteamPipesDraggedOnTheSteamLayerOpenTheSidesThatJoinThemToThePlant()
+    {
+        NewGame();
+        Building plant = TestWorld.Place(BuildingType.SteamPowerPlant, 3, 0);
+        Building near = TestWorld.Place(BuildingType.Packager, 3, 4);
+        Building far = TestWorld.Place(BuildingType.Packager, 6, 2);
+        for (int i = 0; i < 8; i++)
+            GameManager.Instance.AddToShared(Crafting.GetCachedStructureCost(StructureType.SteamPipe));
+        Cursor.AssignPrimaryActionFromObject(StructureType.SteamPipe);
+        Program.Run("key G");
+        // on the steam layer the cursor hits its grid plane
+        GridPos o = BlockManager.Instance.baseOrigin;
+        void Pipe(int dx, int dz) => Hover(TerrainManager.Instance.logicPlane, new Vector3(o.x + dx, 0f, o.z + dz));
+        Pipe(3, 0);
+        Cursor.OnActionDown(Cursor.primaryAction);
+        Pipe(3, 4);
+        Cursor.OnActionRelease(Cursor.primaryAction);
+        // a second line ends on the first: the piece there opens toward it
+        Pipe(6, 2);
+        Cursor.OnActionDown(Cursor.primaryAction);
+        Pipe(3, 2);
+        Cursor.OnActionRelease(Cursor.primaryAction);
+
+        int[] Sides(int dx, int dz) => ((PipePath)BlockManager.Instance.GetBlock(new GridPos(o.x + dx, GridPos.steamLayer, o.z + dz)).pathStructure).pathDirs;
+        Assert.Equal(new[] { 1, 0, 0, 0, 0, 0 }, Sides(3, 0));
+        Assert.Equal(new[] { 1, 1, 1, 0, 0, 0 }, Sides(3, 2));
+        Assert.Equal(new[] { 0, 0, 1, 0, 0, 0 }, Sides(3, 4));
+        plant.inventory.AddItem(ItemType.Coal, 1);
+        plant.OnInventoryChanged(InventoryChangeMode.Add);
+        TestWorld.Simulate(5.5f);
+        EngineLoop.RunFrame();
+        Assert.True(near.progressValueSteam.currentValue > 0f);
+        Assert.True(far.progressValueSteam.currentValue > 0f);
+    }
 }

@@ -5,7 +5,7 @@ using Xunit;
 public class PowerTests
 {
     // A straight north-south steam line at pipe height from one building's column to another's, with
-    // a connector over each and the pipes open along the run (the pipe cursor sets no pipe dirs yet).
+    // a connector over each and the pipes open along the run.
     static void Pipe(GridPos from, int dz)
     {
         BlockManager bm = BlockManager.Instance;
