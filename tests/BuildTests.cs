@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -8,19 +7,8 @@ using Xunit;
 // world places, a selected building is upgraded or deleted. The engine's raycast hits nothing, so a
 // hover sets what the hit would have set, and the cursor goes on from there.
 [Collection("Game")]
-public class BuildTests : IDisposable
+public class BuildTests : LoggedTest
 {
-    readonly TextWriter stderr = Console.Error;
-    readonly StringWriter log = new StringWriter();
-
-    public BuildTests() => Console.SetError(log);
-
-    public void Dispose()
-    {
-        Console.SetError(stderr);
-        Assert.DoesNotContain("Exception", log.ToString());
-    }
-
     static CustomCursor Cursor => CustomCursor.Instance;
 
     static void NewGame()
@@ -30,41 +18,27 @@ public class BuildTests : IDisposable
         Program.Run("wait 1");
     }
 
-    // The cursor over a world object: the hit fields LoadCursorHitInfo fills, then the rest of the
-    // cursor's frame (highlight, preview).
+    // The cursor over a world object, then the rest of the cursor's frame (the preview).
     static void Hover(GameObject hit, Vector3 point)
     {
-        CustomCursor c = Cursor;
-        c.isOverMenus = false;
-        c.cursorHitObject = hit;
-        c.cursorHitVector = point;
-        c.cursorHitNormal = Vector3.up;
-        c.cursorHitGridHeight = Mathf.CeilToInt(point.y / GridPos.blockHeight) - 1;
-        c.cursorHitOffset = new GridPos(Vector3.up);
-        c.cursorHitDir = c.cursorHitOffset.CalcDir();
-        c.SetHighlightFromCursorHit();
-        c.cursorPreview.UpdatePreview();
+        TestWorld.Hover(hit, point);
+        Cursor.cursorPreview.UpdatePreview();
     }
 
     // The cursor over the ground at (dx, dz) from the base.
     static void HoverGround(int dx, int dz)
     {
         GridPos o = BlockManager.Instance.baseOrigin;
-        int x = o.x + dx, z = o.z + dz;
-        Hover(TerrainManager.GetContainerForGlobalCoord(x, z).gameObject, new Vector3(x, BlockManager.Instance.GetTerrain(x, z).globalMax, z));
+        TestWorld.HoverGround(o.x + dx, o.z + dz);
+        Cursor.cursorPreview.UpdatePreview();
     }
 
-    static void Click(CursorAction action)
+    // Pressed at the first spot, released at the second.
+    static void Drag(Action<int, int> hover, int dx, int dz0, int dx1, int dz1)
     {
-        Cursor.OnActionDown(action);
-        Cursor.OnActionRelease(action);
-    }
-
-    static void Drag(int dx, int dz0, int dx1, int dz1)
-    {
-        HoverGround(dx, dz0);
+        hover(dx, dz0);
         Cursor.OnActionDown(Cursor.primaryAction);
-        HoverGround(dx1, dz1);
+        hover(dx1, dz1);
         Cursor.OnActionRelease(Cursor.primaryAction);
     }
 
@@ -72,7 +46,7 @@ public class BuildTests : IDisposable
     {
         HoverGround(1, 1);
         Hover(b.gameObject, b.transform.position);
-        Click(Cursor.primaryAction);
+        TestWorld.Click(Cursor.primaryAction);
     }
 
     static BuildButton MenuButton(object buildObject)
@@ -92,8 +66,7 @@ public class BuildTests : IDisposable
         NewGame();
         Program.Run("key B");
         BuildButton button = MenuButton(BuildingType.LumberMill);
-        button.OnCursorPress();
-        button.OnCursorRelease();
+        TestWorld.Press(button);
         Assert.False(Menu.Instance.buildMenu.IsVisible());
         Program.Run("key R");
         int dir = Cursor.derivedPlacementDir;
@@ -103,7 +76,7 @@ public class BuildTests : IDisposable
         GridPos spot = Cursor.primaryAction.actionPos;
         Assert.Equal(SelectionResult.Valid, Cursor.primaryAction.selectionResult);
         Assert.Equal(10, Cursor.primaryAction.totalBuildCost.Count(ItemType.Wood));
-        Click(Cursor.primaryAction);
+        TestWorld.Click(Cursor.primaryAction);
         Program.Run("wait 1");
 
         Building mill = Assert.Single(BuildingManager.Instance.buildings.GetList(BuildingType.LumberMill));
@@ -113,7 +86,7 @@ public class BuildTests : IDisposable
         // the cursor stays armed; the next one can't be paid for, and the player is told why
         HoverGround(4, 4);
         Assert.Equal(InvalidReason.CanNotAfford, Cursor.primaryAction.invalidReason);
-        Click(Cursor.primaryAction);
+        TestWorld.Click(Cursor.primaryAction);
         Assert.Single(BuildingManager.Instance.buildings.GetList(BuildingType.LumberMill));
         Assert.Contains(TextDisplay.LabelForItem(ItemType.Wood), Message);
     }
@@ -181,15 +154,15 @@ public class BuildTests : IDisposable
         NewGame();
         TestWorld.Place(BuildingType.LumberMill, 4, 0);
         Cursor.AssignPrimaryActionFromObject(StructureType.FootPath);
-        Drag(4, 3, 4, 0);
+        Drag(HoverGround, 4, 3, 4, 0);
         Assert.Equal(0, Count(StructureType.FootPath));
 
-        Drag(2, 5, 5, 5);
+        Drag(HoverGround, 2, 5, 5, 5);
         Assert.Equal(4, Count(StructureType.FootPath));
         int gold = Shared(ItemType.Gold);
         HoverGround(3, 5);
         Assert.Equal(1, Cursor.secondaryAction.totalBuildCost.Count(ItemType.Gold));
-        Click(Cursor.secondaryAction);
+        TestWorld.Click(Cursor.secondaryAction);
         Program.Run("wait 1");
         Assert.Equal(3, Count(StructureType.FootPath));
         Assert.Null(Cursor.highlightedTarget.GetActionBlock()?.pathStructure);
@@ -203,10 +176,7 @@ public class BuildTests : IDisposable
         Building lodge = TestWorld.Place(BuildingType.Lodge, 2, 3);
         // the first lodge brings up a notification
         Program.Run("call NotificationPanel.OnClosePressed");
-        var plank = new ItemList();
-        plank.AddItem(ItemType.Plank, 5);
-        GameManager.Instance.AddToShared(plank);
-        Program.Run("wait 1");
+        TestWorld.Give(ItemType.Plank, 5);
         int gold = Shared(ItemType.Gold), wood = Shared(ItemType.Wood);
         Select(lodge);
         Program.Run("key U");
@@ -242,22 +212,15 @@ public class BuildTests : IDisposable
         // on the steam layer the cursor hits its grid plane
         GridPos o = BlockManager.Instance.baseOrigin;
         void Pipe(int dx, int dz) => Hover(TerrainManager.Instance.logicPlane, new Vector3(o.x + dx, 0f, o.z + dz));
-        Pipe(3, 0);
-        Cursor.OnActionDown(Cursor.primaryAction);
-        Pipe(3, 4);
-        Cursor.OnActionRelease(Cursor.primaryAction);
+        Drag(Pipe, 3, 0, 3, 4);
         // a second line ends on the first: the piece there opens toward it
-        Pipe(6, 2);
-        Cursor.OnActionDown(Cursor.primaryAction);
-        Pipe(3, 2);
-        Cursor.OnActionRelease(Cursor.primaryAction);
+        Drag(Pipe, 6, 2, 3, 2);
 
         int[] Sides(int dx, int dz) => ((PipePath)BlockManager.Instance.GetBlock(new GridPos(o.x + dx, GridPos.steamLayer, o.z + dz)).pathStructure).pathDirs;
         Assert.Equal(new[] { 1, 0, 0, 0, 0, 0 }, Sides(3, 0));
         Assert.Equal(new[] { 1, 1, 1, 0, 0, 0 }, Sides(3, 2));
         Assert.Equal(new[] { 0, 0, 1, 0, 0, 0 }, Sides(3, 4));
-        plant.inventory.AddItem(ItemType.Coal, 1);
-        plant.OnInventoryChanged(InventoryChangeMode.Add);
+        TestWorld.Give(plant, ItemType.Coal, 1);
         TestWorld.Simulate(5.5f);
         EngineLoop.RunFrame();
         Assert.True(near.progressValueSteam.currentValue > 0f);

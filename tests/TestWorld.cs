@@ -10,6 +10,21 @@ public class GameCollection
 {
 }
 
+// A test whose game must log no exception to standard error while it runs.
+public abstract class LoggedTest : IDisposable
+{
+    readonly TextWriter stderr = Console.Error;
+    readonly StringWriter log = new StringWriter();
+
+    protected LoggedTest() => Console.SetError(log);
+
+    public virtual void Dispose()
+    {
+        Console.SetError(stderr);
+        Assert.DoesNotContain("Exception", log.ToString());
+    }
+}
+
 static class TestWorld
 {
     // Files the game writes (player prefs, saves) go to a fresh folder for this run.
@@ -60,12 +75,44 @@ static class TestWorld
         bm.GenerateRandomMap(new Biome(bm.GetStackPlainsAndRivers()), null, MapSizeType.ExtremeSmall);
         bm.maxChunkRadius = BlockManager.MaxChunkRadiusForMapSizeType(MapSizeType.ExtremeSmall);
         GameManager.Instance.FinalizeCreatedMapAndBeginGame();
-        // the player reads and closes the welcome messages
-        while (Menu.Instance.notificationPanel.IsVisible())
-            Menu.Instance.notificationPanel.OnClosePressed();
+        CloseMessages();
         EngineLoop.RunFrame();
         return GameManager.Instance;
     }
+
+    // The player reads and closes the messages shown.
+    public static void CloseMessages()
+    {
+        while (Menu.Instance.notificationPanel.IsVisible())
+            Menu.Instance.notificationPanel.OnClosePressed();
+    }
+
+    // The same through the start's command, a frame each; what the game logged meanwhile.
+    public static string CloseNotifications()
+    {
+        string errors = "";
+        while (Menu.Instance.notificationPanel.IsVisible())
+            errors += Run("call NotificationPanel.OnClosePressed");
+        return errors;
+    }
+
+    // What the game logged to standard error while it ran.
+    public static string Errors(Action run)
+    {
+        TextWriter stderr = Console.Error;
+        var log = new StringWriter();
+        Console.SetError(log);
+        try { run(); }
+        finally { Console.SetError(stderr); }
+        return log.ToString();
+    }
+
+    // Runs the start's commands on the live scene; what the game logged to standard error.
+    public static string Run(params string[] commands) => Errors(() =>
+    {
+        foreach (string line in commands)
+            Program.Run(line);
+    });
 
     // A building placed by the player next to the base.
     public static Building Place(BuildingType type, int dx, int dz)
@@ -75,11 +122,67 @@ static class TestWorld
         return BlockManager.Instance.CreateBuildingFromCursor(type, ground, 0);
     }
 
+    public static void Give(Building b, ItemType t, int n)
+    {
+        b.inventory.AddItem(t, n);
+        b.OnInventoryChanged(InventoryChangeMode.Add);
+    }
+
+    // Goods added to the player's shared stock.
+    public static void Give(ItemType type, int count)
+    {
+        var items = new ItemList();
+        items.AddItem(type, count);
+        GameManager.Instance.AddToShared(items);
+        Program.Run("wait 1");
+    }
+
     // Game time passing, as TimeManager hands it to the buildings each frame.
     public static void Simulate(float seconds, float step = 0.5f)
     {
         TimeManager.deltaGameTime = step;
         for (float t = 0f; t < seconds; t += step)
             TimeManager.Instance.UpdateSimulation();
+    }
+
+    public static void Frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+            EngineLoop.RunFrame();
+    }
+
+    // What a world hit sets on the cursor (LoadCursorHitInfo), then the highlight it leads to. The
+    // engine's raycast hits nothing, so the tests point the cursor this way.
+    public static void Hover(GameObject hit, Vector3 point)
+    {
+        CustomCursor c = CustomCursor.Instance;
+        c.isOverMenus = false;
+        c.cursorHitObject = hit;
+        c.cursorHitVector = point;
+        c.cursorHitNormal = Vector3.up;
+        c.cursorHitGridHeight = Mathf.CeilToInt(point.y / GridPos.blockHeight) - 1;
+        c.cursorHitOffset = new GridPos(Vector3.up);
+        c.cursorHitDir = c.cursorHitOffset.CalcDir();
+        c.SetHighlightFromCursorHit();
+    }
+
+    public static void Hover(Component target) => Hover(target.gameObject, target.transform.position + Vector3.up);
+
+    // The cursor over the ground of (x, z).
+    public static void HoverGround(int x, int z) =>
+        Hover(TerrainManager.GetContainerForGlobalCoord(x, z).gameObject, new Vector3(x, BlockManager.Instance.GetTerrain(x, z).globalMax, z));
+
+    // The cursor's button pressed and released where it points.
+    public static void Click(CursorAction action)
+    {
+        CustomCursor.Instance.OnActionDown(action);
+        CustomCursor.Instance.OnActionRelease(action);
+    }
+
+    // The pointer pressed and released on a menu element.
+    public static void Press(InteractiveMenuElement e)
+    {
+        e.OnCursorPress();
+        e.OnCursorRelease();
     }
 }

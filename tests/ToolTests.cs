@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -19,26 +18,17 @@ public class ToolTests : IDisposable
     static CustomCursor C => CustomCursor.Instance;
     static BlockManager BM => BlockManager.Instance;
 
-    // What a world hit sets on the cursor (LoadCursorHitInfo), then the highlight it leads to.
+    // A world hit on the cursor, its target found again.
     static void Hover(GameObject hit, Vector3 point)
     {
-        CustomCursor c = C;
-        c.isOverMenus = false;
-        c.cursorHitObject = hit;
-        c.cursorHitVector = point;
-        c.cursorHitNormal = Vector3.up;
-        c.cursorHitGridHeight = Mathf.CeilToInt(point.y / GridPos.blockHeight) - 1;
-        c.cursorHitOffset = new GridPos(Vector3.up);
-        c.cursorHitDir = c.cursorHitOffset.CalcDir();
-        c.forceTargetRefresh = true;
-        c.SetHighlightFromCursorHit();
+        C.forceTargetRefresh = true;
+        TestWorld.Hover(hit, point);
     }
 
     // The player closes any notice, picks the tool and points at the ground of (x, z).
     static CursorAction Point(object tool, int x, int z)
     {
-        while (Menu.Instance.notificationPanel.IsVisible())
-            Menu.Instance.notificationPanel.OnClosePressed();
+        TestWorld.CloseMessages();
         C.TrySetCursor(tool);
         TerrainColumn col = BM.GetTerrain(x, z);
         Hover(col.container.gameObject, new Vector3(x, col.entityHeight, z));
@@ -47,17 +37,7 @@ public class ToolTests : IDisposable
 
     static void Click(object tool, int x, int z)
     {
-        CursorAction action = Point(tool, x, z);
-        C.OnActionDown(action);
-        C.OnActionRelease(action);
-        Program.Run("wait 1");
-    }
-
-    static void Give(ItemType type, int count)
-    {
-        var items = new ItemList();
-        items.AddItem(type, count);
-        GameManager.Instance.AddToShared(items);
+        TestWorld.Click(Point(tool, x, z));
         Program.Run("wait 1");
     }
 
@@ -69,7 +49,7 @@ public class ToolTests : IDisposable
     public void RaisingACellPaysStoneAndLiftsItsGroundNodeAndTheSidesBesideIt()
     {
         TestWorld.NewGame();
-        Give(ItemType.Stone, 2);
+        TestWorld.Give(ItemType.Stone, 2);
         TerrainColumn col = BM.GetTerrain(4, 4), east = BM.GetTerrain(5, 4);
         int y = col.globalMinBlockY;
         float h = col.globalMax;
@@ -105,7 +85,7 @@ public class ToolTests : IDisposable
     public void BuyingAnOfferedChunkPaysItsPriceAndOffersTheChunksBeyond()
     {
         TestWorld.NewGame();
-        Give(ItemType.Gold, 300);
+        TestWorld.Give(ItemType.Gold, 300);
         int gold = Owned(ItemType.Gold);
         TerrainManager tm = TerrainManager.Instance;
         TerrainContainer chunk = tm.TerrainForCoord(new Coord(1, 0));
@@ -138,8 +118,8 @@ public class ToolTests : IDisposable
     {
         TestWorld.NewGame();
         Research.SetCompleted(ItemType.KnowledgeFarming);
-        Give(ItemType.Wood, 10);
-        Give(ItemType.Plank, 5);
+        TestWorld.Give(ItemType.Wood, 10);
+        TestWorld.Give(ItemType.Plank, 5);
         Click(BuildingType.Farm, 5, 0);
         Building farm = BuildingManager.Instance.buildings.GetList(BuildingType.Farm).Single();
 
@@ -205,7 +185,7 @@ public class ToolTests : IDisposable
         C.OnActionDown(raise);
         Assert.Equal(h, BM.GetTerrain(4, 4).globalMax);
 
-        Give(ItemType.Stone, 10);
+        TestWorld.Give(ItemType.Stone, 10);
         Assert.Equal(InvalidReason.TerrainNotPurchasedYet, Point(CursorTool.BlockUp, -5, 5).invalidReason);
 
         // the ground under and around a building stays as it is, and nothing is charged
@@ -222,7 +202,7 @@ public class ToolTests : IDisposable
         TestWorld.NewGame();
         Research.SetCompleted(ItemType.KnowledgeFarming);
         Research.SetCompleted(ItemType.KnowledgeForestry);
-        Give(ItemType.Wood, 10);
+        TestWorld.Give(ItemType.Wood, 10);
         Assert.Equal(InvalidReason.RequiresFarmTile, Point(FarmingAction.PlantGrain, 3, 3).invalidReason);
         Click(StructureType.FarmTile, 3, 3);
         Assert.Equal(InvalidReason.RequiresTreePlanter, Point(FarmingAction.PlantWood, 3, 3).invalidReason);
