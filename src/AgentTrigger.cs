@@ -9,29 +9,8 @@ public class AgentTrigger : SensorStructure
 	public const float PulseDuration = 0.5f;
 
 	public AgentTriggerType agentTriggerType;
-	public PropertyItem<ItemType> itemFilter;
 	public int matchingAgentsPresent;
 	private float pulseTimeRemaining;
-
-	protected override void Awake()
-	{
-		base.Awake();
-		itemFilter = new PropertyItem<ItemType>();
-	}
-
-	public override float OutputValue()
-	{
-		return IsActive() && currentBoolValue ? 1f : 0f;
-	}
-
-	protected override bool CalcBoolValue()
-	{
-		return currentBoolValue;
-	}
-
-	public override void ReceiveValue(float valueToProcess)
-	{
-	}
 
 	public void EvalForOnAgentEntered(ItemConveyor agent)
 	{
@@ -89,31 +68,15 @@ public class AgentTrigger : SensorStructure
 		}
 	}
 
-	private void SetSignal(bool next)
-	{
-		if (next == currentBoolValue)
-		{
-			return;
-		}
-		currentBoolValue = next;
-		UpdateDisplay();
-		Transmit();
-	}
-
 	public override void GetData(StructureData data)
 	{
 		base.GetData(data);
 		data.AddProperty("trigger", agentTriggerType.ToString());
-		data.AddItem("itemFilter", itemFilter.value);
 	}
 
 	protected override void LoadFromData(StructureData data)
 	{
 		data.TryGetEnumProperty("trigger", ref agentTriggerType);
-		if (data.HasProperty("itemFilter"))
-		{
-			itemFilter.InitializeValue(data.ItemForProperty("itemFilter"));
-		}
 		base.LoadFromData(data);
 	}
 }

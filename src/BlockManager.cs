@@ -405,9 +405,10 @@ public class BlockManager : MonoBehaviour
             {
                 GroundFillData ground = CombinedFillDataForPos(p);
                 float[] corners = new float[4];
+                GroundFillState state = Structure.Def(proposed.structureType).fillState;
                 for (int i = 0; i < 4; i++)
                 {
-                    corners[i] = Mathf.Max(ground.GetGlobalCornerHeight(i), floor + ProposedEdgeHeight(proposed.structureType, proposed.facingDir, i + 4));
+                    corners[i] = Mathf.Max(ground.GetGlobalCornerHeight(i), floor + Structure.NavEdgeHeight(state, proposed.facingDir, i + 4));
                 }
                 return FillDataForCorners(corners, floor);
             }
@@ -417,34 +418,6 @@ public class BlockManager : MonoBehaviour
             }
         }
         return FoundationDataForPos(p);
-    }
-
-    /// <summary>
-    /// Structure.NavEdgeHeightForWorldDir for a structure not yet built.
-    /// </summary>
-    private static float ProposedEdgeHeight(StructureType t, int facingDir, int worldDir)
-    {
-        GroundFillState state = Structure.Def(t).fillState;
-        if (state == GroundFillState.Full || state == GroundFillState.CliffBase || state == GroundFillState.CliffSide)
-        {
-            return GridPos.blockHeight;
-        }
-        if (state != GroundFillState.PartialRamp && state != GroundFillState.SteepRamp)
-        {
-            return 0f;
-        }
-        float top = state == GroundFillState.SteepRamp ? GridPos.blockHeight : GridPos.blockHeight * 0.5f;
-        switch (GridData.LocalDirFromGlobalFacing(worldDir, facingDir))
-        {
-            case GridData.dirN:
-            case GridData.dirNE:
-            case GridData.dirNW:
-                return top;
-            case GridData.dirE:
-            case GridData.dirW:
-                return top * 0.5f;
-        }
-        return 0f;
     }
 
     #endregion

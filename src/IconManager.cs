@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -68,7 +67,7 @@ public class IconManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The icon of any game value; null gives none.
+    /// The icon of any game value, named after its type and value; null gives none.
     /// </summary>
     public static Sprite GetSprite(object obj)
     {
@@ -76,19 +75,12 @@ public class IconManager : MonoBehaviour
         {
             return null;
         }
-        Type t = obj.GetType();
-        if (t == typeof(ItemType)) { return SpriteForItem((ItemType)obj); }
-        if (t == typeof(BuildingType)) { return SpriteForBuilding((BuildingType)obj); }
-        if (t == typeof(StructureType)) { return SpriteForStructure((StructureType)obj); }
-        if (t == typeof(CursorTool)) { return SpriteForCursorTool((CursorTool)obj); }
-        if (t == typeof(FarmingAction)) { return SpriteForFarmAction((FarmingAction)obj); }
-        if (t == typeof(AgentTriggerType)) { return SpriteForTriggerType((AgentTriggerType)obj); }
-        return Named(t.Name + obj);
+        return Named(obj.GetType().Name + obj);
     }
 
     public static Sprite SpriteForItem(ItemType t)
     {
-        return Named("Item" + t);
+        return GetSprite(t);
     }
 
     public static Texture2D TextureForItem(ItemType t)
@@ -116,51 +108,51 @@ public class IconManager : MonoBehaviour
 
     public static Sprite SpriteForBuilding(BuildingType t)
     {
-        return Named("Building" + t);
+        return GetSprite(t);
     }
 
     public static Sprite SpriteForStructure(StructureType t)
     {
-        return Named("Structure" + t);
+        return GetSprite(t);
     }
 
     public static Sprite SpriteForCursorTool(CursorTool t)
     {
-        return Named("CursorTool" + t);
+        return GetSprite(t);
     }
 
     public static Sprite SpriteForFarmAction(FarmingAction t)
     {
-        return Named("FarmingAction" + t);
+        return GetSprite(t);
     }
 
     public static Sprite SpriteForTriggerType(AgentTriggerType t)
     {
-        return Named("TriggerType" + t);
+        return GetSprite(t);
     }
 
     public static Sprite SpriteForBuildCategory(BuildCategoryType t)
     {
-        return Named("BuildCategory" + t);
+        return GetSprite(t);
     }
 
     public static Sprite SpriteForGuideCategory(GuideCategory t)
     {
-        return Named("GuideCategory" + t);
+        return GetSprite(t);
     }
 
     public static Sprite SpriteForProTip(ProTip t)
     {
-        return Named("ProTip" + t);
+        return GetSprite(t);
     }
 
     public static Sprite SpriteForSlot(SlotType t)
     {
-        return Named("Slot" + t);
+        return GetSprite(t);
     }
 
     public static Sprite SpriteForAction(TargetAction t)
     {
-        return Named("TargetAction" + t);
+        return GetSprite(t);
     }
 }

@@ -2,12 +2,43 @@ using UnityEngine;
 
 /// <summary>
 /// A logic piece that watches one cell, at sensorOffset from itself, and reacts to what passes
-/// through it.
+/// through it of its item filter (any item when none is set): its signal is what it last sensed,
+/// and it hears no signal.
 /// </summary>
 public class SensorStructure : LogicStructure
 {
 	public GridPos sensorOffset;
+	public PropertyItem<ItemType> itemFilter;
 	NavData watchedNode;
+
+	protected override void Awake()
+	{
+		base.Awake();
+		itemFilter = new PropertyItem<ItemType>();
+	}
+
+	public override float OutputValue()
+	{
+		return IsActive() && currentBoolValue ? 1f : 0f;
+	}
+
+	protected override bool CalcBoolValue()
+	{
+		return currentBoolValue;
+	}
+
+	public override void ReceiveValue(float valueToProcess)
+	{
+	}
+
+	protected void SetSignal(bool next)
+	{
+		if (next == currentBoolValue)
+			return;
+		currentBoolValue = next;
+		UpdateDisplay();
+		Transmit();
+	}
 
 	public GridPos SensedPosition()
 	{
@@ -66,12 +97,15 @@ public class SensorStructure : LogicStructure
 	{
 		base.GetData(data);
 		data.AddPosition("offset", sensorOffset);
+		data.AddItem("itemFilter", itemFilter.value);
 	}
 
 	protected override void LoadFromData(StructureData data)
 	{
 		if (data.HasProperty("offset"))
 			sensorOffset = data.PosForProperty("offset");
+		if (data.HasProperty("itemFilter"))
+			itemFilter.InitializeValue(data.ItemForProperty("itemFilter"));
 		base.LoadFromData(data);
 		RegisterWithNode();
 	}

@@ -217,7 +217,14 @@ public class Structure : WorldEntity
 	/// </summary>
 	public float NavEdgeHeightForWorldDir(int worldDir)
 	{
-		GroundFillState state = FillState();
+		return NavEdgeHeight(FillState(), facingDir, worldDir);
+	}
+
+	/// <summary>
+	/// The same for a fill state and facing, also of a structure not yet built.
+	/// </summary>
+	public static float NavEdgeHeight(GroundFillState state, int facingDir, int worldDir)
+	{
 		if (state == GroundFillState.Full || state == GroundFillState.CliffBase || state == GroundFillState.CliffSide)
 			return GridPos.blockHeight;
 		if (state != GroundFillState.PartialRamp && state != GroundFillState.SteepRamp)

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -9,58 +7,32 @@ using Xunit;
 // item filters picked from the selection panel, and settings copied from one building to another.
 // The engine's raycast hits nothing, so a hover sets what the hit would have set.
 [Collection("Game")]
-public class ConfigTests : IDisposable
+public class ConfigTests : LoggedTest
 {
-    readonly TextWriter stderr = Console.Error;
-    readonly StringWriter log = new StringWriter();
-
-    public ConfigTests() => Console.SetError(log);
-
     // The worker buttons the tests add to the scene go with them.
-    public void Dispose()
+    public override void Dispose()
     {
         foreach (WorkerAssignmentButton b in UnityEngine.Object.FindObjectsOfType<WorkerAssignmentButton>())
             UnityEngine.Object.Destroy(b.gameObject);
         EngineLoop.RunFrame();
-        Console.SetError(stderr);
-        Assert.DoesNotContain("Exception", log.ToString());
+        base.Dispose();
     }
 
     static CustomCursor c => CustomCursor.Instance;
 
-    static void Hover(Component target)
-    {
-        Vector3 point = target.transform.position + Vector3.up;
-        c.isOverMenus = false;
-        c.cursorHitObject = target.gameObject;
-        c.cursorHitVector = point;
-        c.cursorHitNormal = Vector3.up;
-        c.cursorHitGridHeight = Mathf.CeilToInt(point.y / GridPos.blockHeight) - 1;
-        c.cursorHitOffset = new GridPos(Vector3.up);
-        c.cursorHitDir = c.cursorHitOffset.CalcDir();
-        c.SetHighlightFromCursorHit();
-    }
-
     static void Select(Component target)
     {
-        Hover(target);
+        TestWorld.Hover(target);
         c.OnActionDown(c.primaryAction);
         c.OnActionRelease(c.primaryAction);
         Program.Run("wait 1");
-    }
-
-    // The pointer pressed and released on a menu element.
-    static void Press(InteractiveMenuElement e)
-    {
-        e.OnCursorPress();
-        e.OnCursorRelease();
     }
 
     // A click on a recipe's checkbox: the toggle flips itself, then the game hears the click.
     static void PressCheckbox(RecipeSelectItem row)
     {
         row.toggle.toggle.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-        Press(row.toggle);
+        TestWorld.Press(row.toggle);
     }
 
     static void CtrlKey(string key)
@@ -90,9 +62,9 @@ public class ConfigTests : IDisposable
     static TriggerTypeGridItem PickFilter(ItemType item)
     {
         TriggerTypeGridItem cell = Menu.Instance.selectionPanel.GetComponentsInChildren<TriggerTypeGridItem>().Single(i => i.configurableProperty is ConfigurableItem);
-        Press(cell);
+        TestWorld.Press(cell);
         Assert.True(Menu.Instance.itemFilterPanel.IsVisible());
-        Press(Menu.Instance.itemFilterPanel.listItems.Single(r => Equals(r.loadedObject, item)));
+        TestWorld.Press(Menu.Instance.itemFilterPanel.listItems.Single(r => Equals(r.loadedObject, item)));
         Assert.False(Menu.Instance.itemFilterPanel.IsVisible());
         return cell;
     }
@@ -117,7 +89,7 @@ public class ConfigTests : IDisposable
         Assert.True(RecipePanel.IsVisible());
         Assert.True(Row(RecipeType.SawPlank).isSelected);
 
-        Press(Row(RecipeType.MakeWoodWheel));
+        TestWorld.Press(Row(RecipeType.MakeWoodWheel));
         Assert.Equal(new[] { RecipeType.MakeWoodWheel }, Assigned(mill));
         Assert.True(Row(RecipeType.MakeWoodWheel).isSelected);
         Assert.False(Row(RecipeType.SawPlank).isSelected);
@@ -177,18 +149,18 @@ public class ConfigTests : IDisposable
         workshop.SetActiveRecipe(RecipeType.MakeNails, true);
         crate.itemFilter.ChangeValue(ItemType.Plank);
 
-        Hover(workshop);
+        TestWorld.Hover(workshop);
         CtrlKey("C");
-        Hover(emptyCrate);
+        TestWorld.Hover(emptyCrate);
         CtrlKey("V");
         Assert.Equal(ItemType.None, emptyCrate.itemFilter.value);
-        Hover(other);
+        TestWorld.Hover(other);
         CtrlKey("V");
         Assert.Equal(new[] { RecipeType.SmeltGear, RecipeType.MakeNails }, Assigned(other));
 
-        Hover(crate);
+        TestWorld.Hover(crate);
         CtrlKey("C");
-        Hover(emptyCrate);
+        TestWorld.Hover(emptyCrate);
         CtrlKey("V");
         Assert.Equal(ItemType.Plank, emptyCrate.itemFilter.value);
         Assert.All(emptyCrate.inventory.itemSlotList.itemSlots, s => Assert.Equal(ItemType.Plank, s.designatedItemType));
@@ -212,18 +184,18 @@ public class ConfigTests : IDisposable
         Assert.False(workshop.IsRecipeTypeAssigned(RecipeType.SmeltGear));
         Assert.False(Row(RecipeType.SmeltGear).isSelected);
 
-        Press(Row(RecipeType.SmeltIronPlate));
+        TestWorld.Press(Row(RecipeType.SmeltIronPlate));
         Assert.Equal(new[] { RecipeType.SmeltIronPlate }, Assigned(workshop));
         Assert.Single(RecipePanel.listItems.OfType<RecipeSelectItem>(), r => r.isSelected);
 
-        Press(autoManage);
+        TestWorld.Press(autoManage);
         Assert.True(workshop.isAutoManagingRecipes);
         Assert.True(autoManage.toggle.toggle.isOn);
         Assert.Equal(defaults, workshop.currentlyAssignedRecipes.Count);
 
         Input.SetKey(KeyCode.LeftShift, true);
         Program.Run("wait 1");
-        Press(Row(RecipeType.SmeltGear));
+        TestWorld.Press(Row(RecipeType.SmeltGear));
         Input.SetKey(KeyCode.LeftShift, false);
         Assert.Equal(defaults - 1, workshop.currentlyAssignedRecipes.Count);
         Assert.False(workshop.isAutoManagingRecipes);
@@ -234,9 +206,9 @@ public class ConfigTests : IDisposable
         RecipeSelectItem locked = Row(RecipeType.ResearchPasture);
         Assert.True(locked.isDisabled);
         Assert.NotNull(locked.GetComponentInChildren<LockedIcon>());
-        Press(locked);
+        TestWorld.Press(locked);
         Assert.Empty(school.currentlyAssignedRecipes);
-        Press(Row(RecipeType.ResearchFarming));
+        TestWorld.Press(Row(RecipeType.ResearchFarming));
         Assert.Equal(new[] { RecipeType.ResearchFarming }, Assigned(school));
     }
 

@@ -10,20 +10,7 @@ public class EconomyTests
 {
     static StringWriter errors;
 
-    static void Run(params string[] commands)
-    {
-        TextWriter stderr = Console.Error;
-        Console.SetError(errors);
-        try
-        {
-            foreach (string line in commands)
-                Program.Run(line);
-        }
-        finally
-        {
-            Console.SetError(stderr);
-        }
-    }
+    static void Run(params string[] commands) => errors.Write(TestWorld.Run(commands));
 
     static GameManager NewGame()
     {
@@ -36,11 +23,7 @@ public class EconomyTests
     }
 
     // The player reads and closes the messages a new building brings (new unlocks).
-    static void CloseMessages()
-    {
-        while (Menu.Instance.notificationPanel.IsVisible())
-            Run("call NotificationPanel.OnClosePressed");
-    }
+    static void CloseMessages() => errors.Write(TestWorld.CloseNotifications());
 
     // What the cursor refreshes when an action is finished.
     static void FinishCursorAction()

@@ -8,12 +8,6 @@ public class ManaTests
 {
     static BlockManager bm => BlockManager.Instance;
 
-    static void Give(Building b, ItemType t, int n)
-    {
-        b.inventory.AddItem(t, n);
-        b.OnInventoryChanged(InventoryChangeMode.Add);
-    }
-
     // A diffuser sends its charged crystal along a mana pipe to a forge, whose mana power the charge
     // fills so enchanted iron is made; the depleted crystal goes on to a recharger and comes out
     // charged again.
@@ -35,18 +29,17 @@ public class ManaTests
         Assert.Same(forge, charge.parentChargeTarget);
         Assert.Same(recharger, receive.parentRecevier);
         forge.SetActiveRecipe(RecipeType.MakeEnchantedIron);
-        Give(forge, ItemType.IronPlate, 1);
-        Give(forge, ItemType.PurifiedMana, 1);
+        TestWorld.Give(forge, ItemType.IronPlate, 1);
+        TestWorld.Give(forge, ItemType.PurifiedMana, 1);
         Assert.Equal(ProductionState.PowerStarved, forge.currentlyAssignedRecipes[0].productionState);
-        Give(recharger, ItemType.Mana, 1);
-        Give(diffuser, ItemType.PurifiedMana, 1);
+        TestWorld.Give(recharger, ItemType.Mana, 1);
+        TestWorld.Give(diffuser, ItemType.PurifiedMana, 1);
 
         float scale = Time.timeScale;
         Time.timeScale = 5f;
         try
         {
-            for (int i = 0; i < 300; i++)
-                EngineLoop.RunFrame();
+            TestWorld.Frames(300);
         }
         finally
         {

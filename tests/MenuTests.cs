@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using InControl;
 using UnityEngine;
@@ -22,30 +21,12 @@ public class MenuTests : IDisposable
         EngineLoop.ClearScene();
     }
 
-    // Runs the start's commands on the live scene; what the game logged to standard error.
-    static string Run(params string[] commands)
-    {
-        TextWriter stderr = Console.Error;
-        var log = new StringWriter();
-        Console.SetError(log);
-        try
-        {
-            foreach (string line in commands)
-                Program.Run(line);
-        }
-        finally
-        {
-            Console.SetError(stderr);
-        }
-        return log.ToString();
-    }
-
     // The program started again: the scene loads and StartupManager applies the stored preferences.
     static string Boot(params string[] commands)
     {
         EngineLoop.ClearScene();
         Program.Boot();
-        return Run(commands.Prepend("wait 10").ToArray());
+        return TestWorld.Run(commands.Prepend("wait 10").ToArray());
     }
 
     static PreferenceCategoryItem Category(string key) =>
@@ -56,14 +37,6 @@ public class MenuTests : IDisposable
     {
         Category(key).OnClick();
         Menu.Instance.videoPreferencesMenu.listItems.First(b => (string)b.loadedObject == option).OnClick();
-    }
-
-    static string CloseNotifications()
-    {
-        string errors = "";
-        while (Menu.Instance.notificationPanel.IsVisible())
-            errors += Run("call NotificationPanel.OnClosePressed");
-        return errors;
     }
 
     [Fact]
@@ -112,20 +85,20 @@ public class MenuTests : IDisposable
         Assert.Equal("Space", row.keyLabel.text);
         row.OnClick();
         Assert.True(controls.listenInterruptOverlay.activeSelf);
-        errors += Run("key V");
+        errors += TestWorld.Run("key V");
         Assert.False(controls.listenInterruptOverlay.activeSelf);
         Assert.Equal("V", row.keyLabel.text);
         // Escape gives up listening and keeps the binding
         row.OnClick();
-        errors += Run("key Escape");
+        errors += TestWorld.Run("key Escape");
         Assert.False(actions.TogglePause.IsListeningForBinding);
         Assert.Equal(new KeyBindingSource(Key.V), actions.TogglePause.Bindings.Single());
 
         // the binding is loaded at the next start, and the key pauses the game
         TestWorld.NewGame();
-        errors += Run("key Space");
+        errors += TestWorld.Run("key Space");
         Assert.False(TimeManager.isPaused);
-        errors += Run("key V");
+        errors += TestWorld.Run("key V");
         Assert.True(TimeManager.isManuallyPaused);
         Assert.Equal("", errors);
     }
@@ -134,22 +107,22 @@ public class MenuTests : IDisposable
     public void ThePauseKeyPausesAndResumesTheGame()
     {
         TestWorld.NewGame();
-        string errors = Run("key Space");
+        string errors = TestWorld.Run("key Space");
         Assert.True(TimeManager.isManuallyPaused);
         Assert.True(Menu.Instance.pausePanel.IsVisible());
         Assert.Equal(0f, TimeManager.deltaGameTime);
-        errors += Run("call PausePanel.OnResumePressed");
+        errors += TestWorld.Run("call PausePanel.OnResumePressed");
         Assert.False(TimeManager.isPaused);
         Assert.False(Menu.Instance.pausePanel.IsVisible());
-        errors += Run("key Space", "key Space");
+        errors += TestWorld.Run("key Space", "key Space");
         Assert.False(TimeManager.isPaused);
         Assert.True(TimeManager.deltaGameTime > 0f);
 
         // while the game menu holds the game, the key does not toggle the pause under it
-        errors += Run("key F10", "key Space");
+        errors += TestWorld.Run("key F10", "key Space");
         Assert.True(TimeManager.isMenuPaused);
         Assert.False(TimeManager.isManuallyPaused);
-        errors += Run("call BasicMenu.OnReturnToGamePressed", "wait 1");
+        errors += TestWorld.Run("call BasicMenu.OnReturnToGamePressed", "wait 1");
         Assert.False(TimeManager.isPaused);
         Assert.Equal("", errors);
     }
@@ -161,7 +134,7 @@ public class MenuTests : IDisposable
         gm.ModifyPlayerResource(0u, ItemType.KnowledgeFarming, 4);
         ResearchPanel panel = Menu.Instance.researchPanel;
         Menu.Instance.buildActionPanel.GetComponentsInChildren<ActionCategoryButton>().First(b => b.actionMode == PlayerActionMode.Research).OnClick();
-        string errors = Run("wait 1");
+        string errors = TestWorld.Run("wait 1");
         Assert.Same(panel, Menu.Instance.TopModalPanel());
         ResearchListItem farming = panel.listItems.Single(i => i.loadedResearch == RecipeType.ResearchFarming);
         Assert.Equal("4 / 10", farming.counter.text);
@@ -173,10 +146,10 @@ public class MenuTests : IDisposable
         gm.ModifyPlayerResource(0u, ItemType.KnowledgeFarming, 6);
         Assert.Equal(TextDisplay.Text("ResearchComplete"), farming.counter.text);
         int completed = panel.completedResearchGroup.transform.childCount;
-        errors += CloseNotifications() + Run("key R");
+        errors += TestWorld.CloseNotifications() + TestWorld.Run("key R");
         Assert.False(panel.IsVisible());
         panel.Show();
-        errors += Run("wait 1");
+        errors += TestWorld.Run("wait 1");
         Assert.DoesNotContain(panel.listItems, i => i.loadedResearch == RecipeType.ResearchFarming);
         Assert.Contains(panel.listItems, i => i.loadedResearch == RecipeType.ResearchPasture);
         Assert.Equal(completed + 1, panel.completedResearchGroup.transform.childCount);
@@ -188,35 +161,35 @@ public class MenuTests : IDisposable
     {
         GameManager gm = TestWorld.NewGame();
         Menu menu = Menu.Instance;
-        string errors = Run("key O");
+        string errors = TestWorld.Run("key O");
         Assert.Same(menu.economyPanel, menu.TopModalPanel());
         Assert.StartsWith(TextDisplay.CompressedNumber(gm.sharedInventory.Count(ItemType.Gold)) + " (",
             menu.economyPanel.costGrid.GetComponentsInChildren<CostIcon>()[0].textLabel.text);
-        errors += Run("key O", "key I");
+        errors += TestWorld.Run("key O", "key I");
         Assert.Same(menu.playerInventoryPanel, menu.TopModalPanel());
         Assert.Equal(gm.sharedInventory.items.Count(kv => kv.Value > 0), menu.playerInventoryPanel.itemGrid.transform.childCount);
-        errors += Run("key I", "key K");
+        errors += TestWorld.Run("key I", "key K");
         Assert.Equal(AgentManager.Instance.agents.Count, menu.workerOverviewPanel.listItems.Count);
-        errors += Run("key K", "key P");
+        errors += TestWorld.Run("key K", "key P");
         Assert.Equal(4, menu.productionChartPanel.costGrid.GetComponentsInChildren<CostIcon>().Length);
-        errors += Run("key P");
+        errors += TestWorld.Run("key P");
         Assert.Null(menu.TopModalPanel());
 
         // with a base, a house and workers the last tutorial step shows; confirmed, it is done
         TestWorld.Place(BuildingType.Lodge, 4, 0);
         Assert.NotNull(menu.notificationPanel.currentNotification.subNotifications);
-        errors += CloseNotifications() + Run("wait 130");
+        errors += TestWorld.CloseNotifications() + TestWorld.Run("wait 130");
         Assert.True(menu.tutorialPanel.IsVisible());
         Assert.Equal(TutorialState.FinishTutorial, TutorialManager.Instance.currentState);
         menu.tutorialPanel.confirmButton.OnClick();
-        errors += Run("wait 40");
+        errors += TestWorld.Run("wait 40");
         Assert.True(TutorialManager.Instance.hasCompletedTutorial);
         Assert.False(menu.tutorialPanel.IsVisible());
 
         gm.DeclareVictory();
-        errors += Run("wait 1");
+        errors += TestWorld.Run("wait 1");
         Assert.True(TimeManager.isMenuPaused);
-        errors += Run("call VictoryPanel.OnButtonPressed");
+        errors += TestWorld.Run("call VictoryPanel.OnButtonPressed");
         Assert.False(TimeManager.isPaused);
         Assert.Equal("", errors);
     }

@@ -11,12 +11,6 @@ public class NetworkTests
 
     static GridPos Ground(Building b, int dx, int dz) => bm.GetTerrainPos(b.block.Position.x + dx, b.block.Position.z + dz);
 
-    static void Frames(int n)
-    {
-        for (int i = 0; i < n; i++)
-            EngineLoop.RunFrame();
-    }
-
     // A forester with wood to give, a mill five cells north, and a belt between them with a
     // grabber taking from the forester at its start.
     static (Building, Building) BeltLine()
@@ -30,20 +24,14 @@ public class NetworkTests
         return (forester, mill);
     }
 
-    static void Give(Building b, ItemType t, int n)
-    {
-        b.inventory.AddItem(t, n);
-        b.OnInventoryChanged(InventoryChangeMode.Add);
-    }
-
     [Fact]
     public void BeltCarriesWhatTheGrabberTakesIntoTheNextBuilding()
     {
         TestWorld.NewGame();
         (Building forester, Building mill) = BeltLine();
-        Give(forester, ItemType.Wood, 2);
+        TestWorld.Give(forester, ItemType.Wood, 2);
 
-        Frames(240);
+        TestWorld.Frames(240);
         Assert.Empty(AgentManager.Instance.physicalMoverPool.inUseObjects);
         Assert.Equal(ProductionState.Producing, mill.currentlyAssignedRecipes[0].productionState);
     }
@@ -62,7 +50,7 @@ public class NetworkTests
         NavData gateNode = NavManager.Instance.GetData(pathGate.block.Position);
         Assert.Equal(NavModifier.GateBlocked, gateNode.navModifier);
 
-        Give(forester, ItemType.Wood, 1);
+        TestWorld.Give(forester, ItemType.Wood, 1);
         bool opened = false;
         for (int i = 0; i < 300; i++)
         {
@@ -89,18 +77,18 @@ public class NetworkTests
         foreach (Structure pipe in pipes)
             pipe.AddPipeDir(MoveDir.N, MoveDir.S);
         bm.ProcessMetadataQueue();
-        Give(plant, ItemType.Coal, 2);
+        TestWorld.Give(plant, ItemType.Coal, 2);
 
         float scale = Time.timeScale;
         Time.timeScale = 5f;
         try
         {
-            Frames(80);
+            TestWorld.Frames(80);
             Assert.Equal(1f, user.progressValueSteam.currentValue);
             Assert.Same(plant.powerProducer.parentPowerNetwork, user.powerConsumer.parentPowerNetwork);
 
             pipes[1].DeleteFromCursor();
-            Frames(80);
+            TestWorld.Frames(80);
         }
         finally
         {
@@ -139,7 +127,7 @@ public class NetworkTests
         Assert.Same(mill, unload.ServedBuilding());
         load.accessType.ChangeValue(AccessType.In);
         unload.accessType.ChangeValue(AccessType.Out);
-        Give(forester, ItemType.Wood, 2);
+        TestWorld.Give(forester, ItemType.Wood, 2);
         new CursorActionPlaceWorker(ItemType.RailCart) { actionPos = load.block.Position }.Perform();
         RailCart cart = AgentManager.Instance.railCarts.Single();
 
@@ -168,9 +156,9 @@ public class NetworkTests
         bm.ProcessMetadataQueue();
         send.accessType.ChangeValue(AccessType.Out);
         Assert.Same(mill, receive.destinationBuilding);
-        Give(forester, ItemType.Wood, 2);
+        TestWorld.Give(forester, ItemType.Wood, 2);
 
-        Frames(200);
+        TestWorld.Frames(200);
         Assert.Empty(AgentManager.Instance.manaPipeItemPool.inUseObjects);
         Assert.Equal(ProductionState.Producing, mill.currentlyAssignedRecipes[0].productionState);
     }

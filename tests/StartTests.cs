@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -12,24 +11,13 @@ public class StartTests : IDisposable
     public void Dispose() => EngineLoop.ClearScene();
 
     // Boots a fresh scene and runs the commands; what the game logged to standard error.
-    static string Run(params string[] commands)
+    static string Run(params string[] commands) => TestWorld.Errors(() =>
     {
-        TextWriter stderr = Console.Error;
-        var log = new StringWriter();
-        Console.SetError(log);
-        try
-        {
-            EngineLoop.ClearScene();
-            Program.Boot();
-            foreach (string line in commands)
-                Program.Run(line);
-        }
-        finally
-        {
-            Console.SetError(stderr);
-        }
-        return log.ToString();
-    }
+        EngineLoop.ClearScene();
+        Program.Boot();
+        foreach (string line in commands)
+            Program.Run(line);
+    });
 
     [Fact]
     public void BootsToTheHomePanel()

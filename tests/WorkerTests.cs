@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -11,24 +10,6 @@ using Xunit;
 public class WorkerTests
 {
     static CustomCursor c => CustomCursor.Instance;
-
-    // What a world hit sets on the cursor (LoadCursorHitInfo), then the highlight it leads to.
-    static void Hover(GameObject hit, Vector3 point)
-    {
-        c.isOverMenus = false;
-        c.cursorHitObject = hit;
-        c.cursorHitVector = point;
-        c.cursorHitNormal = Vector3.up;
-        c.cursorHitGridHeight = Mathf.CeilToInt(point.y / GridPos.blockHeight) - 1;
-        c.cursorHitOffset = new GridPos(Vector3.up);
-        c.cursorHitDir = c.cursorHitOffset.CalcDir();
-        c.SetHighlightFromCursorHit();
-    }
-
-    static void Hover(Component target) => Hover(target.gameObject, target.transform.position + Vector3.up);
-
-    static void HoverGround(int x, int z) =>
-        Hover(TerrainManager.GetContainerForGlobalCoord(x, z).gameObject, new Vector3(x, BlockManager.Instance.GetTerrain(x, z).globalMax, z));
 
     // The pointer on an item icon of the panel a building shows while a worker is selected.
     static void HoverIcon(TargetAction action, ItemType item)
@@ -42,24 +23,18 @@ public class WorkerTests
         c.SetHighlightFromCursorHit();
     }
 
-    static void Click(CursorAction action)
-    {
-        c.OnActionDown(action);
-        c.OnActionRelease(action);
-    }
-
     static void Select(ItemAgent worker)
     {
         c.RevertToSelect();
-        Hover(worker);
-        Click(c.primaryAction);
+        TestWorld.Hover(worker);
+        TestWorld.Click(c.primaryAction);
     }
 
     // Pressed where the pointer is, released on the target.
     static void DragTo(Component target)
     {
         c.OnActionDown(c.TargetingAction());
-        Hover(target);
+        TestWorld.Hover(target);
         c.OnActionRelease(c.TargetingAction());
     }
 
@@ -75,21 +50,11 @@ public class WorkerTests
     static ItemSource TreeNearest(GridPos p) => UnityEngine.Object.FindObjectsOfType<ItemSource>().Where(s => s.item == ItemType.Wood)
         .OrderBy(s => Mathf.Abs(s.block.Position.x - p.x) + Mathf.Abs(s.block.Position.z - p.z)).First();
 
-    static string Errors(Action run)
-    {
-        TextWriter stderr = Console.Error;
-        var log = new StringWriter();
-        Console.SetError(log);
-        try { run(); }
-        finally { Console.SetError(stderr); }
-        return log.ToString();
-    }
-
     // The tree holds one wood: once it is cut down the worker goes on to the nearest other tree.
     [Fact]
     public void WorkerHarvestsTreesAndDeliversTheWoodToTheBase()
     {
-        string errors = Errors(() =>
+        string errors = TestWorld.Errors(() =>
         {
             TestWorld.NewGame();
             ItemAgent worker = AgentManager.Instance.agents.First();
@@ -99,7 +64,7 @@ public class WorkerTests
             int stored = Home.inventory.Count(ItemType.Wood);
 
             Select(worker);
-            Hover(tree);
+            TestWorld.Hover(tree);
             Assert.Equal(PreviewType.Harvest, c.displayedPreviewType);
             DragTo(Home);
             Assert.IsType<HarvestItem>(worker.commandBehaviors[0]);
@@ -116,7 +81,7 @@ public class WorkerTests
     [Fact]
     public void MillSawsTheSuppliedWoodAndItsPlanksAreCarriedHome()
     {
-        string errors = Errors(() =>
+        string errors = TestWorld.Errors(() =>
         {
             TestWorld.NewGame();
             Building mill = TestWorld.Place(BuildingType.LumberMill, 3, 3);
@@ -124,13 +89,13 @@ public class WorkerTests
             int wood = Home.inventory.Count(ItemType.Wood);
 
             Select(workers[0]);
-            Hover(mill);
+            TestWorld.Hover(mill);
             HoverIcon(TargetAction.Supply, ItemType.Wood);
-            Click(c.TargetingAction());
+            TestWorld.Click(c.TargetingAction());
             Assert.IsType<SupplyItem>(workers[0].commandBehaviors[0]);
 
             Select(workers[1]);
-            Hover(mill);
+            TestWorld.Hover(mill);
             HoverIcon(TargetAction.PickUpOutputs, ItemType.Plank);
             DragTo(Home);
             Assert.IsType<PickUpItem>(workers[1].commandBehaviors[0]);
@@ -147,7 +112,7 @@ public class WorkerTests
     [Fact]
     public void WorkerPlacedFromTheHotbarIsPaidForAndTakesOrders()
     {
-        string errors = Errors(() =>
+        string errors = TestWorld.Errors(() =>
         {
             GameManager gm = TestWorld.NewGame();
             int gold = gm._playerInventory.Count(ItemType.Gold);
@@ -155,9 +120,9 @@ public class WorkerTests
             Program.Run("key Alpha1");
             Assert.Equal(ItemType.Worker, c.cursorPlaceWorkerType);
 
-            HoverGround(2, 2);
+            TestWorld.HoverGround(2, 2);
             Assert.Equal(SelectionResult.Valid, c.primaryAction.selectionResult);
-            Click(c.primaryAction);
+            TestWorld.Click(c.primaryAction);
             ItemAgent placed = AgentManager.Instance.agents.Single(a => a.occupiedNode.position.x == 2 && a.occupiedNode.position.z == 2);
             Assert.Equal(workers + 1, AgentManager.Instance.agents.Count);
             Assert.Equal(gold - 10, gm._playerInventory.Count(ItemType.Gold));
@@ -165,24 +130,24 @@ public class WorkerTests
 
             // too little gold, then no room in the population: nothing is placed or paid
             gm.ModifyPlayerResource(0u, ItemType.Gold, 5 - gm._playerInventory.Count(ItemType.Gold));
-            HoverGround(2, 4);
+            TestWorld.HoverGround(2, 4);
             Assert.Equal(InvalidReason.CanNotAfford, c.primaryAction.invalidReason);
             gm.ModifyPlayerResource(0u, ItemType.Gold, 100);
             for (int z = 4; gm.populationCurrent < gm.populationMax; z++)
             {
-                HoverGround(2, z);
-                Click(c.primaryAction);
+                TestWorld.HoverGround(2, z);
+                TestWorld.Click(c.primaryAction);
             }
-            HoverGround(4, 2);
+            TestWorld.HoverGround(4, 2);
             Assert.Equal(InvalidReason.NotEnoughPopulation, c.primaryAction.invalidReason);
             int count = AgentManager.Instance.agents.Count;
-            Click(c.primaryAction);
+            TestWorld.Click(c.primaryAction);
             Assert.Equal(count, AgentManager.Instance.agents.Count);
 
             Select(placed);
-            HoverGround(6, 6);
+            TestWorld.HoverGround(6, 6);
             Assert.Equal(PreviewType.Move, c.displayedPreviewType);
-            Click(c.TargetingAction());
+            TestWorld.Click(c.TargetingAction());
             Assert.True(RunUntil(() => placed.occupiedNode.position.x == 6 && placed.occupiedNode.position.z == 6, 600));
         });
         Assert.DoesNotContain("Exception", errors);

@@ -51,16 +51,7 @@ namespace FullSerializer
         {
             _depth++;
             try { return Serialize(storageType, overrideConverterType, instance, out data); }
-            finally
-            {
-                if (--_depth == 0)
-                {
-                    _serializedIds.Clear();
-                    _definitions.Clear();
-                    _referencedIds.Clear();
-                    _deserializedRefs.Clear();
-                }
-            }
+            finally { Leave(); }
         }
 
         public fsResult TryDeserialize(fsData data, Type storageType, ref object result)
@@ -72,10 +63,18 @@ namespace FullSerializer
         {
             _depth++;
             try { return Deserialize(data, storageType, overrideConverterType, ref result); }
-            finally
+            finally { Leave(); }
+        }
+
+        // The outermost call is over: the references it kept are forgotten.
+        private void Leave()
+        {
+            if (--_depth == 0)
             {
-                if (--_depth == 0)
-                    _deserializedRefs.Clear();
+                _serializedIds.Clear();
+                _definitions.Clear();
+                _referencedIds.Clear();
+                _deserializedRefs.Clear();
             }
         }
 
