@@ -6,8 +6,8 @@ using UnityEngine;
 /// <summary>
 /// The platform the game runs on: its start-up, the user's language, where saves and other files
 /// are kept, and the player's stats. Saves are local files in the save folder under
-/// Application.persistentDataPath; a store platform keeps them in its own storage instead. Each
-/// platform also carries the LocalizationManager.
+/// Application.persistentDataPath; a store platform keeps them in its own storage instead. The
+/// platform hands on the LocalizationManager that start-up made.
 /// </summary>
 public abstract class Platform : MonoBehaviour
 {
@@ -23,7 +23,7 @@ public abstract class Platform : MonoBehaviour
 	void Awake()
 	{
 		Instance = this;
-		localizationManager = gameObject.AddComponent<LocalizationManager>();
+		localizationManager = LocalizationManager.Instance;
 	}
 
 	/// <summary>

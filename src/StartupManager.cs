@@ -61,6 +61,7 @@ public class StartupManager : MonoBehaviour
         // startup see the migrated layout.
         FileManager.MigrateOldFiles();
 
+        Instantiate(localizationManagerPrefab);
         Instantiate(materialManagerPrefab);
         Instantiate(iconManagerPrefab);
         Instantiate(prefabManagerPrefab);

@@ -28,6 +28,8 @@ public class StartTests : IDisposable
         Assert.Equal(GameState.LaunchMenus, GameManager.Instance.gameState);
         Assert.Same(Menu.Instance.homePanel, Menu.Instance.TopModalPanel());
         Assert.True(Menu.Instance.homePanel.IsVisible());
+        // the menu made during start-up is labelled from the localization rows
+        Assert.Equal("Build", Menu.Instance.GetComponentsInChildren<ActionCategoryButton>(true)[1].defaultHoverText);
     }
 
     [Fact]
