@@ -1380,6 +1380,7 @@ public class BlockManager : MonoBehaviour
     public Building CreateBuilding(BuildingType buildingType, GridPos p, int facingDir, uint targetID)
     {
         GameObject go = Instantiate(Building.PrefabForBuilding(buildingType), CreateVectorForPos(p, Building.RenderOffset(buildingType)), GridData.RotationForDir(facingDir), GameManager.Instance.structureParent);
+        AddCursorCollider(go, 0);
         go.SetActive(true);
         Building b = go.GetComponent<Building>();
         b.type = buildingType;
@@ -1388,6 +1389,19 @@ public class BlockManager : MonoBehaviour
         TargetManager.Add(b, targetID);
         b.PerformCreateFromCursor(buildingType);
         return b;
+    }
+
+    /// <summary>
+    /// The box over its cell that the cursor hits, on the physics layer that the cursor's selection
+    /// mask tells apart (8 paths, 9 rails, 0 the rest), as the prefab would hold it; previews,
+    /// made from the same prefabs, stay without one.
+    /// </summary>
+    public static void AddCursorCollider(GameObject go, int layer)
+    {
+        go.layer = layer;
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.center = new Vector3(0f, GridPos.blockHeight * 0.5f, 0f);
+        box.size = new Vector3(1f, GridPos.blockHeight, 1f);
     }
 
     /// <summary>
@@ -1418,6 +1432,11 @@ public class BlockManager : MonoBehaviour
     public Structure CreateStructure(StructureType structureType, GridPos p, int facingDir = 0, bool queueMetadata = true, int blendIndex = 0, bool surfaceVersion = true)
     {
         GameObject go = Instantiate(Structure.PreviewPrefab(structureType), p.WorldVector, GridData.RotationForDir(facingDir), GameManager.Instance.structureParent);
+        // the pipe layers' structures are picked through the overlay plane
+        if (p.y < GridPos.minOverlayLayer)
+        {
+            AddCursorCollider(go, Structure.PathTypeForStructure(structureType) == NavPathType.Rail ? 9 : Structure.IsPath(structureType) ? 8 : 0);
+        }
         go.SetActive(true);
         Structure s = go.GetComponent<Structure>();
         Block b = GetOrCreateBlock(p);

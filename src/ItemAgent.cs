@@ -36,6 +36,9 @@ public class ItemAgent : ItemConveyor
         defaultBehaviors = new List<Behavior>();
         encounteredObstructions = new HashSet<NavData>();
         targetPositions = new List<Vector3>();
+        // the box the player clicks to pick the agent, half a cell wide
+        BlockManager.AddCursorCollider(gameObject, 0);
+        GetComponent<BoxCollider>().size = new Vector3(0.5f, GridPos.blockHeight, 0.5f);
     }
 
     public static GameObject AgentPrefab(ItemType agentType)

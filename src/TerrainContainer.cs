@@ -124,10 +124,44 @@ public class TerrainContainer : MonoBehaviour
     }
 
     /// <summary>
-    /// The stand-in terrain draws nothing: the heightmap is its mesh, now current.
+    /// The stand-in terrain draws nothing: the heightmap is its mesh, two triangles a column, which
+    /// the cursor hits through the chunk's collider.
     /// </summary>
     public void ApplyHeightmapToMesh()
     {
+        int n = TerrainManager.terrainSize;
+        Vector3[] vertices = new Vector3[(n + 1) * (n + 1)];
+        int[] triangles = new int[n * n * 6];
+        for (int i = 0; i <= n; i++)
+        {
+            for (int j = 0; j <= n; j++)
+            {
+                vertices[i * (n + 1) + j] = new Vector3(minGridPosCoord.x + i - 0.5f, GridPos.WorldHeightFromByte(heightmapCondensed[i, j]), minGridPosCoord.z + j - 0.5f);
+            }
+        }
+        for (int i = 0, k = 0; i < n; i++)
+        {
+            for (int j = 0; j < n; j++, k += 6)
+            {
+                int sw = i * (n + 1) + j;
+                triangles[k] = sw;
+                triangles[k + 1] = sw + 1;
+                triangles[k + 2] = sw + n + 2;
+                triangles[k + 3] = sw;
+                triangles[k + 4] = sw + n + 2;
+                triangles[k + 5] = sw + n + 1;
+            }
+        }
+        Mesh mesh = new Mesh();
+        mesh.vertices = vertices;
+        mesh.triangles = triangles;
+        mesh.RecalculateBounds();
+        MeshCollider meshCollider = GetComponent<MeshCollider>();
+        if (null == meshCollider)
+        {
+            meshCollider = gameObject.AddComponent<MeshCollider>();
+        }
+        meshCollider.sharedMesh = mesh;
         isMeshStale = false;
     }
 

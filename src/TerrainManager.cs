@@ -34,6 +34,15 @@ public class TerrainManager : MonoBehaviour
         waterPlane.tag = CursorTarget.waterTag;
         // and the pipe/logic layer's plane the grid overlay tag
         logicPlane.tag = CursorTarget.gridOverlayTag;
+        // each is a plane over the whole map that the cursor hits: the sea on the liquid layer (12),
+        // the logic plane, under the ground, on the highlight layer (11) that overlays hit
+        waterPlane.layer = 12;
+        waterPlane.transform.position = new Vector3(0f, BlockManager.seaLevel, 0f);
+        waterPlane.AddComponent<BoxCollider>().size = new Vector3(10000f, 0f, 10000f);
+        logicPlane.layer = 11;
+        logicPlane.transform.position = new GridPos(0, GridPos.manaLayer, 0).WorldVector;
+        logicPlane.AddComponent<BoxCollider>().size = new Vector3(10000f, 0f, 10000f);
+        SetLogicPlaneColliderState(logicPlaneColliderState);
     }
 
     public static Coord ChunkCoordForPos(int x, int z)
@@ -199,6 +208,7 @@ public class TerrainManager : MonoBehaviour
     public static void SetLogicPlaneColliderState(bool state)
     {
         Instance.logicPlaneColliderState = state;
+        Instance.logicPlane.GetComponent<BoxCollider>().enabled = state;
     }
 
     public void SetGrassVisibility(bool visible)

@@ -1,6 +1,7 @@
 // The start: the engine's part and no more. It creates the scene objects, runs the frame loop and
 // reads one command a line from standard input between frames (see README).
 using System;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -71,6 +72,7 @@ public static class Program
         (typeof(CostGrid), new[] { "clickResponder" }),
         (typeof(WorldspaceAlert), new[] { "followTransform" }),
         (typeof(GameManager), new[] { "powerNetworkManager" }),
+        (typeof(LogicPlane), new[] { "attachedCollider" }),
     };
 
     // Scene fields of these types are empty: world objects, their parts and the cursor's targets, which
@@ -147,6 +149,18 @@ public static class Program
                 else if (ui is Toggle toggle) toggle.isOn = bool.Parse(text);
                 Frames(1);
                 break;
+            case "point":
+                Point(words);
+                Frames(1);
+                break;
+            case "press":
+            case "release":
+                Input.SetKey(Enum.Parse<KeyCode>(words[1]), words[0] == "press");
+                Frames(1);
+                break;
+            case "screen":
+                PrintScreen();
+                break;
             default:
                 Debug.LogWarning("Unknown command: " + line);
                 break;
@@ -161,6 +175,54 @@ public static class Program
         // A hidden panel's buttons can't be clicked.
         if (target == null) Debug.LogWarning("No live " + path.Substring(0, dot));
         return (target, path.Substring(dot + 1));
+    }
+
+    // The mouse over the world where the top of grid column (x, z) shows to the cursor; or the pointer
+    // over the shown UI element of a type, the first whose texts include one that begins with the text.
+    static void Point(string[] words)
+    {
+        if (words.Length > 2 && int.TryParse(words[1], out int x) && int.TryParse(words[2], out int z))
+        {
+            EventSystem.pointerTarget = null;
+            if (Physics.Raycast(new Vector3(x, 1000f, z), Vector3.down, out RaycastHit hit, float.PositiveInfinity, CustomCursor.Instance.currentSelectionMask))
+            {
+                Vector3 screen = Camera.main.WorldToScreenPoint(hit.point);
+                if (screen.z > 0f && screen.x >= 0f && screen.x <= Screen.width && screen.y >= 0f && screen.y <= Screen.height)
+                    Input.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+                else Debug.LogWarning("Column " + x + " " + z + " is not on the screen");
+            }
+            else Debug.LogWarning("Nothing to point at in column " + x + " " + z);
+            return;
+        }
+        Type type = typeof(StartupManager).Assembly.GetType(words[1]) ?? typeof(Text).Assembly.GetType("UnityEngine.UI." + words[1]);
+        string text = words.Length > 2 ? words[2] : "";
+        // Elements of the top modal panel show above the others.
+        MenuPanel top = Menu.Instance.TopModalPanel();
+        foreach (Component c in UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().OrderBy(c => c.GetComponentsInParent<MenuPanel>().Contains(top) ? 0 : 1))
+        {
+            if (text == "" || c.GetComponentsInChildren<Text>().Any(t => t.enabled && (t.text ?? "").StartsWith(text, StringComparison.Ordinal)))
+            {
+                EventSystem.pointerTarget = c.gameObject;
+                return;
+            }
+        }
+        Debug.LogWarning("No shown " + words[1] + " " + text);
+    }
+
+    static bool IsPanel(MonoBehaviour m) => m is MenuPanel || m.GetType().Name.EndsWith("Panel") && m.GetType().Assembly == typeof(MenuPanel).Assembly;
+
+    // The screen as text: each shown panel by type, then the texts shown in it (not in a panel inside it).
+    static void PrintScreen()
+    {
+        foreach (MonoBehaviour panel in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(IsPanel))
+        {
+            Console.WriteLine("[" + panel.GetType().Name + "]");
+            foreach (Text t in panel.GetComponentsInChildren<Text>())
+            {
+                if (t.enabled && !string.IsNullOrEmpty(t.text) && t.GetComponentsInParent<MonoBehaviour>().First(IsPanel) == panel)
+                    Console.WriteLine("  " + t.text);
+            }
+        }
     }
 
     static void Frames(int n)

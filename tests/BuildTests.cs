@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 // Building through the cursor: a pick from the build menu or the hotbar arms it, a click on the
-// world places, a selected building is upgraded or deleted. The engine's raycast hits nothing, so a
-// hover sets what the hit would have set, and the cursor goes on from there.
+// world places, a selected building is upgraded or deleted. A hover moves the pointer there and the
+// cursor's own ray picks the target.
 [Collection("Game")]
 public class BuildTests : LoggedTest
 {
@@ -18,19 +18,11 @@ public class BuildTests : LoggedTest
         Program.Run("wait 1");
     }
 
-    // The cursor over a world object, then the rest of the cursor's frame (the preview).
-    static void Hover(GameObject hit, Vector3 point)
-    {
-        TestWorld.Hover(hit, point);
-        Cursor.cursorPreview.UpdatePreview();
-    }
-
     // The cursor over the ground at (dx, dz) from the base.
     static void HoverGround(int dx, int dz)
     {
         GridPos o = BlockManager.Instance.baseOrigin;
         TestWorld.HoverGround(o.x + dx, o.z + dz);
-        Cursor.cursorPreview.UpdatePreview();
     }
 
     // Pressed at the first spot, released at the second.
@@ -45,7 +37,7 @@ public class BuildTests : LoggedTest
     static void Select(Building b)
     {
         HoverGround(1, 1);
-        Hover(b.gameObject, b.transform.position);
+        TestWorld.Hover(b);
         TestWorld.Click(Cursor.primaryAction);
     }
 
@@ -152,9 +144,9 @@ public class BuildTests : LoggedTest
     public void PathDragOverABuildingIsRefusedWholeAndRightClickRemovesAPiece()
     {
         NewGame();
-        TestWorld.Place(BuildingType.LumberMill, 4, 0);
+        TestWorld.Place(BuildingType.LumberMill, 4, 2);
         Cursor.AssignPrimaryActionFromObject(StructureType.FootPath);
-        Drag(HoverGround, 4, 3, 4, 0);
+        Drag(HoverGround, 4, 4, 4, 0);
         Assert.Equal(0, Count(StructureType.FootPath));
 
         Drag(HoverGround, 2, 5, 5, 5);
@@ -211,7 +203,7 @@ public class BuildTests : LoggedTest
         Program.Run("key G");
         // on the steam layer the cursor hits its grid plane
         GridPos o = BlockManager.Instance.baseOrigin;
-        void Pipe(int dx, int dz) => Hover(TerrainManager.Instance.logicPlane, new Vector3(o.x + dx, 0f, o.z + dz));
+        void Pipe(int dx, int dz) => TestWorld.Hover(new Vector3(o.x + dx, GridPos.logicHeight + 1f, o.z + dz));
         Drag(Pipe, 3, 0, 3, 4);
         // a second line ends on the first: the piece there opens toward it
         Drag(Pipe, 6, 2, 3, 2);

@@ -5,7 +5,7 @@ using Xunit;
 
 // A placed building set up by the player: its recipes chosen in the recipe panel, workers assigned,
 // item filters picked from the selection panel, and settings copied from one building to another.
-// The engine's raycast hits nothing, so a hover sets what the hit would have set.
+// A hover moves the pointer there and the cursor's own ray picks the target.
 [Collection("Game")]
 public class ConfigTests : LoggedTest
 {

@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -42,5 +45,29 @@ public class StartTests : IDisposable
         Assert.False(TimeManager.isPaused);
         Assert.Single(BuildingManager.Instance.buildings.GetList(BuildingType.Base));
         Assert.NotEmpty(AgentManager.Instance.agents);
+    }
+
+    // start/build.txt, the README's session with the pointer, through the start's commands: what the
+    // screen shows on the way, and the save holds what was placed (one path tile removed again).
+    [Fact]
+    public void BuildSessionWithThePointerIsSavedAsPlaced()
+    {
+        string dir = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "start", "build.txt")))
+            dir = Path.GetDirectoryName(dir);
+        TextWriter stdout = Console.Out;
+        var screen = new StringWriter();
+        Console.SetOut(screen);
+        string errors;
+        try { errors = Run(File.ReadAllLines(Path.Combine(dir, "start", "build.txt"))); }
+        finally { Console.SetOut(stdout); }
+        Assert.DoesNotContain("Exception", errors);
+        Assert.Contains("[SelectionPanel]\n  Lodge", screen.ToString().Replace("\r", ""));
+        Assert.Contains(TextDisplay.LabelForInvalidReason(InvalidReason.BuildingBlocked), screen.ToString());
+
+        JObject save = JObject.Parse(File.ReadAllText(FileManager.FullPathForSaveFile("town", FileSource.ApplicationPersistentData)));
+        string Cell(JToken b) => string.Join(",", ((string)b["pos"]).Split(',').Where((_, i) => i != 1));
+        Assert.Equal(new[] { "-3,3 Crate", "0,0 Base", "2,-3 Lodge", "2,3 path", "4,3 path", "5,3 path" },
+            save["blocks"].Where(b => b["b"] != null || b["p"] != null).Select(b => Cell(b) + " " + ((string)b["b"]?["type"] ?? "path")).OrderBy(x => x, StringComparer.Ordinal));
     }
 }

@@ -151,32 +151,48 @@ static class TestWorld
             EngineLoop.RunFrame();
     }
 
-    // What a world hit sets on the cursor (LoadCursorHitInfo), then the highlight it leads to. The
-    // engine's raycast hits nothing, so the tests point the cursor this way.
-    public static void Hover(GameObject hit, Vector3 point)
+    // The mouse moved to where the point shows, and a frame in which the cursor picks what its ray
+    // hits there, as the start's `point` does.
+    public static void Hover(Vector3 point)
     {
-        CustomCursor c = CustomCursor.Instance;
-        c.isOverMenus = false;
-        c.cursorHitObject = hit;
-        c.cursorHitVector = point;
-        c.cursorHitNormal = Vector3.up;
-        c.cursorHitGridHeight = Mathf.CeilToInt(point.y / GridPos.blockHeight) - 1;
-        c.cursorHitOffset = new GridPos(Vector3.up);
-        c.cursorHitDir = c.cursorHitOffset.CalcDir();
-        c.SetHighlightFromCursorHit();
+        UnityEngine.EventSystems.EventSystem.pointerTarget = null;
+        Vector3 screen = Camera.main.WorldToScreenPoint(point);
+        Input.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+        EngineLoop.RunFrame();
     }
 
-    public static void Hover(Component target) => Hover(target.gameObject, target.transform.position + Vector3.up);
+    // The top of the target's box, or of its column for what has none (a tree).
+    public static void Hover(Component target)
+    {
+        Vector3 p = target.transform.position;
+        if (null == target.GetComponent<BoxCollider>())
+            HoverGround(Mathf.RoundToInt(p.x), Mathf.RoundToInt(p.z));
+        else
+            Hover(p + Vector3.up * GridPos.blockHeight);
+    }
 
-    // The cursor over the ground of (x, z).
-    public static void HoverGround(int x, int z) =>
-        Hover(TerrainManager.GetContainerForGlobalCoord(x, z).gameObject, new Vector3(x, BlockManager.Instance.GetTerrain(x, z).globalMax, z));
+    // The pointer leaves the world for the action bar: the cursor takes again a target that it
+    // ignores after an action until the pointer leaves it.
+    public static void LeaveWorld()
+    {
+        UnityEngine.EventSystems.EventSystem.pointerTarget = Menu.Instance.buildActionPanel.gameObject;
+        EngineLoop.RunFrame();
+    }
+
+    // The cursor over the top of column (x, z), found as the start's `point` finds it.
+    public static void HoverGround(int x, int z)
+    {
+        Physics.Raycast(new Vector3(x, 1000f, z), Vector3.down, out RaycastHit hit, float.PositiveInfinity, CustomCursor.Instance.currentSelectionMask);
+        Hover(hit.point);
+    }
 
     // The cursor's button pressed and released where it points.
     public static void Click(CursorAction action)
     {
         CustomCursor.Instance.OnActionDown(action);
         CustomCursor.Instance.OnActionRelease(action);
+        // the frame after a click, in which the cursor ignores what it points at
+        EngineLoop.RunFrame();
     }
 
     // The pointer pressed and released on a menu element.

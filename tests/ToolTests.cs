@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 // The terrain, farming, resource and water tools in a running new game. Picking a tool is the build
-// menu's button (CustomCursor.TrySetCursor); pointing at the world sets what the cursor's ray hit
-// would have set, and the press and release go on through the cursor's own code.
+// menu's button (CustomCursor.TrySetCursor); the pointer is moved over the world, where the cursor's
+// own ray picks the target, and the press and release go on through the cursor's own code.
 [Collection("Game")]
 public class ToolTests : IDisposable
 {
@@ -19,10 +19,10 @@ public class ToolTests : IDisposable
     static BlockManager BM => BlockManager.Instance;
 
     // A world hit on the cursor, its target found again.
-    static void Hover(GameObject hit, Vector3 point)
+    static void Hover(Vector3 point)
     {
         C.forceTargetRefresh = true;
-        TestWorld.Hover(hit, point);
+        TestWorld.Hover(point);
     }
 
     // The player closes any notice, picks the tool and points at the ground of (x, z).
@@ -30,8 +30,8 @@ public class ToolTests : IDisposable
     {
         TestWorld.CloseMessages();
         C.TrySetCursor(tool);
-        TerrainColumn col = BM.GetTerrain(x, z);
-        Hover(col.container.gameObject, new Vector3(x, col.entityHeight, z));
+        TestWorld.LeaveWorld();
+        TestWorld.HoverGround(x, z);
         return C.primaryAction;
     }
 
@@ -39,6 +39,13 @@ public class ToolTests : IDisposable
     {
         TestWorld.Click(Point(tool, x, z));
         Program.Run("wait 1");
+    }
+
+    // The pointer over a chunk's dry ground (with Select, the sea plane is hit over water).
+    static void HoverLand(TerrainContainer chunk)
+    {
+        TerrainColumn land = chunk.Columns().First(col => col.globalMin > BlockManager.seaLevel);
+        TestWorld.HoverGround(land.coord.x, land.coord.z);
     }
 
     static int Owned(ItemType type) => GameManager.Instance.sharedInventory.Count(type);
@@ -93,7 +100,7 @@ public class ToolTests : IDisposable
         Assert.Null(tm.TerrainForCoord(new Coord(2, 0)));
 
         C.RevertToSelect();
-        Hover(chunk.gameObject, chunk.WorldVectorAtCenter());
+        HoverLand(chunk);
         Assert.Equal(PreviewType.RevealTerrain, C.displayedPreviewType);
         TerrainPurchasePanel panel = Menu.Instance.terrainPurchasePanel;
         Assert.True(panel.gameObject.activeInHierarchy);
@@ -109,7 +116,7 @@ public class ToolTests : IDisposable
         Assert.True(tm.TerrainForCoord(new Coord(2, 0)).isTemporary);
         // the next chunk costs more
         TerrainContainer next = tm.TerrainForCoord(new Coord(0, 1));
-        Hover(next.gameObject, next.WorldVectorAtCenter());
+        HoverLand(next);
         Assert.Equal(200, panel.costGrid.displayedCost.Count(ItemType.Gold));
     }
 
@@ -229,7 +236,7 @@ public class ToolTests : IDisposable
         Assert.Equal(InvalidReason.RequiresSeaLevel, Point(ItemType.Fish, 4, 4).invalidReason);
 
         C.TrySetCursor(ItemType.Fish);
-        Hover(TerrainManager.Instance.waterPlane, new Vector3(x, BlockManager.seaLevel, z));
+        Hover(new Vector3(x, BlockManager.seaLevel, z));
         C.OnActionDown(C.primaryAction);
         ItemSource fish = BM.GetBlock(new GridPos(x, BlockManager.seaLevelBlockY, z)).itemSource;
         Assert.Equal(ItemType.Fish, fish.item);

@@ -16,11 +16,8 @@ public class WorkerTests
     {
         TargetItemIcon icon = Menu.Instance.buildingInventoryTargetPanel.GetComponentsInChildren<TargetItemIcon>()
             .First(i => i.targetAction == action && i.itemType == item);
-        c.isOverMenus = true;
-        c.cursorHitObject = icon.gameObject;
-        c.cursorHitMenuObject = icon.gameObject;
-        c.cursorHitMenuElement = icon;
-        c.SetHighlightFromCursorHit();
+        UnityEngine.EventSystems.EventSystem.pointerTarget = icon.gameObject;
+        EngineLoop.RunFrame();
     }
 
     static void Select(ItemAgent worker)
@@ -30,12 +27,14 @@ public class WorkerTests
         TestWorld.Click(c.primaryAction);
     }
 
-    // Pressed where the pointer is, released on the target.
+    // The button of the targeting action pressed where the pointer is, held to the target and
+    // released there.
     static void DragTo(Component target)
     {
-        c.OnActionDown(c.TargetingAction());
+        string button = c.TargetingAction() == c.primaryAction ? "Mouse0" : "Mouse1";
+        Program.Run("press " + button);
         TestWorld.Hover(target);
-        c.OnActionRelease(c.TargetingAction());
+        Program.Run("release " + button);
     }
 
     static bool RunUntil(Func<bool> done, int maxFrames)

@@ -1,4 +1,5 @@
-// Stands in for UnityEngine.EventSystems: UIBehaviour, EventSystem (selection; no pointer is ever over the UI) and the raycaster base.
+// Stands in for UnityEngine.EventSystems: UIBehaviour, EventSystem (selection, and the UI element the
+// pointer is over) and the raycaster base.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -30,9 +31,11 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
 
-        // Nothing is drawn, so the pointer is never over a UI object.
-        public bool IsPointerOverGameObject() => false;
-        public bool IsPointerOverGameObject(int pointerId) => false;
+        // Nothing is laid out, so the start says which UI element the pointer is over (null: the world).
+        public static GameObject pointerTarget;
+
+        public bool IsPointerOverGameObject() => pointerTarget && pointerTarget.activeInHierarchy;
+        public bool IsPointerOverGameObject(int pointerId) => IsPointerOverGameObject();
     }
 
     public abstract class BaseRaycaster : UIBehaviour

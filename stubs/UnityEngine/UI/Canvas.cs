@@ -1,4 +1,5 @@
-// Stands in for the engine's UI roots: Canvas and CanvasGroup (UnityEngine), CanvasScaler and GraphicRaycaster (UnityEngine.UI); nothing is drawn or hit.
+// Stands in for the engine's UI roots: Canvas and CanvasGroup (UnityEngine), CanvasScaler and GraphicRaycaster (UnityEngine.UI); nothing is drawn, the element hit is the
+// one the pointer is over (EventSystem.pointerTarget).
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -30,7 +31,9 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        // No graphic is drawn, so none is under the pointer.
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            if (EventSystem.current.IsPointerOverGameObject()) resultAppendList.Add(new RaycastResult { gameObject = EventSystem.pointerTarget });
+        }
     }
 }
