@@ -112,7 +112,7 @@ public static class Program
         EngineLoop.RunFrame();
     }
 
-    // Runs one command and the frames it asks for; false on quit.
+    // Runs one command and the frames it asks for; false on quit, or once the game has asked to quit.
     public static bool Run(string line)
     {
         string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
@@ -151,7 +151,7 @@ public static class Program
                 Debug.LogWarning("Unknown command: " + line);
                 break;
         }
-        return true;
+        return !Application.quitRequested;
     }
 
     static (Component, string) Find(string path)

@@ -113,6 +113,17 @@ public class FileMenuTests : IDisposable
     }
 
     [Fact]
+    public void ExitWithoutSavingEndsTheStart()
+    {
+        NewGame();
+        TestWorld.Place(BuildingType.LumberMill, 4, 0);
+        Assert.True(Program.Run("key Escape"));
+        Assert.True(Program.Run("call BasicMenu.OnExitPressed"));
+        Assert.Equal(MenuFunction.SavePrompt, Menu.Instance.basicMenu.displayedFunction);
+        Assert.False(Program.Run("call BasicMenu.OnQuitWithoutSavingPressed"));
+    }
+
+    [Fact]
     public void DeletedSaveLeavesTheListAndContinue()
     {
         NewGame();
