@@ -81,6 +81,11 @@ public static class Program
         typeof(CursorTarget), typeof(CursorTargetGroup),
     };
 
+    // The music player's songs, art that is not here: blank clips of a set length, each named and marked
+    // whether it plays only in advanced towns.
+    static readonly (string, bool)[] Songs = { ("Song 1", false), ("Song 2", false), ("Song 3", true), ("Song 4", false) };
+    const float SongSeconds = 5f;
+
     public static void Main()
     {
         Boot();
@@ -109,6 +114,8 @@ public static class Program
         {
             EngineLoop.CreateSceneObject(type, type.Name);
         }
+        MusicPlayer.Instance.titleSong = BlankSong("Title", false);
+        foreach ((string name, bool advanced) in Songs) MusicPlayer.Instance.songs.Add(BlankSong(name, advanced));
         EngineLoop.RunFrame();
     }
 
@@ -152,6 +159,15 @@ public static class Program
                 break;
         }
         return !Application.quitRequested;
+    }
+
+    static Song BlankSong(string name, bool advanced)
+    {
+        Song song = ScriptableObject.CreateInstance<Song>();
+        song.name = name;
+        song.clip = new AudioClip { name = name, length = SongSeconds };
+        song.onlyPlayOnAdvancedTowns = advanced;
+        return song;
     }
 
     static (Component, string) Find(string path)

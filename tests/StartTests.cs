@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -42,5 +43,21 @@ public class StartTests : IDisposable
         Assert.False(TimeManager.isPaused);
         Assert.Single(BuildingManager.Instance.buildings.GetList(BuildingType.Base));
         Assert.NotEmpty(AgentManager.Instance.agents);
+    }
+
+    // The song keys step through the scene's songs, both ways; the song for advanced towns plays only
+    // from their base level.
+    [Fact]
+    public void SongKeysStepThroughTheSongsSkippingTheAdvancedTownOne()
+    {
+        Run("call HomePanel.OnNewGamePressed", "wait 5", "call CreateGameMenu.OnCreatePressed", "call NotificationPanel.OnClosePressed");
+        string Played(string key)
+        {
+            Program.Run("key " + key);
+            return MusicPlayer.Instance.audioSource.clip.name;
+        }
+        Assert.Equal(new[] { "Song 1", "Song 2", "Song 4", "Song 2" }, new[] { "RightBracket", "RightBracket", "RightBracket", "LeftBracket" }.Select(Played));
+        GameManager.Instance.baseLevel = MusicPlayer.Instance.advancedTownBaseLevel;
+        Assert.Equal("Song 3", Played("RightBracket"));
     }
 }
