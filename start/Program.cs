@@ -83,6 +83,11 @@ public static class Program
         typeof(CursorTarget), typeof(CursorTargetGroup),
     };
 
+    // The music player's songs, art that is not here: blank clips of a set length, each named and marked
+    // whether it plays only in advanced towns.
+    static readonly (string, bool)[] Songs = { ("Song 1", false), ("Song 2", false), ("Song 3", true), ("Song 4", false) };
+    const float SongSeconds = 5f;
+
     public static void Main()
     {
         Boot();
@@ -111,10 +116,12 @@ public static class Program
         {
             EngineLoop.CreateSceneObject(type, type.Name);
         }
+        MusicPlayer.Instance.titleSong = BlankSong("Title", false);
+        foreach ((string name, bool advanced) in Songs) MusicPlayer.Instance.songs.Add(BlankSong(name, advanced));
         EngineLoop.RunFrame();
     }
 
-    // Runs one command and the frames it asks for; false on quit.
+    // Runs one command and the frames it asks for; false on quit, or once the game has asked to quit.
     public static bool Run(string line)
     {
         string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
@@ -165,7 +172,16 @@ public static class Program
                 Debug.LogWarning("Unknown command: " + line);
                 break;
         }
-        return true;
+        return !Application.quitRequested;
+    }
+
+    static Song BlankSong(string name, bool advanced)
+    {
+        Song song = ScriptableObject.CreateInstance<Song>();
+        song.name = name;
+        song.clip = new AudioClip { name = name, length = SongSeconds };
+        song.onlyPlayOnAdvancedTowns = advanced;
+        return song;
     }
 
     static (Component, string) Find(string path)

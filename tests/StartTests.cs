@@ -70,4 +70,20 @@ public class StartTests : IDisposable
         Assert.Equal(new[] { "-3,3 Crate", "0,0 Base", "2,-3 Lodge", "2,3 path", "4,3 path", "5,3 path" },
             save["blocks"].Where(b => b["b"] != null || b["p"] != null).Select(b => Cell(b) + " " + ((string)b["b"]?["type"] ?? "path")).OrderBy(x => x, StringComparer.Ordinal));
     }
+
+    // The song keys step through the scene's songs, both ways; the song for advanced towns plays only
+    // from their base level.
+    [Fact]
+    public void SongKeysStepThroughTheSongsSkippingTheAdvancedTownOne()
+    {
+        Run("call HomePanel.OnNewGamePressed", "wait 5", "call CreateGameMenu.OnCreatePressed", "call NotificationPanel.OnClosePressed");
+        string Played(string key)
+        {
+            Program.Run("key " + key);
+            return MusicPlayer.Instance.audioSource.clip.name;
+        }
+        Assert.Equal(new[] { "Song 1", "Song 2", "Song 4", "Song 2" }, new[] { "RightBracket", "RightBracket", "RightBracket", "LeftBracket" }.Select(Played));
+        GameManager.Instance.baseLevel = MusicPlayer.Instance.advancedTownBaseLevel;
+        Assert.Equal("Song 3", Played("RightBracket"));
+    }
 }
