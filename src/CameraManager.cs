@@ -25,6 +25,22 @@ public class CameraManager : MonoBehaviour
     public const float DefaultZoom = 24f;
     public const float DefaultRotation = 45f;
 
+    // How far the player's input takes the rig: a held key moves it MoveSpeed units a second (the
+    // screen edges up to twice that) and turns or tilts it TurnSpeed degrees a second, a wheel notch
+    // pulls the camera ZoomPerNotch units in, and in look and pan mode each pixel the mouse travels
+    // turns LookPerPixel degrees or drags the ground PanPerPixel units.
+    public const float MoveSpeed = 15f;
+    public const float TurnSpeed = 90f;
+    public const float ZoomPerNotch = 2f;
+    public const float LookPerPixel = 0.2f;
+    public const float PanPerPixel = 0.05f;
+    // The camera looks down between 10 degrees (just above the horizon) and 85 (nearly straight
+    // down), from 5 to 60 units back from the pivot.
+    public const float MinElevation = 10f;
+    public const float MaxElevation = 85f;
+    public const float MinZoom = 5f;
+    public const float MaxZoom = 60f;
+
     public Camera gameCamera;
     public Transform verticalRotator;
     public ImageEffect tiltShift;
@@ -57,6 +73,38 @@ public class CameraManager : MonoBehaviour
     void Update()
     {
         welcomeAnimation.UpdateWithTime(TimeManager.deltaMenuTime);
+    }
+
+    /// <summary>
+    /// After UserInput has read this frame's camera input: the rig moves the way the camera faces,
+    /// turns, tilts and zooms by it. The turn stays within 0 to 360 degrees.
+    /// </summary>
+    void LateUpdate()
+    {
+        GameState state = GameManager.Instance.gameState;
+        if (state != GameState.InGame && state != GameState.MapEditor)
+        {
+            return;
+        }
+        UserInput input = CustomCursor.Instance.userInput;
+        float dt = TimeManager.deltaMenuTime;
+        Vector2 move = (input.cameraMoveInput + input.ScreenEdgeMove()) * MoveSpeed * dt;
+        float turn = input.cameraRotateDirection * TurnSpeed * dt;
+        float tilt = input.cameraRotateDirectionVertical * TurnSpeed * dt;
+        if (input.isInCameraLookMode)
+        {
+            turn += input.mouseDelta.x * LookPerPixel;
+            tilt -= input.mouseDelta.y * LookPerPixel;
+        }
+        else if (input.isInCameraPanMode)
+        {
+            move -= input.mouseDelta * PanPerPixel;
+        }
+        transform.position = ClampedToBounds(transform.position + Quaternion.Euler(0f, playerRotation, 0f) * new Vector3(move.x, 0f, move.y));
+        playerRotation = Mathf.Repeat(playerRotation + turn, 360f);
+        elevation = Mathf.Clamp(elevation + tilt, MinElevation, MaxElevation);
+        zoom = Mathf.Clamp(zoom - input.zoomInput * ZoomPerNotch, MinZoom, MaxZoom);
+        ApplyState();
     }
 
     private void ApplyState()

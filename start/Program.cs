@@ -131,6 +131,15 @@ public static class Program
                 Input.SetKey(key, false);
                 Frames(1);
                 break;
+            case "press":
+            case "release":
+                Input.SetKey(Enum.Parse<KeyCode>(words[1]), words[0] == "press");
+                Frames(1);
+                break;
+            case "scroll":
+                Input.SetScroll(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
+                Frames(1);
+                break;
             case "call":
                 (Component target, string method) = Find(words[1]);
                 if (target == null) break;

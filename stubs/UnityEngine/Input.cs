@@ -10,7 +10,8 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> previous = new HashSet<KeyCode>();
         static Vector2 scroll;
 
-        public static Vector3 mousePosition { get; private set; }
+        // The pointer starts in the middle of the screen, away from the edges that scroll the view.
+        public static Vector3 mousePosition { get; private set; } = new Vector3(Screen.width / 2, Screen.height / 2, 0f);
         public static Vector2 mouseScrollDelta => scroll;
 
         // Feeding, used by the start between frames.
