@@ -140,6 +140,10 @@ public static class Program
                 Input.SetKey(key, false);
                 Frames(1);
                 break;
+            case "scroll":
+                Input.SetScroll(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
+                Frames(1);
+                break;
             case "call":
                 (Component target, string method) = Find(words[1]);
                 if (target == null) break;
