@@ -932,6 +932,11 @@ public class BlockManager : MonoBehaviour
                 if (null != b)
                 {
                     b.CalcLocalMetadata();
+                    // water at rest here flows again: a cell beside it may have opened (a dam)
+                    if (null != b.waterColumn)
+                    {
+                        b.waterColumn.isActive = true;
+                    }
                 }
             }
             foreach (GridPos p in processingPositions)

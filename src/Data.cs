@@ -791,7 +791,7 @@ public class Data
 		"KnowledgeMachinery: b:Packager i:Harvester r:ResearchSteamPower r:ResearchWaterPower r:ResearchRailway",
 		"KnowledgeLogicBasic: s:ConveyorBeltCloth s:ConveyorBelt s:Splitter s:OneWay r:ResearchLogicIntermediate",
 		"KnowledgeLogicIntermediate: s:Filter s:Sorter s:Pusher s:Grabber s:PathGate s:ConveyorBeltMagic r:ResearchLogic",
-		"KnowledgeLogic: s:LogicGate s:LogicFunctionCounter s:LogicFunctionMath s:LogicFunctionTimer s:AgentTrigger s:InventorySensor s:WaterSensor s:PlayerToggleSensor",
+		"KnowledgeLogic: s:LogicGate s:LogicFunctionCounter s:LogicFunctionMath s:LogicFunctionTimer s:AgentTrigger s:InventorySensor s:WaterSensor s:PlayerToggleSensor s:Dam",
 		"KnowledgeSteamPower: b:SteamPowerPlant s:SteamPipe s:SteamConnector s:DriveShaft",
 		"KnowledgeWaterPower: s:WaterWheel",
 		"KnowledgeRailway: s:Rail s:RailStop s:PoweredRail s:RailMagic i:RailCart",
@@ -981,6 +981,7 @@ public class Data
 		"InventorySensor: Plank 1 Gear 1",
 		"WaterSensor: Plank 1 Gear 1",
 		"PlayerToggleSensor: Plank 1 Gear 1",
+		"Dam: Plank 1 Gear 1",
 	};
 
 	// Each placed agent also takes one population.
@@ -1134,6 +1135,7 @@ public class Data
 		"DecorativeLantern PottedPlant FlowerPlanterRect: None None None None None d",
 		"WoodBench StoneBench: None None None None None",
 		"WaterWheel: None Steam None WaterPower None",
+		"Dam: None None None None None",
 	};
 
 	void LoadStructureDefs()

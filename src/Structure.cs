@@ -20,7 +20,8 @@ public class Structure : WorldEntity
 
 	public float worldHeight { get { return block.Position.y * GridPos.blockHeight; } }
 
-	public WaterPermeability waterPermeability { get { return Data.GetStructureDef(type).waterPermeability; } }
+	// a structure that fills its cell (a closed dam) lets no water through
+	public WaterPermeability waterPermeability { get { return FillState() == GroundFillState.Full ? WaterPermeability.Solid : Data.GetStructureDef(type).waterPermeability; } }
 
 	protected override void Awake()
 	{
@@ -472,15 +473,15 @@ public class Structure : WorldEntity
 		if (null == def.prefab.GetComponent<Structure>())
 		{
 			Component s = def.prefab.AddComponent(ComponentTypeForStructure(t));
-			// the model's renderers and moving parts (a water wheel's rotation origin) are parts of the prefab
+			// the model's renderers and moving parts (a water wheel's rotation origin, a dam's fill) are parts of the prefab
 			foreach (System.Reflection.FieldInfo f in s.GetType().GetFields())
 			{
-				bool isPart = typeof(Renderer).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract || f.FieldType == typeof(Transform);
+				bool isPart = typeof(Renderer).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract || f.FieldType == typeof(Transform) || f.FieldType == typeof(GameObject);
 				if (isPart && null == f.GetValue(s))
 				{
 					GameObject part = new GameObject(f.Name);
 					part.transform.SetParent(def.prefab.transform, false);
-					f.SetValue(s, f.FieldType == typeof(Transform) ? part.transform : part.AddComponent(f.FieldType));
+					f.SetValue(s, f.FieldType == typeof(GameObject) ? part : f.FieldType == typeof(Transform) ? part.transform : (object)part.AddComponent(f.FieldType));
 				}
 			}
 		}
@@ -532,6 +533,7 @@ public class Structure : WorldEntity
 			case StructureType.TreePlanter: return typeof(TreePlanter);
 			case StructureType.FarmTile: return typeof(FarmTile);
 			case StructureType.WaterWheel: return typeof(WaterWheel);
+			case StructureType.Dam: return typeof(Dam);
 		}
 		return typeof(Structure);
 	}

@@ -69,5 +69,6 @@ public enum StructureType
 	WaterWheel,
 	WoodBench,
 	WoodBridge,
-	WoodWall
+	WoodWall,
+	Dam
 }

@@ -262,4 +262,41 @@ public class ToolTests : IDisposable
         // the surface came out nearly level
         Assert.True(wm.waterColumnList.Max(w => w.GlobalFill()) - wm.waterColumnList.Min(w => w.GlobalFill()) < 0.02f);
     }
+
+    // A dam picked from the build menu and built across a dug channel: closed, as it is built, the
+    // water poured above it stays there; switched open on its selection panel, it flows on beyond.
+    [Fact]
+    public void WaterPouredAboveADamPassesItOnlyOnceItIsSwitchedOpen()
+    {
+        TestWorld.NewGame();
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(StructureType.Dam));
+        Research.SetCompleted(ItemType.KnowledgeLogic);
+        TestWorld.Give(ItemType.Plank, 1);
+        TestWorld.Give(ItemType.Gear, 1);
+        for (int z = 1; z <= 5; z++)
+            Click(CursorTool.BlockDown, 3, z);
+        Program.Run("key B");
+        BuildButton button = Menu.Instance.buildMenu.buttonGrid.GetComponentsInChildren<BuildButton>().Single(b => Equals(b.loadedObject, StructureType.Dam));
+        Assert.Equal("Dam", button.buttonText.text);
+        TestWorld.Press(button);
+        TerrainColumn col = BM.GetTerrain(3, 3);
+        Hover(col.container.gameObject, new Vector3(3, col.entityHeight, 3));
+        TestWorld.Click(C.primaryAction);
+        Dam dam = (Dam)BM.GetBlock(BM.GetTerrainPos(3, 3)).structure;
+        WaterManager wm = WaterManager.Instance;
+        for (int i = 0; i < 4; i++)
+            Click(CursorTool.Water, 3, 1);
+        Program.Run("wait 300");
+        Assert.Equal(2f, wm.waterColumnList.Sum(w => w.fillAmount), 2);
+        Assert.DoesNotContain(wm.waterColumnList, w => w.coord.z >= 3);
+
+        C.RevertToSelect();
+        TestWorld.Hover(dam);
+        TestWorld.Click(C.primaryAction);
+        Program.Run("wait 1");
+        TestWorld.Press(Menu.Instance.selectionPanel.GetComponentsInChildren<TriggerTypeGridItem>().Single(i => i.configurableProperty.parentObject == dam.boolValue));
+        Assert.True(dam.currentBoolValue);
+        Program.Run("wait 300");
+        Assert.Contains(wm.waterColumnList, w => w.coord.z >= 4 && w.fillAmount > 0.01f);
+    }
 }
