@@ -286,8 +286,7 @@ public class ToolTests : IDisposable
         BuildButton button = Menu.Instance.buildMenu.buttonGrid.GetComponentsInChildren<BuildButton>().Single(b => Equals(b.loadedObject, StructureType.Dam));
         Assert.Equal("Dam", button.buttonText.text);
         TestWorld.Press(button);
-        TerrainColumn col = BM.GetTerrain(3, 3);
-        Hover(col.container.gameObject, new Vector3(3, col.entityHeight, 3));
+        TestWorld.HoverGround(3, 3);
         TestWorld.Click(C.primaryAction);
         Dam dam = (Dam)BM.GetBlock(BM.GetTerrainPos(3, 3)).structure;
         WaterManager wm = WaterManager.Instance;
