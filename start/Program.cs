@@ -198,7 +198,7 @@ public static class Program
     }
 
     // The mouse over the world where the top of grid column (x, z) shows to the cursor; or the pointer
-    // over the shown UI element of a type, the first whose texts include one that begins with the text.
+    // over the shown UI element of that very type, the first whose texts include one that begins with the text.
     static void Point(string[] words)
     {
         if (words.Length > 2 && int.TryParse(words[1], out int x) && int.TryParse(words[2], out int z))
@@ -218,7 +218,7 @@ public static class Program
         string text = words.Length > 2 ? words[2] : "";
         // Elements of the top modal panel show above the others.
         MenuPanel top = Menu.Instance.TopModalPanel();
-        foreach (Component c in UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().OrderBy(c => c.GetComponentsInParent<MenuPanel>().Contains(top) ? 0 : 1))
+        foreach (Component c in UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().Where(c => c.GetType() == type).OrderBy(c => c.GetComponentsInParent<MenuPanel>().Contains(top) ? 0 : 1))
         {
             if (text == "" || c.GetComponentsInChildren<Text>().Any(t => t.enabled && (t.text ?? "").StartsWith(text, StringComparison.Ordinal)))
             {
