@@ -203,7 +203,12 @@ public static class Program
     {
         if (words.Length > 2 && int.TryParse(words[1], out int x) && int.TryParse(words[2], out int z))
         {
-            EventSystem.pointerTarget = null;
+            // Off a panel, the cursor first takes the world again, and with it the mask of its tool.
+            if (EventSystem.pointerTarget)
+            {
+                EventSystem.pointerTarget = null;
+                Frames(1);
+            }
             if (Physics.Raycast(new Vector3(x, 1000f, z), Vector3.down, out RaycastHit hit, float.PositiveInfinity, CustomCursor.Instance.currentSelectionMask))
             {
                 Vector3 screen = Camera.main.WorldToScreenPoint(hit.point);
