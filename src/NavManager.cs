@@ -627,11 +627,11 @@ public class NavManager : MonoBehaviour {
         
         NavData currentNode = null;
         bool debugDrawFlag = false;
+        safetyCount = 0;
 
         do {
 
-            // safetyCount is never reset here, so it counts across all calls that share it. Once
-            // it passes maxPathSearch, every later search returns null at once.
+            // safetyCount counts the nodes this search expands; past maxPathSearch it gives up.
             safetyCount++;
             if (safetyCount > maxPathSearch) {
                 Debug.LogWarning("Exceeded safety count");
@@ -768,10 +768,11 @@ public class NavManager : MonoBehaviour {
         NavData currentNode = null;
 
         openList.Add(startNode);
+        safetyCount = 0;
 
         do {
             safetyCount++;
-            // safetyCount is shared and never reset here. Once it reaches maxPathSearch, the
+            // safetyCount counts the nodes this search expands. Once it reaches maxPathSearch, the
             // search stops and returns null with no log.
             if ( safetyCount >= maxPathSearch ) {
               //To help when there is an infinite loop!

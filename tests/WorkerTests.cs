@@ -151,4 +151,15 @@ public class WorkerTests
         });
         Assert.DoesNotContain("Exception", errors);
     }
+
+    // Each search counts only the nodes it expands: searches made one after another, far more
+    // than one search's limit in all, still find what they seek.
+    [Fact]
+    public void ManyPathSearchesInARowAllFindTheirTarget()
+    {
+        TestWorld.NewGame();
+        ItemAgent worker = AgentManager.Instance.agents.First();
+        for (int i = 0; i < 100; i++)
+            Assert.NotNull(BuildingManager.Instance.ClosestNaturalResource(worker, ItemType.Wood, worker.occupiedNode, 50, false));
+    }
 }
