@@ -193,4 +193,23 @@ public class MenuTests : IDisposable
         Assert.False(TimeManager.isPaused);
         Assert.Equal("", errors);
     }
+
+    [Fact]
+    public void AKeyTheDefaultsNeverNameCanBeBound()
+    {
+        string errors = Boot("call HomePanel.OnOptionsPressed", "call BasicMenu.OnControlsPressed");
+        GameActionSet actions = CustomCursor.Instance.userInput.gameActionSet;
+        var row = (ControlsListItem)Menu.Instance.controlsMenu.listItems.First(i => i.loadedObject == actions.BuildMenu);
+        row.OnClick();
+        errors += TestWorld.Run("key N");
+        Assert.Equal("N", row.keyLabel.text);
+
+        // loaded by its name at the next start, N opens the build menu and B no longer does
+        TestWorld.NewGame();
+        errors += TestWorld.Run("key B");
+        Assert.False(Menu.Instance.buildMenu.IsVisible());
+        errors += TestWorld.Run("key N");
+        Assert.True(Menu.Instance.buildMenu.IsVisible());
+        Assert.Equal("", errors);
+    }
 }

@@ -1,14 +1,18 @@
-// Stands in for InControl's Key and Mouse controls (the values the game names), read from the engine stand-in's Input.
+// Stands in for InControl's Key and Mouse controls (each keyboard key of KeyCode, Control for either; the mouse controls the game names), read from the engine stand-in's Input.
 using UnityEngine;
 
 namespace InControl
 {
     public enum Key
     {
-        A, B, C, D, E, F, G, H, I, K, L, M, O, P, Q, R, S, U, V, W, X, Z,
-        Key1, Key2, Key3, Key4, Key5, Key6, Key7, Key8,
-        F1, F2, F3, F4, F5, F10, F11,
-        Backquote, Control, Delete, Escape, LeftBracket, RightBracket, PageDown, PageUp, Period, Return, Space, Tab
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Key0, Key1, Key2, Key3, Key4, Key5, Key6, Key7, Key8, Key9,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        UpArrow, DownArrow, RightArrow, LeftArrow,
+        Pad0, Pad1, Pad2, Pad3, Pad4, Pad5, Pad6, Pad7, Pad8, Pad9, PadPeriod, PadDivide, PadMultiply, PadMinus, PadPlus, PadEnter, PadEquals,
+        Control, LeftShift, RightShift, LeftAlt, RightAlt, LeftCommand, RightCommand, LeftWindows, RightWindows,
+        Backquote, Backslash, Backspace, CapsLock, Clear, Comma, Delete, End, Equals, Escape, Home, Insert, LeftBracket, Minus, Numlock,
+        PageDown, PageUp, Pause, Period, Quote, Return, RightBracket, ScrollLock, Semicolon, Slash, Space, Tab
     }
 
     public enum Mouse { LeftButton, RightButton, MiddleButton, Button4, PositiveScrollWheel, NegativeScrollWheel }
@@ -37,9 +41,9 @@ namespace InControl
                 case Key.Space: return KeyCode.Space;
                 case Key.Tab: return KeyCode.Tab;
             }
-            if (key >= Key.Key1 && key <= Key.Key8) return KeyCode.Alpha1 + (key - Key.Key1);
-            if (key >= Key.F1 && key <= Key.F5) return KeyCode.F1 + (key - Key.F1);
-            if (key == Key.F10 || key == Key.F11) return KeyCode.F10 + (key - Key.F10);
+            if (key >= Key.Key0 && key <= Key.Key9) return KeyCode.Alpha0 + (key - Key.Key0);
+            if (key >= Key.Pad0 && key <= Key.Pad9) return KeyCode.Keypad0 + (key - Key.Pad0);
+            if (key >= Key.PadPeriod && key <= Key.PadEquals) return KeyCode.KeypadPeriod + (key - Key.PadPeriod);
             return (KeyCode)System.Enum.Parse(typeof(KeyCode), key.ToString());
         }
 
