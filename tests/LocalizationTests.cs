@@ -53,4 +53,25 @@ public class LocalizationTests
         }
         Assert.Equal("Lv. 2 Global Speed", TextDisplay.LabelForLeveledKnowledge(ItemType.KnowledgeGlobalSpeed, 2));
     }
+
+    // A logic gate's type and a math function's operators, in their panels opened with the pointer,
+    // read as words and not as the keys their labels are looked up by.
+    [Fact]
+    public void LogicPanelsShowTheirSettingsInWords()
+    {
+        TestWorld.NewGame();
+        CustomCursor.Instance.RevertToSelect();
+        GridPos origin = BlockManager.Instance.baseOrigin;
+        TriggerTypeGridItem Selected(StructureType type, int dx)
+        {
+            Structure s = BlockManager.Instance.CreateStructure(type, BlockManager.Instance.GetTerrainPos(origin.x + dx, origin.z + 3), GridData.dirS);
+            TestWorld.Hover(s);
+            TestWorld.Click(CustomCursor.Instance.primaryAction);
+            return Menu.Instance.selectionPanel.GetComponentsInChildren<TriggerTypeGridItem>().First();
+        }
+        Assert.Equal("AND", Selected(StructureType.LogicGate, 3).buttonText.text);
+        TestWorld.Press(Selected(StructureType.LogicFunctionMath, -3));
+        Assert.Contains("Greater Than", Menu.Instance.filterConfigPanel.listItems.Select(i => i.buttonText.text));
+        Assert.DoesNotContain(Menu.Instance.filterConfigPanel.listItems, i => i.buttonText.text.StartsWith("MathOperator"));
+    }
 }
