@@ -44,6 +44,7 @@ public static class Program
         (typeof(WorkerOverviewPanel), "listItemPrefab", typeof(WorkerOverviewItem)),
         (typeof(SelectionPanel), "labelGridItemPrefab", typeof(GridItem)),
         (typeof(SelectionPanel), "statusGroupGridPrefab", typeof(StatusGroup)),
+        (typeof(ChargeProgressItem), "segmentPrefab", typeof(CursorIcon)),
         (typeof(ResearchPanel), "completedResearchIconPrefab", typeof(ResearchItemIcon)),
         (typeof(WorkerOverviewItem), "taskIconPrefab", typeof(DynamicItemIcon)),
         (typeof(CursorDisplay), "iconPrefab", typeof(CursorIcon)),

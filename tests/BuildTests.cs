@@ -218,4 +218,16 @@ public class BuildTests : LoggedTest
         Assert.True(near.progressValueSteam.currentValue > 0f);
         Assert.True(far.progressValueSteam.currentValue > 0f);
     }
+
+    // A Market's panel holds its happiness rows, each with a segment per tier.
+    [Fact]
+    public void SelectedMarketShowsItsPanel()
+    {
+        NewGame();
+        Building market = TestWorld.Place(BuildingType.Market, 3, 2);
+        Select(market);
+        Assert.Same(market, Cursor.selectedWorldEntities.SingleSelectedEntity());
+        Assert.True(Menu.Instance.selectionPanel.IsShowing(market));
+        Assert.Equal(market.Title(), Menu.Instance.selectionPanel.headerText.text);
+    }
 }
