@@ -18,6 +18,7 @@ public class SelectionPanel : MenuPanel
     public GameObject happinessSummaryItemPrefab;
     public GameObject labelGridItemPrefab;
     public GameObject powerConsumerListItemPrefab;
+    public GameObject workerAssignmentButtonPrefab;
     /// <summary>
     /// Items created for the current target; cleared on each rebuild, so selection state here never
     /// outlives one Show.
@@ -478,6 +479,15 @@ public class SelectionPanel : MenuPanel
             {
                 triggerWrapper.overrideToEconomyPanel = true;
             }
+        }
+
+        if (Building.WorkerCapMax(b.type) > 0)
+        {
+            WorkerAssignmentButton workerButton = Instantiate(workerAssignmentButtonPrefab, AddStatusGroup(null).transform).GetComponent<WorkerAssignmentButton>();
+            workerButton.parentBuilding = b;
+            workerButton.addButton.onClick.AddListener(workerButton.OnAddButtonPressed);
+            workerButton.removeButton.onClick.AddListener(workerButton.OnRemoveButtonPressed);
+            workerButton.UpdateDisplay();
         }
 
         if (b is OmniTemple)

@@ -69,8 +69,8 @@ public class ConfigTests : LoggedTest
         return cell;
     }
 
-    // Nothing in the code places the worker buttons or names their building: the scene's button,
-    // pointed at the building.
+    // A worker button of its own in the scene, pointed at the building as the selection panel
+    // points the one it shows.
     static WorkerAssignmentButton WorkerButtons(Building b)
     {
         var buttons = EngineLoop.CreateSceneObject<WorkerAssignmentButton>("Worker Assignment");
@@ -103,7 +103,7 @@ public class ConfigTests : LoggedTest
         Assert.Equal(1, mill.inventory.Count(ItemType.WoodWheel));
 
         // a worker adds a quarter to the speed: the next wheel is done within five seconds
-        WorkerAssignmentButton workers = WorkerButtons(mill);
+        WorkerAssignmentButton workers = Menu.Instance.selectionPanel.GetComponentInChildren<WorkerAssignmentButton>();
         Program.Run("call WorkerAssignmentButton.OnAddButtonPressed");
         Assert.Equal(1, mill.workersAssigned);
         Assert.Equal(0.25f, mill.productionModifierFinal);
@@ -267,5 +267,23 @@ public class ConfigTests : LoggedTest
         Program.Run("wait 70");
         Assert.Equal(0, mill.inventory.Count(ItemType.Wood));
         Assert.Equal(0, mill.inventory.Count(ItemType.Plank));
+    }
+
+    // The selected building's panel shows its worker count; its add and remove buttons, clicked,
+    // move workers between the population and the building.
+    [Fact]
+    public void WorkerButtonsOfTheSelectionPanelAssignWorkers()
+    {
+        Building mill = NewGameWith(BuildingType.LumberMill, 4, 0);
+        Select(mill);
+        WorkerAssignmentButton buttons = Menu.Instance.selectionPanel.GetComponentInChildren<WorkerAssignmentButton>();
+        int population = GameManager.Instance.populationCurrent;
+        var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+        buttons.addButton.OnPointerClick(click);
+        buttons.addButton.OnPointerClick(click);
+        buttons.removeButton.OnPointerClick(click);
+        Assert.Equal(1, mill.workersAssigned);
+        Assert.Equal(population + 1, GameManager.Instance.populationCurrent);
+        Assert.Contains("1", buttons.workerLabel.text);
     }
 }
