@@ -31,6 +31,15 @@ public class Chute : AgentPath
 		return null != node && !node.isOccupied && (numConnectedNeighbors > 0 || derivedMoveDir != MoveDir.None);
 	}
 
+	/// <summary>
+	/// Besides its connected neighbours, a chute hands on straight ahead into a building at its end.
+	/// </summary>
+	public override bool IsLocalPathOutletForMoveDir(MoveDir moveDir, MoveDir outletDir)
+	{
+		Block next = block.NeighborBlock(outletDir);
+		return base.IsLocalPathOutletForMoveDir(moveDir, outletDir) || (outletDir == moveDir && null != next && null != next.obstructingBuilding);
+	}
+
 	public override void CalcNeighborPathConnections()
 	{
 		base.CalcNeighborPathConnections();

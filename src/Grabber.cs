@@ -46,6 +46,7 @@ public class Grabber : Structure
 			b.OnInventoryChanged(InventoryChangeMode.Remove);
 			ItemConveyor mover = AgentManager.Instance.CreateConveyor(ItemType.PhysicalItemMover, block.Position);
 			mover.inventory.AddItem(t, 1, SlotFilter.None);
+			mover.ConfigureForInventory();
 			mover.OnInventoryChanged(InventoryChangeMode.Add);
 			((AutoMover)mover).RunAutomatically();
 			return;
