@@ -160,12 +160,16 @@ public class ItemAgent : ItemConveyor
     }
 
     /// <summary>
-    /// Picks up from the start target and carries the goods to the end target, or distributes them
-    /// to whatever nearby takes them when no end was given.
+    /// Picks up from the start target the goods the end target takes and carries them there, or
+    /// distributes them to the houses when the end has no building or structure (open ground).
     /// </summary>
     public void AssignAndRunDistribute(TargetData startTarget, TargetData endTarget)
     {
         HashSet<ItemType> items = TransferItems(startTarget.specifiedItem, startTarget.ItemsAvailableForPickup());
+        if (null != endTarget.behaviorTarget)
+        {
+            items.RemoveWhere(i => !Item.MatchesFilterSet(i, endTarget.ItemsAccepted()));
+        }
 
         PickUpItem pickUp = PickUpItem.CreatePickUpItem();
         pickUp.LoadFromTarget(startTarget, items);
@@ -173,7 +177,7 @@ public class ItemAgent : ItemConveyor
         DropOffItem dropOff = DropOffItem.CreateDropOffItem();
         dropOff.validItemTypes = new List<ItemType>(items);
         dropOff.excludeTarget = startTarget.behaviorTarget;
-        if (TargetData.IsAssigned(endTarget))
+        if (null != endTarget.behaviorTarget || null != endTarget.structure)
         {
             dropOff.moveItemTarget.Load(endTarget);
             dropOff.moveItemTarget.isSpecified = true;

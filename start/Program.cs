@@ -198,7 +198,8 @@ public static class Program
     }
 
     // The mouse over the world where the top of grid column (x, z) shows to the cursor; or the pointer
-    // over the shown UI element of that very type, the first whose texts include one that begins with the text.
+    // over the shown UI element of that very type, the first whose texts include one that begins with the text
+    // (or, for a target panel's item icon, the label of the item it shows).
     static void Point(string[] words)
     {
         if (words.Length > 2 && int.TryParse(words[1], out int x) && int.TryParse(words[2], out int z))
@@ -225,7 +226,8 @@ public static class Program
         MenuPanel top = Menu.Instance.TopModalPanel();
         foreach (Component c in UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().Where(c => c.GetType() == type).OrderBy(c => c.GetComponentsInParent<MenuPanel>().Contains(top) ? 0 : 1))
         {
-            if (text == "" || c.GetComponentsInChildren<Text>().Any(t => t.enabled && (t.text ?? "").StartsWith(text, StringComparison.Ordinal)))
+            if (text == "" || c.GetComponentsInChildren<Text>().Any(t => t.enabled && (t.text ?? "").StartsWith(text, StringComparison.Ordinal))
+                || c is TargetItemIcon icon && TextDisplay.GetLabel(icon.itemType).StartsWith(text, StringComparison.Ordinal))
             {
                 EventSystem.pointerTarget = c.gameObject;
                 return;

@@ -151,4 +151,31 @@ public class WorkerTests
         });
         Assert.DoesNotContain("Exception", errors);
     }
+
+    // The base's apple pick-up icon clicked, then open ground: with no building at the end the
+    // apples go to the houses, by way of the market linked to them.
+    [Fact]
+    public void PickUpEndedOnOpenGroundGoesToTheHousesMarket()
+    {
+        string errors = TestWorld.Errors(() =>
+        {
+            TestWorld.NewGame();
+            TestWorld.Place(BuildingType.Lodge, 4, 4);
+            Building market = TestWorld.Place(BuildingType.Market, 4, 2);
+            BuildingManager.CalcAllHouseMarketLinks(true);
+            TestWorld.Give(Home, ItemType.Apple, 5);
+
+            Select(AgentManager.Instance.agents.First());
+            TestWorld.Hover(Home);
+            // the targeting (right) button clicked on the icon, then on the ground
+            HoverIcon(TargetAction.PickUpStorage, ItemType.Apple);
+            Program.Run("key Mouse1");
+            GridPos o = BlockManager.Instance.baseOrigin;
+            TestWorld.HoverGround(o.x + 1, o.z + 4);
+            Program.Run("key Mouse1");
+
+            Assert.True(RunUntil(() => market.inventory.Count(ItemType.Apple) > 0, 2000));
+        });
+        Assert.DoesNotContain("Exception", errors);
+    }
 }
