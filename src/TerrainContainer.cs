@@ -20,6 +20,7 @@ public class TerrainContainer : MonoBehaviour
     public bool hasTerrainEntities;
     public Biome biome;
     public TerrainColumn[,] columns;
+    MeshCollider seaSurface;
     /// <summary>
     /// Texture weights per cell, [z, x, TerrainTextureType]; Default stands for the biome's texture.
     /// </summary>
@@ -162,6 +163,33 @@ public class TerrainContainer : MonoBehaviour
             meshCollider = gameObject.AddComponent<MeshCollider>();
         }
         meshCollider.sharedMesh = mesh;
+        // The open sea's surface (over ground wholly below sea level), on the layer every tool hits:
+        // with an agent selected the sea plane's liquid layer is left out, and a boat's order or a
+        // fish to harvest needs the sea's node, not the seabed's.
+        List<Vector3> seaVertices = new List<Vector3>();
+        List<int> seaTriangles = new List<int>();
+        foreach (TerrainColumn c in columns)
+        {
+            if (c.globalMax < BlockManager.seaLevel)
+            {
+                int k = seaVertices.Count;
+                seaVertices.Add(new Vector3(c.coord.x - 0.5f, BlockManager.seaLevel, c.coord.z - 0.5f));
+                seaVertices.Add(new Vector3(c.coord.x - 0.5f, BlockManager.seaLevel, c.coord.z + 0.5f));
+                seaVertices.Add(new Vector3(c.coord.x + 0.5f, BlockManager.seaLevel, c.coord.z + 0.5f));
+                seaVertices.Add(new Vector3(c.coord.x + 0.5f, BlockManager.seaLevel, c.coord.z - 0.5f));
+                seaTriangles.AddRange(new int[] { k, k + 1, k + 2, k, k + 2, k + 3 });
+            }
+        }
+        if (null == seaSurface)
+        {
+            seaSurface = new GameObject("seaSurface") { tag = CursorTarget.waterTag }.AddComponent<MeshCollider>();
+            seaSurface.transform.SetParent(transform, false);
+        }
+        Mesh seaMesh = new Mesh();
+        seaMesh.vertices = seaVertices.ToArray();
+        seaMesh.triangles = seaTriangles.ToArray();
+        seaMesh.RecalculateBounds();
+        seaSurface.sharedMesh = seaMesh;
         isMeshStale = false;
     }
 

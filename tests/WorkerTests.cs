@@ -151,4 +151,31 @@ public class WorkerTests
         });
         Assert.DoesNotContain("Exception", errors);
     }
+
+    // A cargo boat placed on the sea sails where it is sent: with the boat selected the pointer
+    // over the open sea finds the water's node, which the boat can reach.
+    [Fact]
+    public void CargoBoatPlacedOnTheSeaSailsToTheSeaCellItIsSentTo()
+    {
+        string errors = TestWorld.Errors(() =>
+        {
+            TestWorld.NewGame();
+            Research.SetCompleted(ItemType.KnowledgeBoatbuilding);
+            TestWorld.Give(ItemType.Plank, 20);
+            TestWorld.Give(ItemType.Cloth, 5);
+            TestWorld.CloseMessages();
+            c.TrySetCursor(ItemType.CargoBoat);
+            TestWorld.HoverGround(8, 1);
+            TestWorld.Click(c.primaryAction);
+            ItemAgent boat = AgentManager.Instance.agents.Single(a => a.type == ItemType.CargoBoat);
+            TestWorld.LeaveWorld();
+
+            Select(boat);
+            TestWorld.HoverGround(10, 5);
+            Assert.Equal(PreviewType.Move, c.displayedPreviewType);
+            TestWorld.Click(c.TargetingAction());
+            Assert.True(RunUntil(() => boat.occupiedNode.position.x == 10 && boat.occupiedNode.position.z == 5, 600));
+        });
+        Assert.DoesNotContain("Exception", errors);
+    }
 }
