@@ -293,7 +293,7 @@ public class AutoMover : ItemConveyor
             return false;
         }
 
-        if (hitBuilding.itemFilter != null && false == Item.MatchesFilterCache(depositedItemType, hitBuilding.itemFilter.value))
+        if (hitBuilding.itemFilter != null && hitBuilding.itemFilter.value != ItemType.None && false == Item.MatchesFilterCache(depositedItemType, hitBuilding.itemFilter.value))
         {
             return false;
         }

@@ -60,7 +60,7 @@ public class BuildMenu : MenuPanel
         }
         foreach (ItemType t in Enum.GetValues(typeof(ItemType)))
         {
-            if (Item.IsItemAgent(t)) { AddButton(t); }
+            if (Data.Instance.placeableItems.Contains(t)) { AddButton(t); }
         }
         base.Show();
     }

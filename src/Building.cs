@@ -997,7 +997,10 @@ public class Building : BehaviorTarget
 					NavData spawn = AvailableSpawnPos(ic.itemType);
 					if (null != spawn)
 					{
-						AgentManager.Instance.CreateAgent(ic.itemType, spawn);
+						if (Item.IsItemAgent(ic.itemType))
+							AgentManager.Instance.CreateAgent(ic.itemType, spawn);
+						else
+							AgentManager.Instance.CreateConveyor(ic.itemType, spawn);
 						GameManager.Instance.OnCraftedAgent(ic.itemType);
 					}
 				}

@@ -1,6 +1,7 @@
 /// <summary>
 /// A cart running along rails. At a rail stop it unloads into the building beside the stop, loads
-/// that building's outputs, or both, as the stop's access says, then runs on.
+/// that building's outputs, or both, as the stop's access says, then runs on; at the end of its
+/// line it turns back.
 /// </summary>
 public class RailCart : AutoMover
 {
@@ -20,13 +21,15 @@ public class RailCart : AutoMover
 	}
 
 	/// <summary>
-	/// A cart serves each stop it comes to, then runs on.
+	/// A cart serves each stop it comes to, then runs on, back the way it came where the line ends.
 	/// </summary>
 	protected override void OnFullyArrivedAtOccupiedNode()
 	{
 		RailStop stop = occupiedNode.GetPathStructure() as RailStop;
 		if (null != stop)
 			ServeStop(stop);
+		if (null != occupiedNode.cachedPathStructure && occupiedNode.cachedPathStructure.numConnectedNeighbors < 2)
+			moveDir = GridData.InverseMove(moveDir);
 		base.OnFullyArrivedAtOccupiedNode();
 	}
 
