@@ -880,9 +880,9 @@ public class CursorTarget
     /// </summary>
     public bool IsTargetingPrimaryHighlightObject()
     {
-        // Any behaviour or overlay counts; a plain structure only when it reports itself as a
-        // primary highlight object.
-        return null != behaviorTarget || null!= overlayStructure || (null != structure && structure.IsPrimaryHighlightObject());
+        // Any behaviour or overlay counts; a plain structure or path only when it reports itself as
+        // a primary highlight object.
+        return null != behaviorTarget || null!= overlayStructure || (null != structure && structure.IsPrimaryHighlightObject()) || (null != pathStructure && pathStructure.IsPrimaryHighlightObject());
     }
 
     /// <summary>

@@ -109,7 +109,7 @@ public class Structure : WorldEntity
 
 	public override bool IsPrimaryHighlightObject()
 	{
-		return !IsPath(type);
+		return !IsPath(type) || type == StructureType.RailStop;
 	}
 
 	public override bool IsDeletable()

@@ -185,4 +185,65 @@ public class NetworkTests
             Assert.False(sensor.currentBoolValue);
         }
     }
+
+    // A rail line dragged with the cursor, a Rail Stop clicked on at each end and set, in its
+    // selection panel, to load at the one crate and unload at the other; a Minecart picked from the
+    // build menu runs to and fro between them and carries the wood across.
+    [Fact]
+    public void MinecartFromTheBuildMenuCarriesBetweenTheStopsOfADraggedLine()
+    {
+        TestWorld.NewGame();
+        CustomCursor c = CustomCursor.Instance;
+        Research.SetCompleted(ItemType.KnowledgeRailway);
+        TestWorld.Give(ItemType.RailTile, 5);
+        TestWorld.Give(ItemType.Plank, 4);
+        GridPos o = bm.baseOrigin;
+        void Pick(object buildObject)
+        {
+            c.RevertToSelect();
+            Program.Run("key B");
+            TestWorld.Press(Menu.Instance.buildMenu.buttonGrid.GetComponentsInChildren<BuildButton>().Single(b => Equals(b.loadedObject, buildObject)));
+        }
+        void ClickAt(int dz)
+        {
+            TestWorld.HoverGround(o.x + 4, o.z + dz);
+            TestWorld.Click(c.primaryAction);
+        }
+        Building from = TestWorld.Place(BuildingType.Crate, 5, 2);
+        Building to = TestWorld.Place(BuildingType.Crate, 5, 4);
+        TestWorld.Give(from, ItemType.Wood, 10);
+
+        Pick(StructureType.Rail);
+        TestWorld.HoverGround(o.x + 4, o.z + 2);
+        c.OnActionDown(c.primaryAction);
+        TestWorld.HoverGround(o.x + 4, o.z + 4);
+        c.OnActionRelease(c.primaryAction);
+        Pick(StructureType.RailStop);
+        ClickAt(2);
+        ClickAt(4);
+        // a press on the access cell turns the stop from In and Out to In, a second to Out
+        foreach ((int dz, int presses) in new[] { (2, 1), (4, 2) })
+        {
+            c.RevertToSelect();
+            ClickAt(dz);
+            for (int n = 0; n < presses; n++)
+                TestWorld.Press(Menu.Instance.selectionPanel.GetComponentsInChildren<TriggerTypeGridItem>().Single());
+        }
+        // the base holds four kinds of goods: the cart's are given once the rails are paid for
+        TestWorld.Give(ItemType.IronPlate, 4);
+        TestWorld.Give(ItemType.IronWheel, 4);
+        Pick(ItemType.RailCart);
+        ClickAt(3);
+        RailCart cart = AgentManager.Instance.railCarts.Single();
+
+        var cells = new System.Collections.Generic.HashSet<int>();
+        for (int i = 0; i < 600 && to.inventory.Count(ItemType.Wood) < 10; i++)
+        {
+            EngineLoop.RunFrame();
+            cells.Add(cart.occupiedNode.position.z - o.z);
+        }
+        Assert.Equal(new[] { 2, 3, 4 }, cells.OrderBy(z => z));
+        Assert.Equal(10, to.inventory.Count(ItemType.Wood));
+        Assert.Equal(0, from.inventory.Count(ItemType.Wood));
+    }
 }
