@@ -186,40 +186,25 @@ public class NetworkTests
         }
     }
 
-    // The grabber's items roll off the belt's end down a chute into the crate at the chute's end.
-    [Fact]
-    public void ChuteAtTheBeltsEndHandsTheGrabbersItemsIntoTheCrateAtItsEnd()
+    // The grabber's items ride the belt to the crate at the line's end: down a chute into a crate
+    // set to Wood, or straight into a crate with no filter.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void GrabbersItemsReachTheCrateAtTheLinesEnd(bool chute)
     {
         TestWorld.NewGame();
         Building forester = TestWorld.Place(BuildingType.Forester, 3, 0);
         Building crate = TestWorld.Place(BuildingType.Crate, 3, 5);
-        crate.itemFilter.ChangeValue(ItemType.Wood);
-        for (int dz = 1; dz < 4; dz++)
-            bm.CreateStructure(StructureType.ConveyorBelt, Ground(forester, 0, dz), 0);
-        bm.CreateStructure(StructureType.Chute, Ground(forester, 0, 4), 0);
+        if (chute)
+            crate.itemFilter.ChangeValue(ItemType.Wood);
+        for (int dz = 1; dz < 5; dz++)
+            bm.CreateStructure(chute && dz == 4 ? StructureType.Chute : StructureType.ConveyorBelt, Ground(forester, 0, dz), 0);
         bm.CreateStructure(StructureType.Grabber, Ground(forester, 0, 1), 2);
         bm.ProcessMetadataQueue();
         TestWorld.Give(forester, ItemType.Wood, 2);
 
         TestWorld.Frames(300);
-        Assert.Empty(AgentManager.Instance.physicalMoverPool.inUseObjects);
-        Assert.Equal(2, crate.inventory.Count(ItemType.Wood));
-    }
-
-    // A crate with no filter at the belt's end takes what the belt brings.
-    [Fact]
-    public void BeltFillsAnUnfilteredCrateAtItsEnd()
-    {
-        TestWorld.NewGame();
-        Building forester = TestWorld.Place(BuildingType.Forester, 3, 0);
-        Building crate = TestWorld.Place(BuildingType.Crate, 3, 5);
-        for (int dz = 1; dz < 5; dz++)
-            bm.CreateStructure(StructureType.ConveyorBelt, Ground(forester, 0, dz), 0);
-        bm.CreateStructure(StructureType.Grabber, Ground(forester, 0, 1), 2);
-        bm.ProcessMetadataQueue();
-        TestWorld.Give(forester, ItemType.Wood, 2);
-
-        TestWorld.Frames(240);
         Assert.Empty(AgentManager.Instance.physicalMoverPool.inUseObjects);
         Assert.Equal(2, crate.inventory.Count(ItemType.Wood));
     }
