@@ -169,6 +169,11 @@ public class ItemAgent : ItemConveyor
         if (null != endTarget.behaviorTarget)
         {
             items.RemoveWhere(i => !Item.MatchesFilterSet(i, endTarget.ItemsAccepted()));
+            if (0 == items.Count)
+            {
+                RunCommands(); // the end takes none of the goods: the order carries nothing
+                return;
+            }
         }
 
         PickUpItem pickUp = PickUpItem.CreatePickUpItem();

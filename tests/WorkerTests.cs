@@ -164,7 +164,8 @@ public class WorkerTests
     }
 
     // The base's apple pick-up icon clicked, then open ground: with no building at the end the
-    // apples go to the houses, by way of the market linked to them.
+    // apples go to the houses, by way of the market linked to them. A pick-up ended on a building
+    // that takes none of the goods carries nothing.
     [Fact]
     public void PickUpEndedOnOpenGroundGoesToTheHousesMarket()
     {
@@ -186,6 +187,20 @@ public class WorkerTests
             Program.Run("key Mouse1");
 
             Assert.True(RunUntil(() => market.inventory.Count(ItemType.Apple) > 0, 2000));
+
+            // "everything" onto a crate that takes none of the base's goods: nothing is carried
+            Building crate = TestWorld.Place(BuildingType.Crate, -3, 3);
+            crate.itemFilter.ChangeValue(ItemType.Stone);
+            ItemAgent worker = AgentManager.Instance.agents.Last();
+            int wood = Home.inventory.Count(ItemType.Wood);
+            Select(worker);
+            TestWorld.Hover(Home);
+            HoverIcon(TargetAction.PickUpStorage, ItemType.None);
+            DragTo(crate);
+            TestWorld.Frames(300);
+            Assert.Equal(wood, Home.inventory.Count(ItemType.Wood));
+            Assert.Equal(0, worker.inventory.totalItemCount);
+            Assert.Equal(0, crate.inventory.totalItemCount);
         });
         Assert.DoesNotContain("Exception", errors);
     }
