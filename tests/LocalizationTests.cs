@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -30,8 +31,10 @@ public class LocalizationTests
         Assert.Equal("NoSuchKey", TextDisplay.Text("NoSuchKey"));
     }
 
-    // Menu labels come from keys the code forms (a biome's name without spaces, a menu function) and
-    // from rows whose placeholders the callers fill in; a row without the language falls back to English.
+    // Menu labels come from keys the code forms (a biome's name without spaces, a menu function, a
+    // tip, an item's description, a control's name, a recipe) and from rows whose placeholders the
+    // callers fill in; a row without the language falls back to English. A formed key without a row
+    // would show as the key itself.
     [Fact]
     public void MenuTextsAreFormedFromTheirRows()
     {
@@ -52,6 +55,15 @@ public class LocalizationTests
             Platform.Instance.localizationManager.LoadCurrentLanguage();
         }
         Assert.Equal("Lv. 2 Global Speed", TextDisplay.LabelForLeveledKnowledge(ItemType.KnowledgeGlobalSpeed, 2));
+        Assert.DoesNotContain(Enum.GetValues<ProTip>().Skip(1).SelectMany(t => new[] { TextDisplay.HeaderForProTip(t), TextDisplay.TextForProTip(t) }), s => s.StartsWith("ProTip"));
+        Assert.DoesNotContain(Enum.GetValues<ItemType>().Select(TextDisplay.DescriptionForItem), s => s.StartsWith("ItemDescription"));
+        // the repeatable research and the upgrades show the value their rows hold a {0} for
+        var valued = Enum.GetValues<ItemType>().Where(t => t >= ItemType.KnowledgeGlobalSpeed && t <= ItemType.KnowledgeHouseMax)
+            .Concat(new[] { ItemType.HouseUpgrade, ItemType.PastureUpgrade, ItemType.UpgradeOmnistoneBonus, ItemType.UpgradeAddFireBooster });
+        Assert.All(valued.Select(TextDisplay.DescriptionForItem).Where(d => d != ""), d => Assert.Matches("[0-9]", d));
+        Assert.DoesNotContain(Building.PotentialRecipeTypesForBuilding(BuildingType.OmniTemple).Select(TextDisplay.LabelForRecipeType), s => s.StartsWith("Recipe"));
+        var keys = TextDisplay.actionSet.Actions.Select(a => a.Name).Concat(new[] { "ActiveState", "CraftProgressStateResourceEnhanced" });
+        Assert.DoesNotContain(keys, k => TextDisplay.Text(k) == k);
     }
 
     // A logic gate's type and a math function's operators, in their panels opened with the pointer,
