@@ -504,7 +504,6 @@ public class Structure : WorldEntity
 			case StructureType.Chute: return typeof(Chute);
 			case StructureType.Rail:
 			case StructureType.RailMagic:
-			case StructureType.PoweredRail:
 				return typeof(Rail);
 			case StructureType.RailStop: return typeof(RailStop);
 			case StructureType.SteamPipe: return typeof(SteamPipe);

@@ -209,64 +209,104 @@ public class NetworkTests
         Assert.Equal(2, crate.inventory.Count(ItemType.Wood));
     }
 
-    // A rail line dragged with the cursor, a Rail Stop clicked on at each end and set, in its
-    // selection panel, to load at the one crate and unload at the other; a Minecart picked from the
-    // build menu runs to and fro between them and carries the wood across.
-    [Fact]
-    public void MinecartFromTheBuildMenuCarriesBetweenTheStopsOfADraggedLine()
+    static void Pick(object buildObject)
+    {
+        CustomCursor.Instance.RevertToSelect();
+        Program.Run("key B");
+        TestWorld.Press(Menu.Instance.buildMenu.buttonGrid.GetComponentsInChildren<BuildButton>().Single(b => Equals(b.loadedObject, buildObject)));
+    }
+
+    static void ClickAt(int dz)
+    {
+        TestWorld.HoverGround(bm.baseOrigin.x + 4, bm.baseOrigin.z + dz);
+        TestWorld.Click(CustomCursor.Instance.primaryAction);
+    }
+
+    // A rail line dragged with the cursor from a crate holding wood to another crate, a Rail Stop
+    // clicked on at each end and set, in its selection panel, to load at the one crate and unload at
+    // the other, and a Minecart picked from the build menu placed on the line's second piece.
+    static (Building, Building, RailCart) RailLineWithStops(int endDz, System.Action beforeCart = null)
     {
         TestWorld.NewGame();
         CustomCursor c = CustomCursor.Instance;
         Research.SetCompleted(ItemType.KnowledgeRailway);
-        TestWorld.Give(ItemType.RailTile, 5);
+        TestWorld.Give(ItemType.RailTile, endDz + 1);
         TestWorld.Give(ItemType.Plank, 4);
         GridPos o = bm.baseOrigin;
-        void Pick(object buildObject)
-        {
-            c.RevertToSelect();
-            Program.Run("key B");
-            TestWorld.Press(Menu.Instance.buildMenu.buttonGrid.GetComponentsInChildren<BuildButton>().Single(b => Equals(b.loadedObject, buildObject)));
-        }
-        void ClickAt(int dz)
-        {
-            TestWorld.HoverGround(o.x + 4, o.z + dz);
-            TestWorld.Click(c.primaryAction);
-        }
         Building from = TestWorld.Place(BuildingType.Crate, 5, 2);
-        Building to = TestWorld.Place(BuildingType.Crate, 5, 4);
+        Building to = TestWorld.Place(BuildingType.Crate, 5, endDz);
         TestWorld.Give(from, ItemType.Wood, 10);
 
         Pick(StructureType.Rail);
         TestWorld.HoverGround(o.x + 4, o.z + 2);
         c.OnActionDown(c.primaryAction);
-        TestWorld.HoverGround(o.x + 4, o.z + 4);
+        TestWorld.HoverGround(o.x + 4, o.z + endDz);
         c.OnActionRelease(c.primaryAction);
         Pick(StructureType.RailStop);
         ClickAt(2);
-        ClickAt(4);
+        ClickAt(endDz);
         // a press on the access cell turns the stop from In and Out to In, a second to Out
-        foreach ((int dz, int presses) in new[] { (2, 1), (4, 2) })
+        foreach ((int dz, int presses) in new[] { (2, 1), (endDz, 2) })
         {
             c.RevertToSelect();
             ClickAt(dz);
             for (int n = 0; n < presses; n++)
                 TestWorld.Press(Menu.Instance.selectionPanel.GetComponentsInChildren<TriggerTypeGridItem>().Single());
         }
+        beforeCart?.Invoke();
         // the base holds four kinds of goods: the cart's are given once the rails are paid for
         TestWorld.Give(ItemType.IronPlate, 4);
         TestWorld.Give(ItemType.IronWheel, 4);
         Pick(ItemType.RailCart);
         ClickAt(3);
-        RailCart cart = AgentManager.Instance.railCarts.Single();
+        return (from, to, AgentManager.Instance.railCarts.Single());
+    }
 
+    // The Minecart runs to and fro between the stops and carries the wood across.
+    [Fact]
+    public void MinecartFromTheBuildMenuCarriesBetweenTheStopsOfADraggedLine()
+    {
+        (Building from, Building to, RailCart cart) = RailLineWithStops(4);
         var cells = new System.Collections.Generic.HashSet<int>();
         for (int i = 0; i < 600 && to.inventory.Count(ItemType.Wood) < 10; i++)
         {
             EngineLoop.RunFrame();
-            cells.Add(cart.occupiedNode.position.z - o.z);
+            cells.Add(cart.occupiedNode.position.z - bm.baseOrigin.z);
         }
         Assert.Equal(new[] { 2, 3, 4 }, cells.OrderBy(z => z));
         Assert.Equal(10, to.inventory.Count(ItemType.Wood));
         Assert.Equal(0, from.inventory.Count(ItemType.Wood));
+    }
+
+    // A Powered Rail is laid over a rail piece and keeps the rail under it: the cart still runs the
+    // whole line, at the powered speed on that piece and not on a plain level one.
+    [Fact]
+    public void MinecartRunsAtThePoweredSpeedOnAPoweredRailPiece()
+    {
+        (_, _, RailCart cart) = RailLineWithStops(5, () =>
+        {
+            TestWorld.Give(ItemType.RailTile, 1);
+            TestWorld.Give(ItemType.IronPlate, 1);
+            Pick(StructureType.PoweredRail);
+            ClickAt(4);
+        });
+        Block powered = bm.GetBlock(bm.GetTerrainPos(bm.baseOrigin.x + 4, bm.baseOrigin.z + 4));
+        Assert.Equal(StructureType.PoweredRail, powered.overlayStructure.type);
+        Assert.Equal(StructureType.Rail, powered.pathStructure.type);
+
+        var speeds = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.HashSet<float>>();
+        for (int i = 0; i < 600; i++)
+        {
+            // a moving cart sets its speed from the piece it is on as the frame begins
+            NavData on = cart.moveState == MoveState.Moving ? cart.terrainNode : null;
+            EngineLoop.RunFrame();
+            if (null == on) continue;
+            int dz = on.position.z - bm.baseOrigin.z;
+            if (!speeds.ContainsKey(dz)) speeds[dz] = new System.Collections.Generic.HashSet<float>();
+            speeds[dz].Add(cart.currentMoveSpeed);
+        }
+        Assert.Equal(new[] { 2, 3, 4, 5 }, speeds.Keys.OrderBy(z => z));
+        Assert.Equal(new[] { 8f }, speeds[4]);
+        Assert.DoesNotContain(8f, speeds[3]);
     }
 }
