@@ -166,9 +166,11 @@ public class ItemAgent : ItemConveyor
     public void AssignAndRunDistribute(TargetData startTarget, TargetData endTarget)
     {
         HashSet<ItemType> items = TransferItems(startTarget.specifiedItem, startTarget.ItemsAvailableForPickup());
-        if (null != endTarget.behaviorTarget)
+        // an end that names no goods it takes (the Base's shared storage) takes them all
+        HashSet<ItemType> accepted = null != endTarget.behaviorTarget ? endTarget.ItemsAccepted() : null;
+        if (null != accepted && accepted.Count > 0)
         {
-            items.RemoveWhere(i => !Item.MatchesFilterSet(i, endTarget.ItemsAccepted()));
+            items.RemoveWhere(i => !Item.MatchesFilterSet(i, accepted));
             if (0 == items.Count)
             {
                 RunCommands(); // the end takes none of the goods: the order carries nothing
