@@ -40,9 +40,9 @@ public class AutoMover : ItemConveyor
     /// </summary>
     public static void CalcBeltSpeed()
     {
-        ClothBeltSpeed = Data.ConveyorBeltClothSpeed;
-        MetalBeltSpeed = Data.ConveyorBeltMetalSpeed;
-        MagicBeltSpeed = Data.ConveyorBeltMagicSpeed;
+        ClothBeltSpeed = Data.ConveyorBeltClothSpeed * (1 + Research.LevelOfKnowledge(ItemType.KnowledgeBeltSpeed) * Data.BeltMoveSpeedBonus);
+        MetalBeltSpeed = Data.ConveyorBeltMetalSpeed * (1 + Research.LevelOfKnowledge(ItemType.KnowledgeBeltSpeed) * Data.BeltMoveSpeedBonus);
+        MagicBeltSpeed = Data.ConveyorBeltMagicSpeed * (1 + Research.LevelOfKnowledge(ItemType.KnowledgeBeltSpeed) * Data.BeltMoveSpeedBonus);
         ManaPipeSpeed = Data.ManaMoveSpeed * (1 + Research.LevelOfKnowledge(ItemType.KnowledgeManaPipeSpeed) * Data.ManaMoveSpeedBonus);
         OmniPipeSpeed = Data.OmniPipeMoveSpeed * (1 + Research.LevelOfKnowledge(ItemType.KnowledgeOmniPipeSpeed) * Data.OmniPipeMoveSpeedBonus);
 

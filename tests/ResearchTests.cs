@@ -49,5 +49,10 @@ public class ResearchTests
         Assert.Equal(2, Research.LevelOfKnowledge(ItemType.KnowledgeGlobalSpeed));
         Assert.Equal(2 * Research.CostForLeveledResearch(RecipeType.ResearchInfiniteGlobalSpeed, 1).Count(ItemType.FilterSchoolKnowledge),
             Research.CostForLeveledResearch(RecipeType.ResearchInfiniteGlobalSpeed, 2).Count(ItemType.FilterSchoolKnowledge));
+
+        // a level of belt speed makes the belts themselves run faster, not only their look
+        gm.ModifyPlayerResource(0u, ItemType.KnowledgeBeltSpeed, 25);
+        Assert.Equal(1, Research.LevelOfKnowledge(ItemType.KnowledgeBeltSpeed));
+        Assert.Equal(Data.ConveyorBeltMetalSpeed * (1 + Data.BeltMoveSpeedBonus), AutoMover.MetalBeltSpeed, 4);
     }
 }
