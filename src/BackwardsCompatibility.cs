@@ -352,7 +352,7 @@ public class BackwardsCompatibility
                 // the current cap is.
                 SetRetroCompletedIfAboveThreshold(ic, 50);
             }
-            else if (ic.count == Research.MaxCountForResearchType(ic.itemType))
+            else if (ic.count >= Research.MaxCountForResearchType(ic.itemType))
             {
                 Research.SetCompleted(ic.itemType);
             }

@@ -110,7 +110,12 @@ public class SaveTests
     {
         GameManager gm = TestWorld.NewGame();
         using (FileStream file = File.Create(FileManager.FullPathForSaveFile("Old Town", FileSource.LegacyTowerFolder)))
-            new XmlSerializer(typeof(GameSaveFileXml)).Serialize(file, SampleXmlSave());
+        {
+            GameSaveFileXml save = SampleXmlSave();
+            // research saved past its present count was finished, and stays so
+            save.researchCountList.Add(new ItemCount(ItemType.KnowledgeWoodwork, 120));
+            new XmlSerializer(typeof(GameSaveFileXml)).Serialize(file, save);
+        }
         GameManager.ClearMap();
 
         Assert.Equal(LoadResult.OK, FileManager.TryLoad("Old Town", FileSource.LegacyTowerFolder));
@@ -120,6 +125,7 @@ public class SaveTests
         var gate = (LogicGate)BlockManager.Instance.GetBlock(5, 1, -3).overlayStructure;
         Assert.Equal(LogicGateType.Xor, gate.logicGateType);
         Assert.True(Research.IsCompleted(ItemType.KnowledgeFarming));
+        Assert.True(Research.IsCompleted(ItemType.KnowledgeWoodwork));
         Assert.Equal(20, gm._playerInventory.Count(ItemType.Gold));
         Assert.Equal(LoadResult.NoSaveFileFound, FileManager.TryLoad("Missing", FileSource.LegacyTowerFolder));
     }
