@@ -35,7 +35,7 @@ public class BehaviorRequirementPlantable : BehaviorRequirement
         type = BehaviorReqType.PlantableTile;
     }
     /// <summary>
-    /// The parent behavior must be a MoveItem, or the cast throws. Both paths return true.
+    /// The parent behavior must be a MoveItem, or the cast throws. Returns true only if a plantable tile is found.
     /// </summary>
     public override bool IsMet()
     {
@@ -47,6 +47,6 @@ public class BehaviorRequirementPlantable : BehaviorRequirement
                 return true;
             }
         }
-        return true;
+        return false;
     }
 }
