@@ -25,7 +25,7 @@ public class BlinkingMesh : MonoBehaviour
     {
 
         // Fades in over 0.2s on menu time, e.g. 0.1s gives 0.5 opacity. Past 0.8s it uses (1 - t)
-        // / 2, e.g. 0.9s gives 0.05, then the object hides after 1s.
+        // * 5, e.g. 0.9s gives 0.5, then the object hides after 1s.
         timer += TimeManager.deltaMenuTime;
         float opacity = 1;
         if (timer < 0.2f)
@@ -34,7 +34,7 @@ public class BlinkingMesh : MonoBehaviour
         }
         else if (timer > 0.8f)
         {
-            opacity = (1 - timer) / 2;
+            opacity = (1 - timer) * 5;
         }
 
 
