@@ -419,7 +419,7 @@ public class Block : ScriptableObject
                 return true;
             }
             return false;
-        } else if ( null != obstructingBuilding ) {
+        } else if ( null != obstructingBuilding || null != building ) {
             return true;
         }
 
