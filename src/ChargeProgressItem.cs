@@ -58,7 +58,9 @@ public class ChargeProgressItem : GridItem {
 		} else if (numSegments < segmentGroup.childCount) {
 			// Loops on childCount, so the count must fall on every pass for the loop to end.
 			while (segmentGroup.childCount > numSegments) {
-				Object.Destroy(segmentGroup.GetChild(segmentGroup.childCount - 1).gameObject);
+				Transform removedSegment = segmentGroup.GetChild(segmentGroup.childCount - 1);
+				removedSegment.SetParent(null, false);
+				Object.Destroy(removedSegment.gameObject);
 			}
 		}
 		foreach (Transform item in segmentGroup) {
