@@ -70,7 +70,7 @@ public class ContextTipMenu : MenuListPanel {
 		}
 		// Keeps the header object while removing the previous control rows.
 		ClearListItemsExcept(headerObject);
-		headerText.text = c.primaryAction.GetHeader();
+		headerText.text = c.primaryAction != null ? c.primaryAction.GetHeader() : string.Empty;
 		// Primary and secondary entries are left out while world entities are selected.
 		if (!CustomCursor.Instance.selectedWorldEntities.isAssigned) {
 			if (c.primaryAction != null) {
@@ -80,7 +80,7 @@ public class ContextTipMenu : MenuListPanel {
 				AddItem(c.userInput.gameActionSet.SecondaryAction, c.secondaryAction.Label());
 			}
 		}
-		string text = c.primaryAction.AltCursorLabel();
+		string text = c.primaryAction != null ? c.primaryAction.AltCursorLabel() : null;
 		if (text != null) {
 			AddItem(c.userInput.gameActionSet.AltCursor, text);
 		}
@@ -97,7 +97,7 @@ public class ContextTipMenu : MenuListPanel {
 		if (c.cursorBuildingType != BuildingType.None) {
 			AddItem(c.userInput.gameActionSet.ObjectRotate);
 		}
-		if (c.primaryAction.IsAffectedByCursorSize()) {
+		if (c.primaryAction != null && c.primaryAction.IsAffectedByCursorSize()) {
 			AddItem(c.userInput.gameActionSet.IncreaseToolSize);
 			AddItem(c.userInput.gameActionSet.DecreaseToolSize);
 		}
