@@ -262,13 +262,15 @@ public class CursorActionTool : CursorAction
 		{
 			if (flag)
 			{
-				// The FlattenDown branches return without adding
-				// terrainModificationTool.currentCost to totalBuildCost.
+				// Both FlattenDown branches add terrainModificationTool.currentCost to
+				// totalBuildCost.
 				this.c.terrainModificationTool.LoadState(this.c.highlightedTarget.hitPos, this.c.holdHeightRestriction, 9, this.c.cursorToolRadius);
+				this.totalBuildCost.AddList(this.c.terrainModificationTool.currentCost);
 				return;
 			}
 			float num = BlockManager.Instance.GetTerrain(this.c.highlightedActionPos).globalMin;
 			this.c.terrainModificationTool.LoadState(this.c.highlightedTarget.hitPos, num, -1, this.c.cursorToolRadius);
+			this.totalBuildCost.AddList(this.c.terrainModificationTool.currentCost);
 			return;
 		}
 		else
@@ -557,13 +559,13 @@ public class CursorActionTool : CursorAction
 		else if (action.derivedPreviewType == PreviewType.SelectSensorOffset)
 		{
 			LogicStructure anyLogicStructure3 = this.c.selectedWorldEntities.GetAnyLogicStructure();
-			// This only checks that the structure returned by GetAnyLogicStructure is a
-			// SensorStructure, while each entity is cast to SensorStructure.
+			// The structure returned by GetAnyLogicStructure must be a SensorStructure, and only
+			// entities that are SensorStructures get the offset.
 			if (null != anyLogicStructure3 && anyLogicStructure3 is SensorStructure)
 			{
 				foreach (WorldEntity worldEntity3 in this.c.selectedWorldEntities.worldEntities)
 				{
-					if (worldEntity3 is LogicStructure)
+					if (worldEntity3 is SensorStructure)
 					{
 						((SensorStructure)worldEntity3).SetOffsetFromWorld(this.c.highlightedTarget.actionPosition);
 					}
