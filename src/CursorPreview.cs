@@ -844,7 +844,7 @@ public class CursorPreview : MonoBehaviour
     }
 
 
-    void OnDisable()
+    void OnDestroy()
     {
         // Materials made with new Material are not freed with the scene, so they are destroyed
         // here explicitly.
