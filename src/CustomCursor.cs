@@ -2170,7 +2170,10 @@ public class CustomCursor : MonoBehaviour
             // The yaw is snapped to 90 degrees, then reduced modulo 180. For example, a yaw of 200
             // snaps to 180 and reduces to 0, giving Z. A yaw of 130 snaps to 90, giving X.
             float snappedRotation = Mathf.Round(CameraManager.Instance.playerRotation / 90f) * 90f;
-            pipePlane.transform.rotation = Quaternion.Euler(-90f, snappedRotation, 0f);
+            if (pipePlane != null)
+            {
+                pipePlane.transform.rotation = Quaternion.Euler(-90f, snappedRotation, 0f);
+            }
             snappedRotation %= 180f;
             // Negative yaws keep their sign through %, so -90 stays -90 and falls through to X.
             if (snappedRotation == 0f || snappedRotation == 180f)
@@ -3025,7 +3028,7 @@ public class CustomCursor : MonoBehaviour
                 if (null == firstAgent )
                 {
                     // happens when using agent conveyor
-                    actualStartTarget.nodeTarget = firstAgent.occupiedNode;
+                    actualStartTarget.nodeTarget = null;
                 }
                 else
                 {
@@ -4008,7 +4011,7 @@ public class CustomCursor : MonoBehaviour
         }
         else if (highlightedTarget.agent != null)
         {
-            ApplyDir((int)highlightedTarget.conveyor.moveDir);
+            ApplyDir(highlightedTarget.conveyor != null ? (int)highlightedTarget.conveyor.moveDir : 0);
             TrySetCursor(highlightedTarget.agent.type);
         }
         else if (highlightedTarget.conveyor != null)
