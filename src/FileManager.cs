@@ -150,7 +150,8 @@ public class FileManager {
         string gameStateAsString = GameSaveFileJson.GameStateAsString(useAutosaveProcess);
 
         if(gameStateAsString == null) {
-            // This early return leaves isSaving true and skips the pause recheck.
+            isSaving = false;
+            Menu.Instance.AssessMenuPauseState();
             return false;
         }
 
