@@ -31,6 +31,7 @@ public class GameObjectPool {
 		{
 			Object.Destroy(pooledObject);
 		}
+		pooledObjects.Clear();
 	}
 
 	public void Reset()
