@@ -520,7 +520,7 @@ public class TransformData {
     }
 
     public override string ToString () {
-        return string.Format("{0},{1},{2},{3},{4},{5},{6}",
+        return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6}",
             pX, pY, pZ, rX, rY, rZ, rW);
     }
 
