@@ -451,9 +451,9 @@ public class GameSaveFileJson : GameSaveFile
 		fsData fsData = fsJsonParser.Parse(fileContents);
 
 		object deserializedSave = null;
-		// The result of TryDeserialize is not checked, and the method always reports OK once
-		// PushToGameState returns.
-		_serializer.TryDeserialize(fsData, typeof(GameSaveFileJson), ref deserializedSave);
+		// A failed TryDeserialize throws before anything is pushed; otherwise the method reports
+		// OK once PushToGameState returns.
+		_serializer.TryDeserialize(fsData, typeof(GameSaveFileJson), ref deserializedSave).AssertSuccess();
 
 		GameSaveFileJson fileData = (GameSaveFileJson) deserializedSave;
 		fileData.PushToGameState();
