@@ -200,9 +200,9 @@ public class ItemSlotList {
                 if (itemSlot.isFilterConversion) {
                     var convertTo = Item.ConvertedFilterValue(type, itemSlot.designatedItemType);
                     var rawCapacity = (itemSlot.rawCapacity - itemSlot.itemCount);
-                    // Requires free raw space strictly greater than the conversion amount. A
-                    // conversion of 2 needs at least 3 free.
-                    if (convertTo > 0 && rawCapacity > convertTo) {
+                    // Requires free raw space at least equal to the conversion amount. A
+                    // conversion of 2 needs at least 2 free.
+                    if (convertTo > 0 && rawCapacity >= convertTo) {
                         return true;
                     }
                 }
