@@ -131,6 +131,7 @@ public class ItemTooltipPanel : MenuPanel
         displayedItem = item;
         itemIcon.sprite = IconManager.SpriteForItem(displayedItem);
         itemLabel.text = TextDisplay.LabelForItem(displayedItem);
+        itemDescription.enabled = true;
         itemDescription.text = TextDisplay.DescriptionForItem(displayedItem);
 
         // A filter expands to every physical item under it, recursively; a plain item lists only
