@@ -467,7 +467,10 @@ public class Menu : MonoBehaviour
             }
             if (ms == MenuClassification.ModalOverlay)
             {
-                modalMenuStack.Add(m);
+                if (!modalMenuStack.Contains(m))
+                {
+                    modalMenuStack.Add(m);
+                }
                 CustomCursor.Instance.userInput.ClearCameraMoveFlags();
             }
         }
