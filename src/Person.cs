@@ -116,8 +116,9 @@ public class Person : ItemAgent {
 	public void TryDrinkWater () {
 		if (inventory.Count(ItemType.Water) > 0) {
 			inventory.RemoveItem (ItemType.Water);
-			// Drinking lowers water by 60 and leaves needsWater unchanged.
-			water -= 60f;
+			// Drinking raises water by 60 and clears needsWater.
+			water += 60f;
+			needsWater = false;
 			return;
 		}
 		needsWater = true;
