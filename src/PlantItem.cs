@@ -88,7 +88,7 @@ public class PlantItem : DropOffItem
 		moveItemTarget.Clear();
 		ItemType itemToPlant = ItemToPlant();
 		moveItemTarget.Load(BuildingManager.ClosestPlantTargetNode(itemAgent, itemToPlant, itemAgent.occupiedNode, 20, true));
-		if (moveItemTarget != null)
+		if (TargetData.IsAssigned(moveItemTarget))
 		{
 			OnFoundAlternateTarget();
 		}
