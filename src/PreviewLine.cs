@@ -110,7 +110,7 @@ public class PreviewLine : MonoBehaviour
             }
             else
             {
-                float progress = Mathf.InverseLerp(midpoint, divisions, i);
+                float progress = Mathf.InverseLerp(midpoint, divisions - 1, i);
                 pos = Vector3.Lerp(mid, end, progress);
             }
             
