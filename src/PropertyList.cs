@@ -217,7 +217,7 @@ public class PropertyList {
 	public List<ItemType> ItemListForProperty(string key){
 		List<ItemType> itemList = new List<ItemType>();
         string itemProperty = GetProperty(key);
-        if (itemProperty == null) return itemList;
+        if (string.IsNullOrEmpty(itemProperty)) return itemList;
 
         var pieces = itemProperty.Split(';');
         foreach (var strValue in pieces) {
