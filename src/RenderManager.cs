@@ -388,9 +388,9 @@ public class RenderManager : MonoBehaviour {
     if (hideManaPipeItems != _hideManaPipeItems) {
       _hideManaPipeItems = hideManaPipeItems;
       foreach (ManaPipeItem item in AgentManager.Instance.manaPipeItemPool) {
-	// Only pooled items that are currently active get hidden. Showing them again reactivates only
-	// items that are still active, so hidden ones stay off.
-	if (item.gameObject.activeInHierarchy) {
+	// Only pooled items that are in use get hidden, and showing them again reactivates those;
+	// free items stay off.
+	if (AgentManager.Instance.manaPipeItemPool.inUseObjects.ContainsKey(item.GetInstanceID())) {
 	  item.gameObject.SetActive(!hideManaPipeItems);
 	}
       }
@@ -449,7 +449,7 @@ public class RenderManager : MonoBehaviour {
     if (hideConveyors != _hideConveyors) {
       _hideConveyors = hideConveyors;
       foreach (PhysicalItemMover mover in AgentManager.Instance.physicalMoverPool) {
-	if (mover.gameObject.activeInHierarchy) {
+	if (AgentManager.Instance.physicalMoverPool.inUseObjects.ContainsKey(mover.GetInstanceID())) {
 	  mover.gameObject.SetActive(!hideConveyors);
 	}
       }
