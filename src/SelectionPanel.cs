@@ -29,6 +29,10 @@ public class SelectionPanel : MenuPanel
     /// and are searched separately for selection.
     /// </summary>
     List<GridItem> cachedGridItems;
+    /// <summary>
+    /// Removes delegate subscriptions made by widgets of the current target; run on each rebuild.
+    /// </summary>
+    List<Action> delegateUnsubscribers = new List<Action>();
     public LayoutGroup rootLayoutGroup;
     public GameObject gridInventoryStatusGroup;
     public GameObject statusGroupPrefab;
@@ -122,6 +126,9 @@ public class SelectionPanel : MenuPanel
             Destroy(child.gameObject);
         }
 
+        foreach (Action unsubscribe in delegateUnsubscribers) { unsubscribe(); }
+        delegateUnsubscribers.Clear();
+
         // Only the per-target list is cleared; cachedGridItems is kept because its objects were
         // not destroyed.
         gridItems.Clear();
@@ -165,7 +172,7 @@ public class SelectionPanel : MenuPanel
             }
             else if (b is Market)
             {
-                DrawInventoryAsIconGrid(b);
+                DrawMarketInventory(b);
                 
             }
             else if (b is ItemSource)
@@ -291,9 +298,10 @@ public class SelectionPanel : MenuPanel
         InventoryGridItem newItem = (InventoryGridItem)itemObject;
         gridItems.Add(newItem);
         newItem.LoadGrowthProgress(s);
-        // The growth widget subscribes to the source here and nothing in this class removes the
-        // subscription again.
+        // The growth widget subscribes to the source here; the subscription is removed on the next
+        // rebuild.
         s.onGrowthChangedDelegate += itemObject.Refresh;
+        delegateUnsubscribers.Add(() => s.onGrowthChangedDelegate -= itemObject.Refresh);
 
 
 
@@ -408,9 +416,10 @@ public class SelectionPanel : MenuPanel
 
                     newItem.parentBuilding = b.GetComponent<Building>();
                     newItem.LoadItemSlot(s);
-                    // Row items follow slot changes through this delegate, and nothing in this
-                    // class removes the subscription.
+                    // Row items follow slot changes through this delegate; the subscription is
+                    // removed on the next rebuild.
                     s.onChangedDelegate += newItem.Refresh;
+                    delegateUnsubscribers.Add(() => s.onChangedDelegate -= newItem.Refresh);
 
                 }
             }
