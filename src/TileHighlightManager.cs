@@ -70,7 +70,10 @@ public class TileHighlightManager : MonoBehaviour {
         // Clears last frame's dynamic tiles, lines, spheres, cubes and secondary outlines before
         // anything new is pooled.
         ClearBuildPreviews();
-        DisplayPreviewLinks();
+        if (cursor.primaryAction != null)
+        {
+            DisplayPreviewLinks();
+        }
 
         if (cursor.highlightedTarget.isAssigned && cursor.primaryAction != null)
         {
