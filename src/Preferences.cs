@@ -295,64 +295,62 @@ public class Preferences
 	/// </summary>
 	public static List<string> PreferenceOptionsForKey(string key)
 	{
-		List<string> list;
+		List<string> resolutions;
 		switch (key)
 		{
 		case "PrefInterfaceKeyLanguage":
 		{
-			List<string> list2 = new List<string>();
-			list2.Add(Preferences.PrefInterfaceOptionLanguageDefaultEnglish);
-			list2.Add(Preferences.PrefInterfaceOptionLanguageFrench);
-			list2.Add(Preferences.PrefInterfaceOptionLanguageGerman);
-			list2.Add(Preferences.PrefInterfaceOptionLanguageSpanish);
-			list2.Add(Preferences.PrefInterfaceOptionLanguageRussian);
-			list2.Add(Preferences.PrefInterfaceOptionLanguagePortugueseEuropean);
-			list2.Add(Preferences.PrefInterfaceOptionLanguageSimplifiedChinese);
-			return list2;
+			List<string> languages = new List<string>();
+			languages.Add(Preferences.PrefInterfaceOptionLanguageDefaultEnglish);
+			languages.Add(Preferences.PrefInterfaceOptionLanguageFrench);
+			languages.Add(Preferences.PrefInterfaceOptionLanguageGerman);
+			languages.Add(Preferences.PrefInterfaceOptionLanguageSpanish);
+			languages.Add(Preferences.PrefInterfaceOptionLanguageRussian);
+			languages.Add(Preferences.PrefInterfaceOptionLanguagePortugueseEuropean);
+			languages.Add(Preferences.PrefInterfaceOptionLanguageSimplifiedChinese);
+			return languages;
 		}
 		case "PrefVideoKeyFramerate":
 		{
-			List<string> list3 = new List<string>();
-			list3.Add(Preferences.PrefVideoOptionFramerateUnlimited);
-			list3.Add(Preferences.PrefVideoOptionFramerate30);
-			list3.Add(Preferences.PrefVideoOptionFramerate45);
-			list3.Add(Preferences.PrefVideoOptionFramerate56);
-			list3.Add(Preferences.PrefVideoOptionFramerate59);
-			list3.Add(Preferences.PrefVideoOptionFramerate60);
-			list3.Add(Preferences.PrefVideoOptionFramerate72);
-			list3.Add(Preferences.PrefVideoOptionFramerate75);
-			list3.Add(Preferences.PrefVideoOptionFramerate100);
-			list3.Add(Preferences.PrefVideoOptionFramerate120);
-			list3.Add(Preferences.PrefVideoOptionFramerate144);
-			list3.Add(Preferences.PrefVideoOptionFramerate200);
-			list3.Add(Preferences.PrefVideoOptionFramerate240);
-			list3.Add(Preferences.PrefVideoOptionFramerate300);
-			return list3;
+			List<string> framerates = new List<string>();
+			framerates.Add(Preferences.PrefVideoOptionFramerateUnlimited);
+			framerates.Add(Preferences.PrefVideoOptionFramerate30);
+			framerates.Add(Preferences.PrefVideoOptionFramerate45);
+			framerates.Add(Preferences.PrefVideoOptionFramerate56);
+			framerates.Add(Preferences.PrefVideoOptionFramerate59);
+			framerates.Add(Preferences.PrefVideoOptionFramerate60);
+			framerates.Add(Preferences.PrefVideoOptionFramerate72);
+			framerates.Add(Preferences.PrefVideoOptionFramerate75);
+			framerates.Add(Preferences.PrefVideoOptionFramerate100);
+			framerates.Add(Preferences.PrefVideoOptionFramerate120);
+			framerates.Add(Preferences.PrefVideoOptionFramerate144);
+			framerates.Add(Preferences.PrefVideoOptionFramerate200);
+			framerates.Add(Preferences.PrefVideoOptionFramerate240);
+			framerates.Add(Preferences.PrefVideoOptionFramerate300);
+			return framerates;
 		}
 		case "PrefVideoKeyWindowMode":
 		{
-			List<string> list4 = new List<string>();
-			list4.Add(Preferences.PrefVideoOptionWindowModeWindowed);
-			list4.Add(Preferences.PrefVideoOptionWindowModeFullscreenWindowed);
-			return list4;
+			List<string> windowModes = new List<string>();
+			windowModes.Add(Preferences.PrefVideoOptionWindowModeWindowed);
+			windowModes.Add(Preferences.PrefVideoOptionWindowModeFullscreenWindowed);
+			return windowModes;
 		}
 		case "PrefVideoKeyVSync":
 		{
-			List<string> list5 = new List<string>();
-			list5.Add(Preferences.PrefVideoOptionVsyncNone);
-			list5.Add(Preferences.PrefVideoOptionVsyncEveryBlank);
-			list5.Add(Preferences.PrefVideoOptionVsyncEvery2ndBlank);
-			return list5;
+			List<string> vsyncOptions = new List<string>();
+			vsyncOptions.Add(Preferences.PrefVideoOptionVsyncNone);
+			vsyncOptions.Add(Preferences.PrefVideoOptionVsyncEveryBlank);
+			vsyncOptions.Add(Preferences.PrefVideoOptionVsyncEvery2ndBlank);
+			return vsyncOptions;
 		}
 		case "PrefVideoKeyResolution":
-			list = new List<string>();
+			resolutions = new List<string>();
 			// The options come from the resolutions the display reports, in the same text form
 			// that ResolutionForString parses back.
 			foreach (Resolution resolution in Screen.resolutions)
 			{
-				List<string> list6 = list;
-				string item = Preferences.StringForResolution(resolution);
-				list6.Add(item);
+				resolutions.Add(Preferences.StringForResolution(resolution));
 				Debug.Log(string.Concat(new object[]
 				{
 					"res ",
@@ -361,84 +359,84 @@ public class Preferences
 					Preferences.ResolutionForString(Preferences.StringForResolution(resolution))
 				}));
 			}
-			return list;
+			return resolutions;
 		case "PrefInterfaceKeyTargeting":
 		{
-			List<string> list7 = new List<string>();
-			list7.Add(Preferences.PrefInterfaceOptionTargetingPrimary);
-			list7.Add(Preferences.PrefInterfaceOptionTargetingSecondary);
-			return list7;
+			List<string> targetingOptions = new List<string>();
+			targetingOptions.Add(Preferences.PrefInterfaceOptionTargetingPrimary);
+			targetingOptions.Add(Preferences.PrefInterfaceOptionTargetingSecondary);
+			return targetingOptions;
 		}
 		case "PrefInterfaceKeyScaling":
 		{
-			List<string> list8 = new List<string>();
-			list8.Add(Preferences.PrefInterfaceOptionScalingAuto);
-			list8.Add(Preferences.PrefInterfaceOptionScaling1x);
-			list8.Add(Preferences.PrefInterfaceOptionScaling1_25x);
-			list8.Add(Preferences.PrefInterfaceOptionScaling1_50x);
-			list8.Add(Preferences.PrefInterfaceOptionScaling1_75x);
-			list8.Add(Preferences.PrefInterfaceOptionScaling2x);
-			list8.Add(Preferences.PrefInterfaceOptionScaling2_25x);
-			list8.Add(Preferences.PrefInterfaceOptionScaling2_50x);
-			list8.Add(Preferences.PrefInterfaceOptionScaling2_75x);
-			list8.Add(Preferences.PrefInterfaceOptionScaling3x);
-			return list8;
+			List<string> scalings = new List<string>();
+			scalings.Add(Preferences.PrefInterfaceOptionScalingAuto);
+			scalings.Add(Preferences.PrefInterfaceOptionScaling1x);
+			scalings.Add(Preferences.PrefInterfaceOptionScaling1_25x);
+			scalings.Add(Preferences.PrefInterfaceOptionScaling1_50x);
+			scalings.Add(Preferences.PrefInterfaceOptionScaling1_75x);
+			scalings.Add(Preferences.PrefInterfaceOptionScaling2x);
+			scalings.Add(Preferences.PrefInterfaceOptionScaling2_25x);
+			scalings.Add(Preferences.PrefInterfaceOptionScaling2_50x);
+			scalings.Add(Preferences.PrefInterfaceOptionScaling2_75x);
+			scalings.Add(Preferences.PrefInterfaceOptionScaling3x);
+			return scalings;
 		}
 		case "PrefVideoKeyShadows":
 		{
-			List<string> list9 = new List<string>();
-			list9.Add(Preferences.PrefGenericOptionOff);
-			list9.Add(Preferences.PrefGenericOptionLow);
-			list9.Add(Preferences.PrefGenericOptionMed);
-			list9.Add(Preferences.PrefGenericOptionHigh);
-			list9.Add(Preferences.PrefGenericOptionUltra);
-			return list9;
+			List<string> shadowLevels = new List<string>();
+			shadowLevels.Add(Preferences.PrefGenericOptionOff);
+			shadowLevels.Add(Preferences.PrefGenericOptionLow);
+			shadowLevels.Add(Preferences.PrefGenericOptionMed);
+			shadowLevels.Add(Preferences.PrefGenericOptionHigh);
+			shadowLevels.Add(Preferences.PrefGenericOptionUltra);
+			return shadowLevels;
 		}
 		case "PrefVideoKeyConveyorBeltAnimations":
 		{
-			List<string> list10 = new List<string>();
-			list10.Add(Preferences.PrefGenericOptionOff);
-			list10.Add(Preferences.PrefVideoOptionConveyorBeltAnimationsSlow);
-			list10.Add(Preferences.PrefGenericOptionOn);
-			return list10;
+			List<string> beltAnimationOptions = new List<string>();
+			beltAnimationOptions.Add(Preferences.PrefGenericOptionOff);
+			beltAnimationOptions.Add(Preferences.PrefVideoOptionConveyorBeltAnimationsSlow);
+			beltAnimationOptions.Add(Preferences.PrefGenericOptionOn);
+			return beltAnimationOptions;
 		}
 		case "PrefVideoKeyDrawDistance":
 		{
-			List<string> list11 = new List<string>();
-			list11.Add(Preferences.PrefGenericOptionLow);
-			list11.Add(Preferences.PrefGenericOptionMed);
-			list11.Add(Preferences.PrefGenericOptionHigh);
-			list11.Add(Preferences.PrefGenericOptionUltra);
-			return list11;
+			List<string> drawDistances = new List<string>();
+			drawDistances.Add(Preferences.PrefGenericOptionLow);
+			drawDistances.Add(Preferences.PrefGenericOptionMed);
+			drawDistances.Add(Preferences.PrefGenericOptionHigh);
+			drawDistances.Add(Preferences.PrefGenericOptionUltra);
+			return drawDistances;
 		}
 		case "PrefVideoKeyWindEffect":
 		{
-			List<string> list12 = new List<string>();
-			list12.Add(Preferences.PrefGenericOptionOff);
-			list12.Add(Preferences.PrefGenericOptionLow);
-			list12.Add(Preferences.PrefGenericOptionOn);
-			return list12;
+			List<string> windLevels = new List<string>();
+			windLevels.Add(Preferences.PrefGenericOptionOff);
+			windLevels.Add(Preferences.PrefGenericOptionLow);
+			windLevels.Add(Preferences.PrefGenericOptionOn);
+			return windLevels;
 		}
 		case "PrefInterfaceKeyAutosave":
 		{
-			List<string> list13 = new List<string>();
-			list13.Add(Preferences.PrefGenericOptionOff);
-			list13.Add(Preferences.PrefInterfaceOptionAutosaveInterval3);
-			list13.Add(Preferences.PrefInterfaceOptionAutosaveInterval5);
-			list13.Add(Preferences.PrefInterfaceOptionAutosaveInterval10);
-			list13.Add(Preferences.PrefInterfaceOptionAutosaveInterval15);
-			list13.Add(Preferences.PrefInterfaceOptionAutosaveInterval20);
-			list13.Add(Preferences.PrefInterfaceOptionAutosaveInterval30);
-			list13.Add(Preferences.PrefInterfaceOptionAutosaveInterval40);
-			list13.Add(Preferences.PrefInterfaceOptionAutosaveInterval50);
-			list13.Add(Preferences.PrefInterfaceOptionAutosaveInterval60);
-			return list13;
+			List<string> autosaveIntervals = new List<string>();
+			autosaveIntervals.Add(Preferences.PrefGenericOptionOff);
+			autosaveIntervals.Add(Preferences.PrefInterfaceOptionAutosaveInterval3);
+			autosaveIntervals.Add(Preferences.PrefInterfaceOptionAutosaveInterval5);
+			autosaveIntervals.Add(Preferences.PrefInterfaceOptionAutosaveInterval10);
+			autosaveIntervals.Add(Preferences.PrefInterfaceOptionAutosaveInterval15);
+			autosaveIntervals.Add(Preferences.PrefInterfaceOptionAutosaveInterval20);
+			autosaveIntervals.Add(Preferences.PrefInterfaceOptionAutosaveInterval30);
+			autosaveIntervals.Add(Preferences.PrefInterfaceOptionAutosaveInterval40);
+			autosaveIntervals.Add(Preferences.PrefInterfaceOptionAutosaveInterval50);
+			autosaveIntervals.Add(Preferences.PrefInterfaceOptionAutosaveInterval60);
+			return autosaveIntervals;
 		}
 		}
-		List<string> list14 = new List<string>();
-		list14.Add(Preferences.PrefGenericOptionOff);
-		list14.Add(Preferences.PrefGenericOptionOn);
-		return list14;
+		List<string> offAndOn = new List<string>();
+		offAndOn.Add(Preferences.PrefGenericOptionOff);
+		offAndOn.Add(Preferences.PrefGenericOptionOn);
+		return offAndOn;
 	}
 
 	public static string StringValueForBool(bool enabled)
@@ -549,24 +547,24 @@ public class Preferences
 		int width = currentResolution.width;
 		int height = currentResolution.height;
 		int refreshRate = currentResolution.refreshRate;
-		int num = str.IndexOf(" x ");
-		if (num >= 0 && int.TryParse(str.Substring(0, num), out width))
+		int xIndex = str.IndexOf(" x ");
+		if (xIndex >= 0 && int.TryParse(str.Substring(0, xIndex), out width))
 		{
 			currentResolution.width = width;
 		}
 		// When " x " is missing, IndexOf gave -1, so this moves the start to 2; the height parse
 		// then reads from an arbitrary offset and usually fails, leaving the current height.
-		num += 3;
-		int num2 = str.IndexOf(" @ ");
-		if (num2 >= 0 && int.TryParse(str.Substring(num, num2 - num), out height))
+		xIndex += 3;
+		int atIndex = str.IndexOf(" @ ");
+		if (atIndex >= 0 && int.TryParse(str.Substring(xIndex, atIndex - xIndex), out height))
 		{
 			currentResolution.height = height;
 		}
 		// Same shift as for the width: with no " @ " marker the start becomes 2, and a failed
 		// parse leaves the current refresh rate.
-		num2 += 3;
-		int num3 = str.IndexOf("Hz");
-		if (num3 >= 0 && int.TryParse(str.Substring(num2, num3 - num2), out refreshRate))
+		atIndex += 3;
+		int hzIndex = str.IndexOf("Hz");
+		if (hzIndex >= 0 && int.TryParse(str.Substring(atIndex, hzIndex - atIndex), out refreshRate))
 		{
 			currentResolution.refreshRate = refreshRate;
 		}
@@ -586,13 +584,13 @@ public class Preferences
 		{
 			Preferences.SetValueForKey("PrefInterfaceKeyTargeting", "primary");
 		}
-		foreach (string text in Preferences.VideoPreferenceKeys())
+		foreach (string videoKey in Preferences.VideoPreferenceKeys())
 		{
-			Preferences.ApplyValueForKey(text, Preferences.ValueForKey(text));
+			Preferences.ApplyValueForKey(videoKey, Preferences.ValueForKey(videoKey));
 		}
-		foreach (string text2 in Preferences.InterfacePreferenceKeys())
+		foreach (string interfaceKey in Preferences.InterfacePreferenceKeys())
 		{
-			Preferences.ApplyValueForKey(text2, Preferences.ValueForKey(text2));
+			Preferences.ApplyValueForKey(interfaceKey, Preferences.ValueForKey(interfaceKey));
 		}
 		// Writes each volume back with a default of 100 on first run, so Apply, which reads
 		// without a default, sees 100 and not 0.
@@ -615,14 +613,14 @@ public class Preferences
 	public static void ApplyResolutionAndWindow()
 	{
 		Resolution resolution = Preferences.ResolutionForString(Preferences.ValueForKey("PrefVideoKeyResolution"));
-		string text = Preferences.ValueForKey("PrefVideoKeyWindowMode");
+		string windowMode = Preferences.ValueForKey("PrefVideoKeyWindowMode");
 		// Exclusive fullscreen and fullscreen-windowed both pass true here, so the two are applied
 		// the same way; only windowed mode passes false.
-		if (text == "PrefVideoOptionWindowModeFullscreenExclusive")
+		if (windowMode == "PrefVideoOptionWindowModeFullscreenExclusive")
 		{
 			Screen.SetResolution(resolution.width, resolution.height, true);
 		}
-		else if (text == "PrefVideoOptionWindowModeFullscreenWindowed")
+		else if (windowMode == "PrefVideoOptionWindowModeFullscreenWindowed")
 		{
 			Screen.SetResolution(resolution.width, resolution.height, true);
 		}
@@ -793,9 +791,9 @@ public class Preferences
 			else
 			{
 				// Unrecognised scale strings fall back to 1x in ScalingForVideoOption.
-				float num = Preferences.ScalingForVideoOption(value);
+				float scaling = Preferences.ScalingForVideoOption(value);
 				Menu.Instance.canvasScaler.uiScaleMode = CanvasScaler.ScaleMode.ConstantPixelSize;
-				Menu.Instance.canvasScaler.scaleFactor = num;
+				Menu.Instance.canvasScaler.scaleFactor = scaling;
 			}
 		}
 		else if (key == "PrefInterfaceKeyLanguage")
@@ -890,9 +888,9 @@ public class Preferences
 				// Off and unknown values give an interval of 0 minutes, so the interval becomes 0
 				// seconds. The timer is reset so a new interval starts counting from now. Example:
 				// the option "10" gives 600 seconds.
-				int num2 = Preferences.IntervalForAutosaveOption(value);
+				int intervalMinutes = Preferences.IntervalForAutosaveOption(value);
 				TimeManager.timeSinceAutosave = 0f;
-				TimeManager.autosaveIntervalSeconds = (float)num2 * 60f;
+				TimeManager.autosaveIntervalSeconds = intervalMinutes * 60f;
 			}
 			else if (key == "PrefInterfaceKeyTutorialMessages")
 			{
