@@ -195,28 +195,28 @@ public class CursorActionTool : CursorAction
 	/// </summary>
 	protected override void PerformCalcTotalBuildCost()
 	{
-		bool flag = false;
+		bool isHeld = false;
 		// This only counts as held when this instance is the primary or secondary action and that
 		// matching button is pressed.
 		if (this == this.c.primaryAction && this.c.userInput.gameActionSet.PrimaryAction.IsPressed)
 		{
-			flag = true;
+			isHeld = true;
 		}
 		else if (this == this.c.secondaryAction && this.c.userInput.gameActionSet.SecondaryAction.IsPressed)
 		{
-			flag = true;
+			isHeld = true;
 		}
 		if (this.cursorTool == CursorTool.RemoveResource || this.cursorTool == CursorTool.RemoveBlock || this.cursorTool == CursorTool.RemoveBlockFilter)
 		{
 			// When not held, the remove preview is limited to blocks only.
-			bool removeBlocksOnly = !flag;
+			bool removeBlocksOnly = !isHeld;
 			this.c.removeResourceTool.LoadState(this.actionPos, this.c.cursorToolRadius, this.cursorTool, removeBlocksOnly);
 			this.totalBuildCost.AddList(this.c.removeResourceTool.currentCost);
 			return;
 		}
 		if (this.cursorTool == CursorTool.BlockUp)
 		{
-			if (flag)
+			if (isHeld)
 			{
 				// Direction code 8 is raise and 9 is lower, matching Perform. Flatten uses -1 when
 				// not held.
@@ -231,7 +231,7 @@ public class CursorActionTool : CursorAction
 		}
 		if (this.cursorTool == CursorTool.BlockDown)
 		{
-			if (flag)
+			if (isHeld)
 			{
 				// BlockDown and FlattenDown take their cost from the highlighted hit position, not
 				// actionPos.
@@ -246,21 +246,21 @@ public class CursorActionTool : CursorAction
 		}
 		if (this.cursorTool == CursorTool.FlattenUp)
 		{
-			if (flag)
+			if (isHeld)
 			{
 				this.c.terrainModificationTool.LoadState(this.actionPos, this.c.holdHeightRestriction, 9, this.c.cursorToolRadius);
 			}
 			else
 			{
-				float num = BlockManager.Instance.GetTerrain(this.c.highlightedActionPos).globalMax;
-				this.c.terrainModificationTool.LoadState(this.actionPos, num, -1, this.c.cursorToolRadius);
+				float targetHeight = BlockManager.Instance.GetTerrain(this.c.highlightedActionPos).globalMax;
+				this.c.terrainModificationTool.LoadState(this.actionPos, targetHeight, -1, this.c.cursorToolRadius);
 			}
 			this.totalBuildCost.AddList(this.c.terrainModificationTool.currentCost);
 			return;
 		}
 		if (this.cursorTool == CursorTool.FlattenDown)
 		{
-			if (flag)
+			if (isHeld)
 			{
 				// Both FlattenDown branches add terrainModificationTool.currentCost to
 				// totalBuildCost.
@@ -268,8 +268,8 @@ public class CursorActionTool : CursorAction
 				this.totalBuildCost.AddList(this.c.terrainModificationTool.currentCost);
 				return;
 			}
-			float num = BlockManager.Instance.GetTerrain(this.c.highlightedActionPos).globalMin;
-			this.c.terrainModificationTool.LoadState(this.c.highlightedTarget.hitPos, num, -1, this.c.cursorToolRadius);
+			float targetHeight = BlockManager.Instance.GetTerrain(this.c.highlightedActionPos).globalMin;
+			this.c.terrainModificationTool.LoadState(this.c.highlightedTarget.hitPos, targetHeight, -1, this.c.cursorToolRadius);
 			this.totalBuildCost.AddList(this.c.terrainModificationTool.currentCost);
 			return;
 		}
@@ -474,11 +474,10 @@ public class CursorActionTool : CursorAction
 		{
 			if (this.c.userInput.isControlButtonDown)
 			{
-				Structure logicStructure = this.c.highlightedTarget.GetLogicStructure();
-				if (null != logicStructure && logicStructure is LogicStructure)
+				LogicStructure logicStructure = this.c.highlightedTarget.GetLogicStructure();
+				if (null != logicStructure)
 				{
-					LogicStructure logicStructure2 = (LogicStructure)logicStructure;
-					logicStructure2.ManuallyActivate();
+					logicStructure.ManuallyActivate();
 					return;
 				}
 			}
@@ -541,15 +540,15 @@ public class CursorActionTool : CursorAction
 		}
 		else if (action.derivedPreviewType == PreviewType.RemoveLogicLink)
 		{
-			LogicStructure anyLogicStructure2 = this.c.selectedWorldEntities.GetAnyLogicStructure();
-			LogicStructure logicStructure2 = this.c.highlightedTarget.GetLogicStructure();
-			if (null != anyLogicStructure2 && null != logicStructure2)
+			LogicStructure anyLogicStructure = this.c.selectedWorldEntities.GetAnyLogicStructure();
+			LogicStructure logicStructure = this.c.highlightedTarget.GetLogicStructure();
+			if (null != anyLogicStructure && null != logicStructure)
 			{
-				foreach (WorldEntity worldEntity2 in this.c.selectedWorldEntities.worldEntities)
+				foreach (WorldEntity worldEntity in this.c.selectedWorldEntities.worldEntities)
 				{
-					if (worldEntity2 is LogicStructure)
+					if (worldEntity is LogicStructure)
 					{
-						((LogicStructure)worldEntity2).UnlinkStructure(logicStructure2);
+						((LogicStructure)worldEntity).UnlinkStructure(logicStructure);
 					}
 				}
 				SoundManager.PlayInterfaceSoundEffect(SoundEffectType.DisconnectLogic);
@@ -558,16 +557,16 @@ public class CursorActionTool : CursorAction
 		}
 		else if (action.derivedPreviewType == PreviewType.SelectSensorOffset)
 		{
-			LogicStructure anyLogicStructure3 = this.c.selectedWorldEntities.GetAnyLogicStructure();
+			LogicStructure anyLogicStructure = this.c.selectedWorldEntities.GetAnyLogicStructure();
 			// The structure returned by GetAnyLogicStructure must be a SensorStructure, and only
 			// entities that are SensorStructures get the offset.
-			if (null != anyLogicStructure3 && anyLogicStructure3 is SensorStructure)
+			if (null != anyLogicStructure && anyLogicStructure is SensorStructure)
 			{
-				foreach (WorldEntity worldEntity3 in this.c.selectedWorldEntities.worldEntities)
+				foreach (WorldEntity worldEntity in this.c.selectedWorldEntities.worldEntities)
 				{
-					if (worldEntity3 is SensorStructure)
+					if (worldEntity is SensorStructure)
 					{
-						((SensorStructure)worldEntity3).SetOffsetFromWorld(this.c.highlightedTarget.actionPosition);
+						((SensorStructure)worldEntity).SetOffsetFromWorld(this.c.highlightedTarget.actionPosition);
 					}
 				}
 			}
@@ -606,11 +605,11 @@ public class CursorActionTool : CursorAction
 		{
 			((ItemAgent)worldEntity).SetAsIdle();
 		}
-		int num = worldEntity.TargetFacingDirection();
-		if (-1 != num)
+		int facingDir = worldEntity.TargetFacingDirection();
+		if (-1 != facingDir)
 		{
-			this.c.cursorDir = num;
-			this.c.derivedPlacementDir = num;
+			this.c.cursorDir = facingDir;
+			this.c.derivedPlacementDir = facingDir;
 		}
 	}
 
