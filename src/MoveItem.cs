@@ -189,9 +189,9 @@ public class MoveItem : Behavior
 		}
 		else if (null != moveItemTarget.nodeTarget)
 		{
-			bool flag = moveItemTarget.nodeTarget.IsPotentiallyWalkable(itemAgent.type);
+			bool isPotentiallyWalkable = moveItemTarget.nodeTarget.IsPotentiallyWalkable(itemAgent.type);
 			// If the node may be walkable, the previous adjacency setting is left unchanged.
-			if (!flag)
+			if (!isPotentiallyWalkable)
 			{
 				isTargetReachedWhenAdjacent = true;
 			}
@@ -432,44 +432,44 @@ public class MoveItem : Behavior
 			return;
 		}
 		itemTypesToTransfer.Sort();
-		int num = 0;
-		bool flag;
+		int totalMoved = 0;
+		bool movedAny;
 		// Repeat passes until one moves nothing, since a deposit may fill only part and free other
 		// slots for later types.
 		do
 		{
-			flag = false;
-			foreach (ItemCount itemType in itemTypesToTransfer)
+			movedAny = false;
+			foreach (ItemCount transfer in itemTypesToTransfer)
 			{
-				int num2 = int.MaxValue;
-				ItemSlot itemSlot = null;
-				foreach (ItemSlot itemSlot2 in fromTarget.inventory.itemSlotList.itemSlots)
+				int smallestCount = int.MaxValue;
+				ItemSlot sourceSlot = null;
+				foreach (ItemSlot slot in fromTarget.inventory.itemSlotList.itemSlots)
 				{
 					// Input slots are never drained, and the smallest non-empty stack is chosen so
 					// partly used slots empty first, e.g. stacks of 3 and 8 give up the 3.
-					if (itemSlot2.filledItemType == itemType.itemType && itemSlot2.itemCount != 0 && itemSlot2.baseSlotType != SlotType.Input && itemSlot2.itemCount < num2)
+					if (slot.filledItemType == transfer.itemType && slot.itemCount != 0 && slot.baseSlotType != SlotType.Input && slot.itemCount < smallestCount)
 					{
-						itemSlot = itemSlot2;
-						num2 = itemSlot2.itemCount;
+						sourceSlot = slot;
+						smallestCount = slot.itemCount;
 					}
 				}
-				if (itemSlot == null)
+				if (sourceSlot == null)
 				{
 					continue;
 				}
-				int num3 = toTarget.inventory.TryDepositIntoPreferredSlot(itemType.itemType, itemSlot.itemCount);
-				if (num3 > 0f)
+				int deposited = toTarget.inventory.TryDepositIntoPreferredSlot(transfer.itemType, sourceSlot.itemCount);
+				if (deposited > 0)
 				{
-					itemSlot.RemoveItems(num3);
-					flag = true;
-					num += num3;
+					sourceSlot.RemoveItems(deposited);
+					movedAny = true;
+					totalMoved += deposited;
 				}
 			}
 		}
-		while (flag);
+		while (movedAny);
 		// Metadata is rebuilt only once after all moves, and success needs at least one unit
 		// moved.
-		if (num > 0)
+		if (totalMoved > 0)
 		{
 			fromTarget.inventory.CalcItemListMetadata();
 			toTarget.inventory.CalcItemListMetadata();
