@@ -48,14 +48,14 @@ public class AgentManager : MonoBehaviour
 			railCart.RemoveFromGame(updateMetadata: false);
 		}
 		railCarts.Clear();
-		foreach (PhysicalItemMover item in physicalMoverPool)
+		foreach (PhysicalItemMover mover in physicalMoverPool)
 		{
-			item.RemoveFromGame(updateMetadata: false);
+			mover.RemoveFromGame(updateMetadata: false);
 		}
 		physicalMoverPool.Clear();
-		foreach (ManaPipeItem item2 in manaPipeItemPool)
+		foreach (ManaPipeItem manaPipeItem in manaPipeItemPool)
 		{
-			item2.RemoveFromGame(updateMetadata: false);
+			manaPipeItem.RemoveFromGame(updateMetadata: false);
 		}
 		manaPipeItemPool.Clear();
 	}
@@ -168,21 +168,21 @@ public class AgentManager : MonoBehaviour
 		}
 		if (conveyorType == ItemType.ManaPipeItem)
 		{
-			ManaPipeItem item = manaPipeItemPool.PooledObject();
-			item.ResetState();
-			item.isPooled = true;
-			item.transform.position = pos.WorldVector;
-			TargetManager.Add(item, targetID);
-			return item;
+			ManaPipeItem manaPipeItem = manaPipeItemPool.PooledObject();
+			manaPipeItem.ResetState();
+			manaPipeItem.isPooled = true;
+			manaPipeItem.transform.position = pos.WorldVector;
+			TargetManager.Add(manaPipeItem, targetID);
+			return manaPipeItem;
 		}
 		if (conveyorType == ItemType.PhysicalItemMover)
 		{
-			PhysicalItemMover item2 = physicalMoverPool.PooledObject();
-			item2.ResetState();
-			item2.isPooled = true;
-			item2.transform.position = pos.WorldVector;
-			TargetManager.Add(item2, targetID);
-			return item2;
+			PhysicalItemMover mover = physicalMoverPool.PooledObject();
+			mover.ResetState();
+			mover.isPooled = true;
+			mover.transform.position = pos.WorldVector;
+			TargetManager.Add(mover, targetID);
+			return mover;
 		}
 		Debug.LogError("Not a valid conveyor type: " + conveyorType);
 		return null;

@@ -184,7 +184,7 @@ public class CursorAction
 	public bool IsInvalid()
 	{
 		// Value 0 and Ignore both count as valid.
-		if (invalidReason != 0)
+		if (invalidReason != InvalidReason.None)
 		{
 			return invalidReason != InvalidReason.Ignore;
 		}
@@ -322,17 +322,17 @@ public class CursorAction
 	/// </summary>
 	protected static InvalidReason BuildingPlacementValidity(BuildingType movedBuildingType, GridPos position, int placeDir, Building ignoreBuilding)
 	{
-		foreach (GridPos item in Building.FoundationPositions(movedBuildingType, position, placeDir))
+		foreach (GridPos foundationPos in Building.FoundationPositions(movedBuildingType, position, placeDir))
 		{
-			InvalidReason invalidReason = BuildingFoundationResult(item, movedBuildingType, ignoreBuilding);
-			if (invalidReason != 0)
+			InvalidReason invalidReason = BuildingFoundationResult(foundationPos, movedBuildingType, ignoreBuilding);
+			if (invalidReason != InvalidReason.None)
 			{
 				return invalidReason;
 			}
 		}
-		foreach (GridPos item2 in Building.OccupyingPositions(movedBuildingType, position, placeDir))
+		foreach (GridPos occupiedPos in Building.OccupyingPositions(movedBuildingType, position, placeDir))
 		{
-			if (!BlockManager.Instance.IsUnoccupied(item2, ignoreBuilding))
+			if (!BlockManager.Instance.IsUnoccupied(occupiedPos, ignoreBuilding))
 			{
 				return InvalidReason.BuildingBlocked;
 			}
@@ -354,7 +354,7 @@ public class CursorAction
 			return InvalidReason.BuildingBlocked;
 		}
 		InvalidReason invalidReason = BlockManager.BuildResultTerrainTest(buildingType, testPos);
-		if (invalidReason != 0)
+		if (invalidReason != InvalidReason.None)
 		{
 			return invalidReason;
 		}
