@@ -197,21 +197,21 @@ public class AgentPath : Structure
 		roadMesh.gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
 		// Corner heights are made relative to this block's base: global corner minus y times
 		// blockHeight.
-		float[] array = new float[4];
+		float[] cornerHeights = new float[4];
 		for (int i = 0; i < 4; i++)
 		{
-			array[i] = cachedNavNode.globalNavCorners[i] - (float)block.Position.y * GridPos.blockHeight;
+			cornerHeights[i] = cachedNavNode.globalNavCorners[i] - (float)block.Position.y * GridPos.blockHeight;
 		}
-		int num = 0;
+		int neighborMask = 0;
 		// Bit j is set for each matching path neighbor, so neighbors 0 and 2 give mask 5.
 		for (int j = 0; j < 4; j++)
 		{
 			if ((bool)cachedNavNode.matchingPathNeighbors[j])
 			{
-				num |= 1 << j;
+				neighborMask |= 1 << j;
 			}
 		}
-		roadMesh.mesh = MeshManager.Instance.MeshWithDirections(num, array);
+		roadMesh.mesh = MeshManager.Instance.MeshWithDirections(neighborMask, cornerHeights);
 	}
 
 	/// <summary>
@@ -254,17 +254,17 @@ public class AgentPath : Structure
 	/// </summary>
 	public int NumPathInlets()
 	{
-		int num = 0;
+		int inlets = 0;
 		MoveDir[] moveDirections = GridData.moveDirections;
 		foreach (MoveDir moveDir in moveDirections)
 		{
 			AgentPath agentPath = matchingNeighborStructures[(int)moveDir];
 			if (null != agentPath && agentPath.HasPathOutletFacing(GridData.InverseMove(moveDir)))
 			{
-				num++;
+				inlets++;
 			}
 		}
-		return num;
+		return inlets;
 	}
 
 	public override void RemoveNeighborPathsFacingThis()

@@ -80,8 +80,8 @@ public class ContextInventoryPanel : MenuPanel {
 		}
 		// Hidden icons are updated too, since every created icon stays in the list.
 		foreach (CostIcon displayedIcon in displayedIcons) {
-			int num = GameManager.Instance.sharedInventory.Count(displayedIcon.loadedItem);
-			displayedIcon.textLabel.text = TextDisplay.CompressedNumber(num);
+			int count = GameManager.Instance.sharedInventory.Count(displayedIcon.loadedItem);
+			displayedIcon.textLabel.text = TextDisplay.CompressedNumber(count);
 		}
 		isStale = false;
 	}

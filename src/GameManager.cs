@@ -376,10 +376,10 @@ public class GameManager : MonoBehaviour {
 	public void AddToShared(ItemList costList)
 	{
         this.EarnCurrencyFromList(costList);
-		bool flag = false;
-		foreach (KeyValuePair<ItemType, int> keyValuePair in costList.items)
+		bool addedGoods = false;
+		foreach (KeyValuePair<ItemType, int> cost in costList.items)
 		{
-			ItemType key = keyValuePair.Key;
+			ItemType key = cost.Key;
 			// Only physical goods go into the displayed base. Currency was already credited by
 			// EarnCurrencyFromList above, and filter, utility, research and upgrade entries are
 			// not stored as items.
@@ -389,12 +389,12 @@ public class GameManager : MonoBehaviour {
 				// still marked stale.
 				if (null != this.baseToDisplay)
 				{
-					this.baseToDisplay.inventory.AddItem(key, keyValuePair.Value, SlotFilter.None);
+					this.baseToDisplay.inventory.AddItem(key, cost.Value, SlotFilter.None);
 				}
-				flag = true;
+				addedGoods = true;
 			}
 		}
-		if (flag) {
+		if (addedGoods) {
 			
 			if (null != this.baseToDisplay) {
                 this.baseToDisplay.OnInventoryChanged(InventoryChangeMode.Add);
@@ -406,55 +406,55 @@ public class GameManager : MonoBehaviour {
 	public void SubtractFromShared(ItemList costList)
 	{
         this.SpendCurrencyFromList(costList);
-		ItemList itemList = new ItemList();
-		List<ItemCount> list = new List<ItemCount>();
-		bool flag = false;
-		foreach (KeyValuePair<ItemType, int> keyValuePair in costList.items)
+		ItemList goodsToRemove = new ItemList();
+		List<ItemCount> removedGoods = new List<ItemCount>();
+		bool hasGoodsToRemove = false;
+		foreach (KeyValuePair<ItemType, int> cost in costList.items)
 		{
 			// Population size is a capacity check, not a stored item, so it is never removed from
 			// building inventories.
-			if (!Item.IsCurrency(keyValuePair.Key) && keyValuePair.Key != ItemType.UtilityPopulationSize)
+			if (!Item.IsCurrency(cost.Key) && cost.Key != ItemType.UtilityPopulationSize)
 			{
-				flag = true;
-				itemList.AddItem(keyValuePair.Key, keyValuePair.Value);
+				hasGoodsToRemove = true;
+				goodsToRemove.AddItem(cost.Key, cost.Value);
 			}
 		}
-		if (!flag)
+		if (!hasGoodsToRemove)
 		{
 			return;
 		}
 		List<Building> changedBuildings = new List<Building>();
-		foreach (KeyValuePair<BuildingType, HashSet<Building>> keyValuePair2 in BuildingManager.Instance.buildings.dictionary)
+		foreach (KeyValuePair<BuildingType, HashSet<Building>> buildingsOfType in BuildingManager.Instance.buildings.dictionary)
 		{
-			foreach (Building building in keyValuePair2.Value)
+			foreach (Building building in buildingsOfType.Value)
 			{
 				if (building.inventory.usesSharedInventory)
 				{
-					foreach (KeyValuePair<ItemType, int> keyValuePair3 in itemList.items)
+					foreach (KeyValuePair<ItemType, int> goodsLeft in goodsToRemove.items)
 					{
-						if (keyValuePair3.Value != 0)
+						if (goodsLeft.Value != 0)
 						{
 							// Takes from each shared building only what it holds. The rest stays
-							// in itemList for the next building. If the buildings together hold
+							// in goodsToRemove for the next building. If the buildings together hold
 							// less than the cost, the shortfall is dropped without any error.
-							int count = Mathf.Min(keyValuePair3.Value, building.inventory.Count(keyValuePair3.Key));
+							int count = Mathf.Min(goodsLeft.Value, building.inventory.Count(goodsLeft.Key));
 							if (count > 0)
 							{
-								building.inventory.RemoveItem(keyValuePair3.Key, count);
-								list.Add(new ItemCount(keyValuePair3.Key, count));
+								building.inventory.RemoveItem(goodsLeft.Key, count);
+								removedGoods.Add(new ItemCount(goodsLeft.Key, count));
 							}
 						}
 					}
-					// Removals are collected first and applied to itemList after the inner loop,
-					// because itemList is being enumerated there. Changing it inside that loop
+					// Removals are collected first and applied to goodsToRemove after the inner loop,
+					// because goodsToRemove is being enumerated there. Changing it inside that loop
 					// would break the enumeration.
-					if (list.Count > 0)
+					if (removedGoods.Count > 0)
 					{
-						foreach (ItemCount itemCount in list)
+						foreach (ItemCount itemCount in removedGoods)
 						{
-							itemList.RemoveItem(itemCount.itemType, itemCount.count);
+							goodsToRemove.RemoveItem(itemCount.itemType, itemCount.count);
 						}
-						list.Clear();
+						removedGoods.Clear();
 						// Each building gets a single OnInventoryChanged call after all removals,
 						// even if it supplied several item types.
 						if (!changedBuildings.Contains(building))
@@ -465,9 +465,9 @@ public class GameManager : MonoBehaviour {
 				}
 			}
 		}
-		foreach (Building building2 in changedBuildings)
+		foreach (Building changedBuilding in changedBuildings)
 		{
-			building2.OnInventoryChanged(InventoryChangeMode.Remove);
+			changedBuilding.OnInventoryChanged(InventoryChangeMode.Remove);
 		}
 		this.isSharedInventoryStale = true;
 	}
@@ -938,8 +938,8 @@ public class GameManager : MonoBehaviour {
         // Past all thresholds, each full 1000 happiness above 5000 adds 0.2. Integer division
         // truncates toward zero. Example: 7800 gives 2800 / 1000 = 2, which adds 0.4. A total
         // below 5000 by 1000 or more lowers the modifier.
-        int num = this.happinessProvided - 5000;
-        this.happinessProductionModifier += num / 1000 * 0.2f;
+        int happinessAboveThreshold = this.happinessProvided - 5000;
+        this.happinessProductionModifier += happinessAboveThreshold / 1000 * 0.2f;
     }
 
     public void CalcHouseMax()
