@@ -138,10 +138,17 @@ public class BlockData
                 }
             }
         }
-        // Restored in this order: structure, path, then overlay.
+        // Restored in this order: structure, path, overlay, then water, so a column in a duct finds
+        // its duct.
         TryRestoreStructure(structure, cachedLoadPos);
         TryRestoreStructure(pathStructure, cachedLoadPos);
         TryRestoreStructure(overlay, cachedLoadPos);
+        if (null != water)
+        {
+            WaterColumn w = WaterManager.Instance.CreateWaterColumn(cachedLoadPos, water.fill);
+            w.isActive = water.activeFlag == "y";
+            w.isSource = water.sourceFlag == "y";
+        }
     }
 
     private void TryRestoreStructure(StructureData structureData, GridPos loadPos)

@@ -268,6 +268,14 @@ public class ToolTests : IDisposable
         Assert.NotNull(wm.GetWater(new GridPos(4, 0, 3)));
         // the surface came out nearly level
         Assert.True(wm.waterColumnList.Max(w => w.GlobalFill()) - wm.waterColumnList.Min(w => w.GlobalFill()) < 0.02f);
+
+        // saved and loaded, the water stands where it settled
+        Assert.True(FileManager.SaveAs("Pond", false));
+        GameManager.ClearMap();
+        Assert.Equal(LoadResult.OK, FileManager.TryLoad("Pond", FileSource.ApplicationPersistentData));
+        Assert.Equal(5, wm.waterColumnList.Count);
+        Assert.Equal(0.5f, wm.waterColumnList.Sum(w => w.fillAmount), 2);
+        Assert.NotNull(wm.GetWater(new GridPos(4, 0, 3)));
     }
 
     // A dam picked from the build menu and built across a dug channel: closed, as it is built, the
