@@ -26,10 +26,10 @@ public class MoveToPosition : Behavior
 	public override BehaviorData GetData()
 	{
 		BehaviorData data = base.GetData();
-		if (null != targetNode)
+		if (null != moveTarget.nodeTarget)
 		{
 			// Only the node position is saved; LoadFromData rebuilds the target from it.
-			data.AddProperty("targetNode", PositionData.Write(targetNode.position));
+			data.AddProperty("targetNode", PositionData.Write(moveTarget.nodeTarget.position));
 		}
 		data.AddBool("requireItem", requireItem);
 		return data;

@@ -148,6 +148,18 @@ public class WorkerTests
             Assert.Equal(PreviewType.Move, c.displayedPreviewType);
             TestWorld.Click(c.TargetingAction());
             Assert.True(RunUntil(() => placed.occupiedNode.position.x == 6 && placed.occupiedNode.position.z == 6, 600));
+
+            // a move ordered while the game is paused keeps its destination through a save and load
+            Program.Run("key Space");
+            Select(placed);
+            TestWorld.HoverGround(4, 6);
+            TestWorld.Click(c.TargetingAction());
+            Assert.True(FileManager.SaveAs("Paused Move", false));
+            GameManager.ClearMap();
+            Assert.Equal(LoadResult.OK, FileManager.TryLoad("Paused Move", FileSource.ApplicationPersistentData));
+            Program.Run("key Space");
+            ItemAgent loaded = AgentManager.Instance.agents.Single(a => a.targetID == placed.targetID);
+            Assert.True(RunUntil(() => loaded.occupiedNode.position.x == 4 && loaded.occupiedNode.position.z == 6, 600));
         });
         Assert.DoesNotContain("Exception", errors);
     }
