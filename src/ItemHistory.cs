@@ -31,8 +31,8 @@ public class ItemHistory {
 
     /// <summary>
     /// Uses the last 10 snapshots at most, and returns 0 with fewer than 2. With 10 snapshots
-    /// rising 20 each and SnapshotInterval 6, the average step is 20 and the result is 60/(6*10)*20
-    /// = 20.
+    /// rising 20 each and SnapshotInterval 6, the average step is 20 and the result is 60/6*20
+    /// = 200.
     /// </summary>
     public int AveragePerMinute() {
         var totalPoints = playerInventoryHistory.Count;
@@ -49,7 +49,7 @@ public class ItemHistory {
 
         var averagePerStep = count / (countedPoints - 1f);
         
-        var scaledToMinute = 60f / (EconomyTracker.SnapshotInterval * countedPoints) * averagePerStep;
+        var scaledToMinute = 60f / EconomyTracker.SnapshotInterval * averagePerStep;
         return Mathf.RoundToInt(scaledToMinute);
     }
 }

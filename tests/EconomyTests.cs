@@ -118,6 +118,20 @@ public class EconomyTests
         Assert.EndsWith("(" + TextDisplay.SignedInt(price) + ")", goldIcon.textLabel.text);
         Run("key O");
 
+        // the production panel, with the game paused: gold that rose 20 a snapshot rises
+        // 20 * 60 / SnapshotInterval a minute
+        Run("key Space");
+        EconomyTracker.Instance.Clear();
+        for (int i = 0; i < 4; i++)
+        {
+            EconomyTracker.TakeSnapshotAndAdvance();
+            gm.ModifyPlayerResource(0u, ItemType.Gold, 20);
+        }
+        Run("key P");
+        CostIcon goldRate = Menu.Instance.productionChartPanel.costGrid.GetComponentsInChildren<CostIcon>().Single(i => i.loadedItem == ItemType.Gold);
+        Assert.Equal(TextDisplay.SignedInt((int)(20 * 60 / EconomyTracker.SnapshotInterval)), goldRate.textLabel.text);
+        Run("key P", "key Space");
+
         // the selected house's food cell, and its detail panel as hovering the cell opens it
         CustomCursor.Instance.SetSelection(house);
         Run("wait 1");
