@@ -9,11 +9,6 @@ public enum TargetDragDirection
     None, TargetingOrigin, TargetingOther
 };
 
-public enum StructureDragDirection
-{
-    None, Origin, X, Y, Z,
-};
-
 public class CustomCursor : MonoBehaviour
 {
     private const float       DoubleClickFrames = 1;

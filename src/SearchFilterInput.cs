@@ -1,16 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-//
-// Actions a search field reports to its listener
-//
-public enum SearchFieldAction
-{
-    Submitted,
-    Escaped,
-    Changed
-}
-
 ///
 /// Wrapper around a standard search input field used to filter
 /// game items in a menu panel.
